@@ -1,8 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System;
-using Ninja.WebSocketSharp;
-using FullSerializer;
 
 /// <summary>
 /// ScriptableObject holding startup settings. Three entry points fill it: remote config, the

@@ -4,7 +4,6 @@ using System.IO;
 using System.Text;
 using System.Collections.Generic;
 using UnityEngine;
-using Utage;
 
 /// <summary>
 /// Static helpers that load and save IJsonConvetable data under dmParams.CachePath and parse lists,

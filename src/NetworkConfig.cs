@@ -1,7 +1,5 @@
 using UnityEngine;
 using System;
-using Ninja.WebSocketSharp;
-using FullSerializer;
 
 /// <summary>
 /// Four base URLs. Each source uses its own key names: "*_android" in remote config,

@@ -121,7 +121,7 @@ public class TimeFormatter
         return timespan.TotalSeconds.ToString("N1") + "秒";
     }
 
-    static public string RemainTime(TimeSpan timespan, bool needSecond)
+    static public string RemainTime(TimeSpan timespan, bool needSecond = false)
     {
         // Fractional seconds are truncated, not rounded.
         return RemainTime((int)timespan.TotalSeconds, needSecond);

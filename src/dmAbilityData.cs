@@ -17,6 +17,7 @@ public class dmAbilityData : JsonTool.IJsonConvetable , System.ICloneable
 		Enemy,
 		Both,
 		Obstacle,
+		Allies,   // 味方（Friendと同じ対象）
 	}
 	public enum Range : int {
 		Self = 0,
@@ -34,6 +35,8 @@ public class dmAbilityData : JsonTool.IJsonConvetable , System.ICloneable
 		Round,
 		Floor,
 		Map,	//!< 全員
+		Around,	//!< 自分の周囲（Roundと同じ範囲）
+		None,	//!< 範囲指定なし
 	}
 	// 攻撃特性属性
 	public enum AttackAttr : int {
@@ -87,6 +90,7 @@ public class dmAbilityData : JsonTool.IJsonConvetable , System.ICloneable
 		Multiple = 0, // 現行のATK * (coef + ratio) + fixed
 		Add,          // リスペクトベース (ATK + add) * (1 + ratio) + fix
 		Fix,          // WSや奥義HITなど　fix * (1 + ratio) + fix
+		Mul,          // 値をそのまま返す（使う側で倍率として掛ける）
 	}
 
 
@@ -287,6 +291,7 @@ public class dmAbilityData : JsonTool.IJsonConvetable , System.ICloneable
 		case Side.All:
 			return true;
 		case Side.Friend:
+		case Side.Allies:
 			return (side == Side.Friend)
 				|| (side == Side.Obstacle);
 		case Side.Enemy:
@@ -654,6 +659,7 @@ public class dmAbilityData : JsonTool.IJsonConvetable , System.ICloneable
             break;
 
 			case Range.Round:
+			case Range.Around:
 			{
 				//! round
 				for (int i = -rangeMaxDist; i <= rangeMaxDist; ++i) {
@@ -2022,7 +2028,7 @@ public class dmAbilityData : JsonTool.IJsonConvetable , System.ICloneable
 	}
 
 	//! 値を求める
-	public float CalcValue(int level, int maxlevel, int atk, float fixedvalue, float ratiovalue)
+	public float CalcValue(int level, int maxlevel, int atk = 0, float fixedvalue = 0f, float ratiovalue = 0f)
 	{
 		float value = this.fixedValue + (this.coefValue * (level - 1));
 		if (level >= maxlevel) {
@@ -2049,7 +2055,7 @@ public class dmAbilityData : JsonTool.IJsonConvetable , System.ICloneable
 		return value;
 	}
 	//! ratioを求める
-	public float CalcRatio(int level, int maxlevel, float fixedvalue, float ratiovalue)
+	public float CalcRatio(int level, int maxlevel, float fixedvalue = 0f, float ratiovalue = 0f)
 	{
 		var bonus = (level < maxlevel) ? 0 : this.bonusRatio;
 		return (this.fixedRatio + this.coefRatio * (level - 1) + bonus) * (1.0f + ratiovalue) + fixedvalue;
@@ -2062,7 +2068,7 @@ public class dmAbilityData : JsonTool.IJsonConvetable , System.ICloneable
 	}
 
 	//! 説明文の $n v$ などを効果値で置き換える
-	public static string FormatString(string format, List<dmAbilityData> abilities, int level, int maxlevel)
+	public static string FormatString(string format, List<dmAbilityData> abilities, int level, int maxlevel = 10)
 	{
 		int index = 1;
 		foreach (var ability in abilities) {

@@ -176,12 +176,12 @@ public class dmBundleManager
         get{ return 3; }
     }
 
-    public IEnumerator LoadCharaModel(dmCharacter chara, bool loadActiveSkill, bool loadRealtimeEvolve, bool loadQuestVoice)
+    public IEnumerator LoadCharaModel(dmCharacter chara, bool loadActiveSkill = false, bool loadRealtimeEvolve = false, bool loadQuestVoice = false)
     {
         yield return LoadCharaModelSub(chara.elem, chara.maten, loadActiveSkill, loadRealtimeEvolve, loadQuestVoice, null, LoadCharaSkillAndAttack(chara, loadActiveSkill, loadRealtimeEvolve, loadQuestVoice));
     }
 
-    public IEnumerator LoadCharaModel(dmElementData spec, int maten, bool loadActiveSkill, bool loadRealtimeEvolve, bool loadQuestVoice)
+    public IEnumerator LoadCharaModel(dmElementData spec, int maten = 0, bool loadActiveSkill = false, bool loadRealtimeEvolve = false, bool loadQuestVoice = false)
     {
         yield return LoadCharaModelSub(spec, maten, loadActiveSkill, loadRealtimeEvolve, loadQuestVoice, null, null);
     }
@@ -392,7 +392,7 @@ public class dmBundleManager
     }
 
 
-    public IEnumerator LoadBundle(string prefix, string bundle, Completed complated)
+    public IEnumerator LoadBundle(string prefix, string bundle, Completed complated = null)
     {
         // キャッシュが有効になるまで待つ
         while( !Caching.ready )
@@ -664,7 +664,7 @@ public class dmBundleManager
         });
     }
 
-    public IEnumerator LoadPrefab(string prefix, string bundle, string prefab, PrefabLoaded call)
+    public IEnumerator LoadPrefab(string prefix, string bundle, string prefab, PrefabLoaded call = null)
     {
         string name = prefix + bundle;
         name = name.Replace("//", "/");
@@ -852,7 +852,7 @@ public class dmBundleManager
             LoadModelSub(chara.elem, chara.maten, loadActiveSkill, loadRealtimeEvolve, loadQuestVoice, true, callOnLoad, manager_.LoadCharaSkillAndAttack(chara, loadActiveSkill, loadRealtimeEvolve, loadQuestVoice));
         }
 
-        public void LoadModel(dmElementData spec, int maten, bool loadActiveSkill, bool loadRealtimeEvolve, bool loadQuestVoice, bool callOnLoad)
+        public void LoadModel(dmElementData spec, int maten, bool loadActiveSkill, bool loadRealtimeEvolve, bool loadQuestVoice = true, bool callOnLoad = false)
         {
             LoadModelSub(spec, maten, loadActiveSkill, loadRealtimeEvolve, loadQuestVoice, true, callOnLoad, null);
         }

@@ -20,7 +20,7 @@ public class dmCommonDialog : MonoBehaviour
 
 	private System.Action	call_;
 
-	public static dmCommonDialog Create(dmCommonDialog prefab, System.Action call, string message, BgMode bgmode, string title = null, string button = null)
+	public static dmCommonDialog Create(dmCommonDialog prefab, System.Action call, string message, BgMode bgmode = BgMode.Transparent, string title = null, string button = null)
 	{
 		var canvas = GameObject.Find("Canvas");
 		// The dialog goes under the object named "Canvas", which must exist in the scene.

@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using UnityEngine.UI;
 using UnityEngine;
+using Debug = UnityEngine.Debug;
 
 /// <summary>
 /// Logging wrappers whose calls, including argument evaluation, are removed unless OUTPUT_DEBUGLOG

@@ -1833,6 +1833,11 @@ public class dmElementData : JsonTool.IJsonConvetable
         Gate = 4,
         Enemy = 5,
         Obstacle = 6,
+        // Other names of Daemon used by the callers (voices, summon pickup, real-time evolution)
+        Main = Daemon,
+        Character = Daemon,
+        Normal = Daemon,
+        Player = Daemon,
     }
 
     /// <summary>

@@ -16,7 +16,8 @@ public class dmFixTextDialog : MonoBehaviour
 	{
 		Ok,
 		Ng,
-		Cancel
+		Cancel,
+		Close = Ok,	// 確認ダイアログ(レビュー等)で先へ進むボタン
 	}
 
 	/// <summary>

@@ -31,7 +31,7 @@ public class dmFriendData : JsonTool.IJsonConvetable
 
     }
 
-    public dmFriendData(string friend_id, string friend_name, int level, DateTime lastlogin, dmCharacter chara, List<int> powerupbonus) :
+    public dmFriendData(string friend_id, string friend_name, int level, DateTime lastlogin, dmCharacter chara, List<int> powerupbonus = null) :
         base()
     {
         friend_id_ = friend_id;

@@ -4,6 +4,13 @@ using System.Collections.Generic;
 using UnityEngine;
 
 public class dmItemData : JsonTool.IJsonConvetable {
+    // Item numbers of the stones. Item 10 is the stone everything spends (summon, continue),
+    // free stones first; the paid and free kinds are numbered after it.
+    public enum Id {
+        Item_Stone = 10,
+        Item_PayStone = 11,
+        Item_FreeStone = 12,
+    }
     public int no;
     public string id;
     public string name;

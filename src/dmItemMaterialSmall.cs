@@ -126,7 +126,7 @@ public class dmItemMaterialSmall : MonoBehaviour {
 		dmRewardData reward,
 		dmItemFrameResource frameResource,
 		bool unknown,
-		bool alreadyAcquire,
+		bool alreadyAcquire = false,
 		bool visible = true) {
 
 		reward_ = reward;

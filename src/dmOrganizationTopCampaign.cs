@@ -6,7 +6,6 @@ using UnityEngine.Events;
 using UnityEngine.UI;
 using System;
 using System.IO;
-using ZenFulcrum.EmbeddedBrowser;
 using Api.Training;
 
 [RequireComponent(typeof(Image))]

@@ -54,6 +54,9 @@ public class dmPlayer : IJsonConvetable
         TutorialMenu,
         TutorialQuest2,
         TutorialEnd,
+        // The stages by their number: 1 is the first quest, 2 the second.
+        Tutorial1 = TutorialQuest0,
+        Tutorial2 = TutorialQuest1,
     }
 
     public static dmPlayer Get()

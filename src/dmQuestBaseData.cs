@@ -12,6 +12,7 @@ public class dmQuestBaseData : JsonTool.IJsonConvetable
     public enum Kind {
         Info,
         Group,
+        Single = Info,
     }
     
     // 種別
@@ -510,7 +511,7 @@ public class dmQuestBaseData : JsonTool.IJsonConvetable
         writer.Write<string>("genre", genre.ToString());
         writer.Write<int>("section", section);
         writer.Write<int>("chapter", chapter);
-        writer.Write<string>("icon", icon);
+        if (icon != null) writer.Write<string>("icon", icon);
         if (bg_ != null)
         {
             writer.Write<string>("bg", bg_);

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using Circus;
 
 /**
  * クエスト情報のグループ化されるデータ。最終的にchapterで表示するが部分構造によっていくつかに分割されている。

@@ -50,7 +50,7 @@ public class dmResourceData : IEquatable<dmResourceData>,JsonTool.IJsonConvetabl
 	/// Fields missing from the json are taken from base_prefix and base_bundle; with no base bundle
 	/// it defaults to the lower-cased path plus ".bundle".
 	/// </summary>
-	public bool Parse(JSONObject json, string base_prefix, string base_bundle)
+	public bool Parse(JSONObject json, string base_prefix, string base_bundle = null)
 	{
 		prefab = null;
 		if (json.IsObject)

@@ -555,7 +555,7 @@ public class dmScenarioController : MonoBehaviour
 			// destruction, so its fields are still readable this frame.
 			var api = new Api.My.PlayerUpdate(dialog.username, dialog.gender, dmPlayer.Instance.favorite, dmPlayer.Instance.daemonForFriend);
 			yield return Api.CallApi.Call(api);
-			if(api.result != Api.Status.Ok)
+			if(api.result != (int)Api.Status.Ok)
 			{	// 重複とか不適切
 				dmConfirmDialog.Create("登録できないワードが含まれていました。別の魔王名でご登録ください。", "閉じる", false, true);
 			}

@@ -6,6 +6,7 @@ using Twity.DataModels.Core;
 
 using Shop;
 using Api.My;
+using StaminaRecover = Api.My.StaminaRecover;
 using Api;
 
 /// <summary>

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
 using Api.My;
-using Api.Stamina;
 
 /// <summary>
 /// スタミナ回復状況の確認UI

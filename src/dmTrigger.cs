@@ -1,6 +1,5 @@
 #pragma warning disable 0162
 
-using FlatBuffers;
 
 /// <summary>
 /// No member has an explicit value, so numbering follows declaration order from Kill = 0.

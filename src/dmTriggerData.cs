@@ -14,6 +14,10 @@ public class dmTriggerData : JsonTool.IJsonConvetable, ICloneable
   public enum Op {
     And, Or, Null
   }
+  // 陣営（dmQuestChara.side と同じ番号）
+  public enum Side {
+    None, Player, Enemy
+  }
   /// <summary>
   /// One trigger condition: a trigger id compared against threshold by limit, scoped by genre, with
   /// an optional string and its numeric form.
@@ -405,7 +409,7 @@ public class dmTriggerData : JsonTool.IJsonConvetable, ICloneable
     return sb.ToString();
   }
 
-  public void Reset( bool success )
+  public void Reset( bool success = false )
   {
     conds.Clear();
     op = success ? Op.Or : Op.And;

@@ -23,6 +23,7 @@ public class dmVoiceData : JsonTool.IJsonConvetable, IEquatable<dmVoiceData>
         GreatGift,
         Flavor,
         Max,
+        Nop = -1,   // no voice (nothing played yet)
     }
 
     /// <summary>

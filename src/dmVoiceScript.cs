@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using AssetBundles;
-using Networking;
 
 /// <summary>
 /// セリフアニメ管理

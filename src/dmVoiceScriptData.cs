@@ -146,7 +146,7 @@ public class dmVoiceScriptData : JsonTool.IJsonConvetable
     public delegate void DrawTexture(Texture2D texture);
     public delegate void OnFinish(dmVoiceScriptData voicescript);
 
-    public IEnumerator Load(GameObject LoadingParts)
+    public IEnumerator Load(GameObject LoadingParts = null)
     {
         if (LoadingParts != null) LoadingParts.SetActive(true);
 
@@ -158,7 +158,7 @@ public class dmVoiceScriptData : JsonTool.IJsonConvetable
         if (LoadingParts != null) LoadingParts.SetActive(false);
     }
 
-    public IEnumerator Play(DrawTexture drawTexture, AudioSource audioSource, GameObject LoadingParts, OnFinish call = null, float volume = -1.0f)
+    public IEnumerator Play(DrawTexture drawTexture, AudioSource audioSource, GameObject LoadingParts = null, OnFinish call = null, float volume = -1.0f)
     {
         // Loading happens before the start time is taken, so download time does not eat into the
         // schedule.

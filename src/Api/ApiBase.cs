@@ -1,4 +1,3 @@
-using designUnity;
 using UnityEngine;
 
 namespace Api {
@@ -9,23 +8,23 @@ namespace Api {
 	public abstract class ApiBase : ApiInterface, JsonTool.IJsonConvetable {
 		private JSONObject postdata_;
 
-		public abstract string endPoint {
+		public abstract override string endPoint {
 			get;
 		}
-        public abstract Method method {
+        public abstract override Method method {
 			get;
 		}
-		public abstract bool Parse( JSONObject json );
+		public abstract override bool Parse( JSONObject json );
 		public abstract void Write( JsonTool.Writer writer );
 
 		protected ApiBase() {
 		}
 
-		public virtual bool authApi {
+		public override bool authApi {
 			get { return false; }
 		}
 
-		public virtual bool fatalApi {
+		public override bool fatalApi {
 			get { return true; }
 		}
 
@@ -33,7 +32,7 @@ namespace Api {
 			get { return 3; }
 		}
 
-		public JSONObject postData {
+		public override JSONObject postData {
 			get { return postdata_;		}
 		}
 
@@ -69,7 +68,7 @@ namespace Api {
 		public virtual void Done(Status status) {
 		}
 
-		public virtual string GetErrorMessage(Status status) {
+		public override string GetErrorMessage(Status status) {
 			return "タイトルに戻ります。";
 		}
 	}

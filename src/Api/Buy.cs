@@ -131,7 +131,8 @@ namespace Api
 		{
 			public string itemId;
 			public string storeId;
-			public int buttonType;
+			public enum ButtonType { ButtonA, ButtonB }
+			public ButtonType buttonType;
 			public string title;
 			public string explain;
 			public int stone;
@@ -178,7 +179,9 @@ namespace Api
 				if ( !json.GetField(ref fee, "fee")) { return JsonTool.Log("fee"); }
 				if (json.HasField("buttonType"))
 				{
-					if ( !json.GetField(ref buttonType, "buttonType")) { return JsonTool.Log("buttonType"); }
+					int type = 0;
+					if ( !json.GetField(ref type, "buttonType")) { return JsonTool.Log("buttonType"); }
+					buttonType = (ButtonType)type;
 				}
 				else
 				{

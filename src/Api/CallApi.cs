@@ -81,7 +81,7 @@ namespace Api
 						{
 							dmDebug.LogError("error at api " + api.method + " " + api.endPoint );
 							dmDebug.LogError( www.GetResponseHeader("Content-Length") );
-							dmDebug.LogError( "respond data : " + system.util.Escape( json.ToString() ) );
+							dmDebug.LogError( "respond data : " + Uri.EscapeDataString( json.ToString() ) );
 
 							yield return ErrorSequence( api, onError );
 						}

@@ -19,6 +19,8 @@ namespace Api
 				LimitOver = 11,
 				MyLimitOver = 12,
 				AlreadyFriend = 13,
+				OK = Success,
+				Done = Success,
 			}
 
 			/// <summary>
@@ -152,6 +154,7 @@ namespace Api
 				LimitOver = 11,
 				MyLimitOver = 12,
 				AlreadyFriend = 13,
+				Done = Success,
 			}
 			private string friend_id_;
 			private string friend_name_;

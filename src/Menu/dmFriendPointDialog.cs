@@ -74,7 +74,7 @@ namespace Menu
 			if (edata != null)
 			{
 				CharaNameText.text = edata.name;
-				StartCoroutine(LoadImage(edata.graphic_bundle_path(), edata.graphic_asset_path()));
+				StartCoroutine(LoadImage(edata.graphic_bundle_path("Nor"), edata.graphic_asset_path("Nor")));
 			}
 			else
 			{

@@ -9,7 +9,6 @@ using Menu;
 using DateTime = System.DateTime;
 using Convert = System.Convert;
 using Encoding = System.Text.Encoding;
-using Game.Pages;
 using System.Collections;
 using TMPro;
 using Api.Special;
@@ -238,7 +237,7 @@ namespace Menu
 					{
 						yield return null;
 					}
-					if (dialog.result != dmFixTextDialog.SelectButton.Yes)
+					if (dialog.result != dmFixTextDialog.Result.Ok)
 					{
 						// チュートリアル遷移しない
 						tutorialSkip = true;

@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using Api;
+using My = Api.My;
 using TMPro;
 
 namespace MyRoom

@@ -5,6 +5,7 @@ using UnityEngine.Events;
 using UnityEngine.UI;
 using Party;
 using Api;
+using My = Api.My;
 
 namespace MyRoom
 {

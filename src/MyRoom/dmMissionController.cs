@@ -5,6 +5,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
 using Api;
+using Mission = Api.Mission;
 
 namespace MyRoom
 {

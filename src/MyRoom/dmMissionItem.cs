@@ -1,4 +1,5 @@
 using Api;
+using Mission = Api.Mission;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -120,7 +120,7 @@ namespace MyRoom
 		/// <param name="prefab">生成するPrefab.</param>
 		/// <param name="connecting">接続中に表示するオブジェクト.</param>
 		/// <param name="call">完了時に呼ばれるコールバック.</param>
-		public static void CreateDialog(MonoBehaviour owner, dmProfileDialog prefab, GameObject connecting, System.Action call)
+		public static void CreateDialog(MonoBehaviour owner, dmProfileDialog prefab, GameObject connecting, System.Action call = null)
 		{
 			// 生成が終わるまでは接続中表示を出しておく.
 			connecting.SetActive(true);

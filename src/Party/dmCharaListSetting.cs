@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Shared.DeckUtil;
-using Shared.PartyEditUtil;
 
 namespace Party
 {

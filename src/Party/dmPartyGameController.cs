@@ -12,7 +12,6 @@ using Api.My;
 using Quest;
 using Ready;
 using Menu;
-using Scenario;
 
 namespace Party
 {
@@ -278,7 +277,7 @@ namespace Party
 			} else if( setting.decide == dmPartySetting.DecideState.Quest ) {
 				// A scenario is involved only while the quest is not yet cleared and has a before
 				// or after scenario.
-				bool usedScenario = ( int )setting.quest.status < ( int )dmQuest.Status.ClearThis &&
+				bool usedScenario = ( int )setting.quest.status < ( int )dmQuestData.Status.Clear &&
 					( setting.quest.beforeScenarioId != null || setting.quest.afterScenarioId != null );
 				dmSceneController.ISceneSetting next = new dmQuestSetting( setting.quest, setting.degree, setting.friend, setting.deck, usedScenario );
 				// The before-scenario wraps the quest setting, so the scenario scene plays first

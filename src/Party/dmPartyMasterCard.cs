@@ -1,4 +1,3 @@
-using brivitec.bundle;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -14,6 +14,8 @@ namespace Party
         {
             Party, // パーティ選択中
             Quest, // クエスト決定中
+            Normal = Party, // 通常(パーティ選択中)
+            Unsolved = -1, // 未設定
         };
 
         /// <summary>

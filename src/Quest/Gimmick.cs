@@ -319,7 +319,7 @@ namespace Quest
 			base.Update(quest, gimmick);
 			// Any state at or beyond HP0 counts as the caught target being down, so the cage then
 			// breaks too. Only the most recent target is tracked.
-			if(target != null && target.state >= dmQuestChara.State.HP0)
+			if(target != null && target.state >= dmQuestChara.State.Dead)
 			{
 				gimmick.SetHP(0);
 			}

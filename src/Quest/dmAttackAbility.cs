@@ -230,7 +230,7 @@ namespace Quest
                                         // value. For example, 30 damage with a cap of 50 heals 30.
                                         heal = ( value < buff.value ) ? value : buff.value;
                                         break;
-                                    case dmBuffData.Calc.Ratio:
+                                    case dmBuffData.Calc.Multiple:
                                         // Ratio drain heals a share of the damage. For example,
                                         // 0.2 × 30 gives 6.
                                         heal = buff.value * value;

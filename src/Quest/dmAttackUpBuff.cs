@@ -12,7 +12,7 @@ namespace Quest
         {
             if (quest != null && chara != null)
             {
-                var cond = quest.GetCondValue(dmTrigger.AtkCount, dmTriggerData.Genre.Character, objectno: chara.objectNo);
+                var cond = quest.GetCondValue(dmTrigger.AtkCount, dmTriggerData.Genre.Character, objNo: chara.objectNo);
 				atkCount_ = dmQuest.CondValue.GetIntValue(quest, dmTrigger.AtkCount, cond);
             }
             if (chara != null)

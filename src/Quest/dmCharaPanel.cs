@@ -180,7 +180,7 @@ namespace Quest {
 
 		public void OnClickScoutEnemyReset()
 		{
-			chara.SetMoveMode( dmQuestChara.MoveMode.None );
+			chara.SetMoveMode( 0 );
 		}
 
 		public void OnClickCommit()

@@ -352,9 +352,9 @@ namespace Quest
                 {
                     // The obstacle is added both to the stage spec and to the live floor, so it is
                     // saved and also shows up at once.
-                    var data = new Quest.dmFloorData.dmObstacleData(chara_.elementNo, chipPos, chara_.maxHp);
+                    var data = new dmFloorData.dmObstacleData(chara_.elementNo, chipPos, chara_.maxHp);
                     dmQuest.Instance.map.spec.floors[chipPos.y].obstacles.Add(data);
-                    var obs = Quest.dmQuestChara.CreateObject(dmQuest.Instance, Quest.dmCharacter.CreateObstacle(data), "model/", chara_.elem.bundle, chara_.elem.prefab,
+                    var obs = Quest.dmQuestChara.CreateObject(dmQuest.Instance, dmCharacter.CreateObstacle(data), "model/", chara_.elem.bundle, chara_.elem.prefab,
                         chipPos);
                     obs.SetupObstacle(data);
                     dmQuest.Instance.map.floors[chipPos.y].charas.Add(obs);

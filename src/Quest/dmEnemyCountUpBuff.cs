@@ -26,7 +26,7 @@ namespace Quest
                 return 0.0f;
             }
 
-            var c = quest.GetCondValue(dmTrigger.LiveCount, dmTriggerData.Genre.Side, someone: side_);
+            var c = quest.GetCondValue(dmTrigger.LiveCount, dmTriggerData.Genre.Side, side: side_);
             // With 6 live enemies and a value of 1.5 the bonus is 9.
             var cnt = dmQuest.CondValue.GetFloatValue(quest, dmTrigger.LiveCount, c);
 

@@ -26,7 +26,7 @@ namespace Quest
             }
 
             // Counts the owner's own side. A missing record counts as zero.
-            var c = quest.GetCondValue(dmTrigger.LiveCount, dmTriggerData.Genre.Side, someone: side_);
+            var c = quest.GetCondValue(dmTrigger.LiveCount, dmTriggerData.Genre.Side, side: side_);
             var cnt = c == null ? 0 : c.value;
 
             var v = spec.value(level, maxlevel) * cnt;

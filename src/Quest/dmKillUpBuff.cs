@@ -21,7 +21,7 @@ namespace Quest
         protected override float CalcValue(dmQuest quest, dmQuestChara chara)
         {
             // chara must not be null here. A missing record counts as zero kills.
-            var c = quest.GetCondValue(dmTrigger.Kill, dmTriggerData.Genre.Character, objectno: chara.objectNo);
+            var c = quest.GetCondValue(dmTrigger.Kill, dmTriggerData.Genre.Character, objNo: chara.objectNo);
             var cnt = c == null ? 0 : c.value;
 
             var v = spec.value(level, maxlevel) * cnt;

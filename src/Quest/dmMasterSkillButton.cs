@@ -130,7 +130,7 @@ namespace Quest {
 				ClearObjectOther(quest);
 			}
 			quest.SetUseMasterSkill();
-			quest.ChangeAddTriggerCond(dmTrigger.MasterSkillCount);
+			quest.ChangeAddTriggerCond(dmTrigger.MasterSkillCount, dmQuestChara.FRIEND_SIDE, 0, null, 0, 0, null, 1);
 		}
 
 		public virtual void Cancel(dmQuest quest) {

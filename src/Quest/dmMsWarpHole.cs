@@ -67,7 +67,7 @@ namespace Quest
                         count = 1;
                         for (dmQuestChara c = floor.charamap(pos); c != null; c = c.nextchara(pos))
                         {
-                            if (c.side != dmQuestChara.Side.Player || !c.spec.canStack)
+                            if (c.side != dmQuestChara.FRIEND_SIDE || !c.spec.canStack)
                             {
                                 result = false;
                             }
@@ -380,7 +380,7 @@ namespace Quest
             }
             // Only single-cell player units that are not gates or helper units can be warped;
             // units in knockback never can.
-            return (c.side == dmQuestChara.Side.Player && c.spec.chipMax == 1 && c.spec.type != dmElementData.ElementType.Gate && !c.isHelpChara);
+            return (c.side == dmQuestChara.FRIEND_SIDE && c.spec.chipMax == 1 && c.spec.type != dmElementData.ElementType.Gate && !c.isHelpChara);
         }
         #endregion
     }

@@ -396,7 +396,7 @@ namespace Quest
                     }
                     // The model load is only started here and runs on in the background; this loop
                     // does not wait for it.
-                    quest.asyncLoadManager.LoadModel(chara, closeAtEnd: true, startLoad: true, delayAnimation: true);
+                    quest.asyncLoadManager.LoadModel(chara, true, true, true, false);
                     GameObject buttonObject = panel[index];
                     var script = buttonObject.GetComponent<dmCharacterButton>();
                     script.Init(quest, summontype, index);

@@ -1821,7 +1821,7 @@ namespace Quest
 		/// <param name="elemNo"></param>
 		/// <param name="personal"></param>
 		/// <returns></returns>
-		public CondValue GetCondValue( dmTrigger condid, dmTriggerData.Genre genre, int side, int elemNo, int objNo, string personal, int targetElemNo, string targetPersonal )
+		public CondValue GetCondValue( dmTrigger condid, dmTriggerData.Genre genre, int side = 0, int elemNo = 0, int objNo = 0, string personal = null, int targetElemNo = 0, string targetPersonal = null )
 		{
 			switch( condid )
 			{
@@ -3481,7 +3481,7 @@ namespace Quest
 			UpdateLoadProgress();
 
 			//通信エラーだったらエラー表示する
-			if( dmPlayer.Instance.error != Api.Status.Success )
+			if( dmPlayer.Instance.error != dmPlayer.Error.None )
 			{
 				// On a communication error the error sequence runs and loaded stays false, so
 				// loading never ends.
@@ -5062,7 +5062,7 @@ namespace Quest
 		/// <param name="chipPos">座標</param>
 		/// <param name="angle">向く方向</param>
 		/// <returns></returns>
-		public dmQuestChara CreateObject( dmCharacter chara, dmChipPos chipPos, float angle, dmCharacter popupMonster = null )
+		public dmQuestChara CreateObject( dmCharacter chara, dmChipPos chipPos, float angle = 0f, dmCharacter popupMonster = null )
 		{
 			// Rejects negative floors and floors above the floor count before creating the object.
 			if( chipPos.y < 0 || chipPos.y > map.floors.Count ) return null;
@@ -5348,7 +5348,7 @@ namespace Quest
 		/// <param name="chara">動かしてほしいキャラ</param>
 		/// <param name="lifetime">生存時間（秒)</param>
 		/// <returns></returns>
-		public GameObject MakeHitMark( dmQuestChara chara, dmResourceData hiteffect, dmElementData.DivisionType div, float lifetime, float scale = 1.0f )
+		public GameObject MakeHitMark( dmQuestChara chara, dmResourceData hiteffect, dmElementData.DivisionType div, float lifetime = 1.0f, float scale = 1.0f )
 		{
 			//位置計算
 			Vector3 pos = chara.transform.position + chara.centerPosition + chara.spec.damageEffectPos;

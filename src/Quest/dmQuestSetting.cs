@@ -1,6 +1,6 @@
 using UnityEngine;
 
-using dmSceneController;
+using static dmSceneController;
 
 namespace Quest
 {

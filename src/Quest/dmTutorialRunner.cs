@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
-using Quest.Tutorial;
+using Tutorial;
 using System.Collections;
 
 namespace Quest {

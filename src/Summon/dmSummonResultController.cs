@@ -8,7 +8,7 @@ using UnityEngine.UI;
 
 using Api;
 
-using dmLobby;
+using static Summon.dmLobby;
 
 namespace Summon
 {

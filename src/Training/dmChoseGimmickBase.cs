@@ -1,6 +1,5 @@
 using Api;
 
-using dmTouchUI;
 using Party;
 
 namespace Training {

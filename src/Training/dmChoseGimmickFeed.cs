@@ -5,7 +5,6 @@ using Api;
 using UnityEngine;
 using UnityEngine.Events;
 using TMPro;
-using dmTouchUI;
 using Party;
 
 namespace Training {

@@ -309,7 +309,7 @@ namespace Training
         public dmCharacter target;
         public List<dmCharacter> materials;
 
-        public dmGimmickPowerupSetting(dmCharacter target, List<dmCharacter> materials)
+        public dmGimmickPowerupSetting(dmCharacter target, List<dmCharacter> materials = null)
         {
             this.target = target;
             this.materials = materials;

@@ -3,14 +3,10 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using Api.Training;
-using TextTable;
 
 using TMPro;
 using System;
 
-using DG.Tweening;
-using UTJ.GoogleAnalytics;
-using Library;
 
 namespace Training
 {

@@ -4,9 +4,7 @@ using UnityEngine;
 
 using UnityEngine.UI;
 using TMPro;
-using TextTable;
 using Api.Training;
-using Library;
 
 namespace Training
 {
@@ -114,18 +112,18 @@ namespace Training
             AfterMaxLevelText.text = api.afterChara.maxLevel.ToString();
 
             {
-                ActiveSkill.Set(api.afterChara.activeSkill, display: true);
+                ActiveSkill.Set(api.afterChara.activeSkill, true);
             }
 
             // Only the first passive skill is shown. A skill count of zero shows an empty box.
             if (api.afterChara.passiveSkillCount <= 0)
             {
-                PassiveSkill.Set(null, display: true);
+                PassiveSkill.Set((dmPassiveSkillData)null, true);
             }
             else
             {
                 var skill = api.afterChara.passiveSkill(0);
-                PassiveSkill.Set(skill, display: true);
+                PassiveSkill.Set(skill, true);
             }
 
             //// 変化時と同じ画像の取得

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using Api.Training;
-using Library;
-using Library.Sprite;
 
 namespace Training
 {

@@ -88,7 +88,7 @@ namespace Training
         private IEnumerator LoadCharaImage()
         {
             // 新キャラの見た目に変化させる
-            if (afterChara.elem.type != dmElementData.Type.Dark)
+            if (afterChara.elem.type != dmElementData.ElementType.Daemon)
             {
                 SetupCardCharaImage(CharaImage.GetComponent<RectTransform>());
                 SetupCardCharaImage(CharaBeatImage.GetComponent<RectTransform>());

@@ -43,7 +43,7 @@ namespace Training
             beforeChara = api.beforeChara;
             afterChara = api.afterChara;
             // Any result other than Success is shown as FlipFlop.
-            result = api.result == Api.Training.Character.Result.Success ? Result.Success : Result.FlipFlop;
+            result = api.result == Api.Training.Character.Result.NormalSuccess ? Result.Success : Result.FlipFlop;
 
             // キャラ画像
             Texture2D charatexture = null;

@@ -19,7 +19,7 @@ namespace Training {
         System.Action<dmTrainingFeedItem> onloaded_ = null;
         bool initialized_ = false;
 
-        public void SetupChara( dmCharacter chara, System.Action<dmTrainingFeedItem> onLoaded ) {
+        public void SetupChara( dmCharacter chara, System.Action<dmTrainingFeedItem> onLoaded = null ) {
             this.chara_ = chara;
             this.onloaded_ = onLoaded;
             // Setup is deferred to Update, so it is safe to call before this object has run Start.

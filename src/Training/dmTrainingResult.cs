@@ -329,7 +329,7 @@ namespace Training
 					CharaHaertBeatImage.sprite = sprite;
 				});
 			dmVoiceScriptData data = chara.voicescript(
-				result == Result.Success ? dmVoiceData.Type.Success : dmVoiceData.Type.GreatSuccess);
+				result == Result.Success ? dmVoiceData.Type.PowerUp : dmVoiceData.Type.GreatPowerUp);
 			if (data != null)
 			{
 				yield return data.Load();

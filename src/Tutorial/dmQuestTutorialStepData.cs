@@ -78,6 +78,7 @@ namespace Tutorial
 			NoChange,
 			On,
 			Off,
+			None = NoChange,
 		}
 		/// <summary>
 		/// Write stores these as ints, so the explicit values are the on-disk format. Renumbering

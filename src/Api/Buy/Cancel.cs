@@ -1,5 +1,4 @@
 using System;
-using designUnity;
 using UnityEngine;
 
 namespace Api.Buy {

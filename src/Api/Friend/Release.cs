@@ -8,7 +8,7 @@ namespace Api.Friend {
 /// </summary>
 public class Release : ApiBase {
     public Release(string friend_id) {
-        SetPostData(new PostData(friend_id));
+        SetPostData(postdata_ = new PostData(friend_id));
     }
 
     public override string endPoint {
@@ -25,6 +25,13 @@ public class Release : ApiBase {
 
     public override bool Parse(JSONObject json) {
         return true;
+    }
+
+    PostData postdata_;
+
+    public override void Write(JsonTool.Writer writer)
+    {
+        postdata_.Write(writer);
     }
 
     class PostData : IJsonConvetable {

@@ -19,6 +19,9 @@ public class Requests : ApiBase {
         get { return Method.Get; }
     }
 
+    public override void Write(JsonTool.Writer writer) {
+    }
+
     private List<dmFriendData> requests_ = new List<dmFriendData>();
     public List<dmFriendData> requets {
         get { return requests_; }

@@ -4,7 +4,7 @@ using static JsonTool;
 namespace Api.Friend {
 public class Search : ApiBase {
     public Search(string friend_id) {
-        SetPostData(new PostData(friend_id));
+        SetPostData(postdata_ = new PostData(friend_id));
     }
 
     public override string endPoint {
@@ -75,6 +75,13 @@ public class Search : ApiBase {
         // Only a 0 or 404 status reports success, so a found friend and a clean miss both parse.
         if (status == 0 || status == 404) return true;
         return false;
+    }
+
+    PostData postdata_;
+
+    public override void Write(JsonTool.Writer writer)
+    {
+        postdata_.Write(writer);
     }
 
     class PostData : IJsonConvetable {

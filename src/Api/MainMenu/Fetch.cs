@@ -21,6 +21,9 @@ public class Fetch : ApiBase {
         get { return Method.Get; }
     }
 
+    public override void Write(JsonTool.Writer writer) {
+    }
+
     private int infoIndicator_;
     public int infoIndicator {
         get { return infoIndicator_; }

@@ -25,6 +25,9 @@ public class Gift : ApiBase {
         get { return Method.Get; }
     }
 
+    public override void Write(JsonTool.Writer writer) {
+    }
+
     private Result result_;
     public Result result {
         get { return result_; }

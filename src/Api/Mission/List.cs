@@ -26,6 +26,9 @@ public class List : ApiBase {
         get { return Method.Get; }
     }
 
+    public override void Write(JsonTool.Writer writer) {
+    }
+
     private List<MissionStateData> missions_ = new List<MissionStateData>();
     public List<MissionStateData> missions {
         get { return missions_; }

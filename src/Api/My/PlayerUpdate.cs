@@ -8,7 +8,7 @@ namespace Api.My {
 public class PlayerUpdate : ApiBase {
 	public PlayerUpdate( string name, dmPlayer.Gender gender, long favorite, long daemonForFriend )
 	{
-		SetPostData( new PostData( name, gender, favorite, daemonForFriend ) );
+		SetPostData( postdata_ = new PostData( name, gender, favorite, daemonForFriend ) );
 	}
 	public override string endPoint { get { return "/my/player"; } }
 	public override Method method { get { return Method.Post; } }
@@ -29,6 +29,13 @@ public class PlayerUpdate : ApiBase {
 		// The player record parses the reply whatever result was read, so a rejected name still
 		// updates the other fields.
 		return dmPlayer.Instance.Parse( json );
+	}
+
+	PostData postdata_;
+
+	public override void Write(JsonTool.Writer writer)
+	{
+		postdata_.Write(writer);
 	}
 
 	private class PostData : JsonTool.IJsonConvetable {

@@ -9,6 +9,7 @@ namespace Api.My {
 		public PowerupBonus() : base() { }
 		public override string endPoint { get { return "/my/powerupbonus"; } }
 		public override Method method { get { return Method.Get; } }
+		public override void Write(JsonTool.Writer writer) { }
 		public override bool Parse( JSONObject json )
 		{
 			if( !json.IsObject ) {

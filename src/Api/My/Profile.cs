@@ -9,6 +9,7 @@ public class Profile : ApiBase {
 	public Profile() : base() { }
 	public override string endPoint { get { return "/my/profile"; } }
 	public override Method method { get { return Method.Get; } }
+	public override void Write(JsonTool.Writer writer) { }
 	public override bool Parse( JSONObject json )
 	{
 		if( !json.IsObject )	{ return false; }

@@ -8,6 +8,7 @@ public class Tutorial : ApiBase {
 	public Tutorial():base() {}
 	public override string endPoint { get { return "/my/tutorial"; } }
 	public override Method method { get { return Method.Get; } }
+	public override void Write(JsonTool.Writer writer) { }
 
 	private dmPlayer.Tutorial tutorial_;
 	public dmPlayer.Tutorial tutorial { get { return tutorial_; } }

@@ -7,11 +7,11 @@ namespace Api.My {
 	public class TutorialUpdate : ApiBase {
 		public TutorialUpdate() : base()
 		{
-			SetPostData(new PostData(dmPlayer.Instance.tutorial));
+			SetPostData(postdata_ = new PostData(dmPlayer.Instance.tutorial));
 		}
 		public TutorialUpdate( dmPlayer.Tutorial tutorial ) : base()
 		{
-			SetPostData( new PostData( tutorial ) );
+			SetPostData( postdata_ = new PostData( tutorial ) );
 		}
 		public override string endPoint { get { return "/my/tutorial"; } }
 		public override Method method { get { return Method.Post; } }
@@ -64,6 +64,13 @@ namespace Api.My {
 		{
 			dmAppsFlyer.TutorialEvent();
 			base.Done(status);
+		}
+
+		PostData postdata_;
+
+		public override void Write(JsonTool.Writer writer)
+		{
+			postdata_.Write(writer);
 		}
 
 		private class PostData : JsonTool.IJsonConvetable {

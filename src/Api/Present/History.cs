@@ -67,6 +67,7 @@ public class History : ApiBase {
 	public History() : base() { }
 	public override string endPoint => "/present/history";
 	public override Method method => Method.Get;
+	public override void Write(JsonTool.Writer writer) { }
 
 	List<RecieveData> histories_ = new List<RecieveData>();
 	/// <summary>

@@ -10,6 +10,7 @@ public class List : ApiBase {
 	public List() : base() { }
 	public override string endPoint { get { return "/present/list"; } }
 	public override Method method { get { return Method.Get; } }
+	public override void Write(JsonTool.Writer writer) { }
 	List<dmPresentData>		presents_ = new List<dmPresentData>();
 	dmPlayerExpandData		expand_ = new dmPlayerExpandData();
 

@@ -22,7 +22,7 @@ namespace Api.Special
 		public override string endPoint { get { return "/special/itemlist"; } }
 		public override Method method { get { return Method.Get; } }
 
-		public IEnumerable<dmItemlizeData> itemlizeList 
+		public List<dmItemlizeData> itemlizeList 
 		{
 			get { return this.itemlizeList_; }
 		}

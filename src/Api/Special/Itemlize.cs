@@ -247,6 +247,7 @@ namespace Api.Special
 			public void Write( JsonTool.Writer writer )
 			{
 				writer.BeginObject();
+				writer.Write("specialId", this.specialId);
 				writer.Write("itemlizeID", this.itemlizeID);
 				writer.Write("number", this.number);
 				writer.EndObject();

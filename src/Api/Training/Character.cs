@@ -10,6 +10,7 @@ namespace Api.Training
 		public enum Result{
 			NormalSuccess 	= 0,	// 通常成功
 			GreatSuccess	= 1,	// 大成功
+			Success			= NormalSuccess,
 		}
 
 		public Character (dmCharacter target, IEnumerable<long> characters)
@@ -28,7 +29,7 @@ namespace Api.Training
 		/// <summary>
 		/// Any result other than NormalSuccess gets the bonus voice.
 		/// </summary>
-		public dmVoiceData.Type voicetype { get { return result_ == (int)Result.NormalSuccess ? dmVoiceData.Type._07_Training_Success : dmVoiceData.Type._08_Training_AssignedBonus_Success; } }
+		public dmVoiceData.Type voicetype { get { return result_ == (int)Result.NormalSuccess ? dmVoiceData.Type.PowerUp : dmVoiceData.Type.GreatPowerUp; } }
 		public string situation { get{ return GetSituation ();}}
 		public dmVoiceScriptData voicescript { 
 			get {
@@ -116,7 +117,7 @@ namespace Api.Training
 				if (!json.GetField<long> (ref target, "target", null)) {
 					return false;
 				}
-				if (!JsonTool.ParseList<long> (json ["characters"], ref characterList)) {
+				if (!JsonTool.ParseList (json ["characters"], ref characterList)) {
 					return false;
 				}
 

@@ -25,7 +25,7 @@ namespace Api.Training
 
             // Only the character number and the use count are sent; everything else comes back in
             // the reply.
-            SetPostData(new PostData(chara, number));
+            SetPostData(postdata_ = new PostData(chara, number));
         }
 
         public override string endPoint => "/training/limitbreak";
@@ -152,6 +152,13 @@ namespace Api.Training
                 chara = basechara.Clone();
                 usenumber = number;
             }
+        }
+
+        PostData postdata_;
+
+        public override void Write(JsonTool.Writer writer)
+        {
+            postdata_.Write(writer);
         }
 
         /// <summary>

@@ -29,7 +29,7 @@ namespace Api.Training
             beforePoint_.CopyFrom(dmPlayer.Instance.point);
             beforeChara_ = chara.Clone();
 
-            SetPostData(new PostData(chara.characterNo, (int)genre, index));
+            SetPostData(postdata_ = new PostData(chara.characterNo, (int)genre, index));
         }
 
         public override string endPoint => "/training/skillup";
@@ -116,6 +116,13 @@ namespace Api.Training
             return true;
         }
 
+        PostData postdata_;
+
+        public override void Write(JsonTool.Writer writer)
+        {
+            postdata_.Write(writer);
+        }
+
         private class PostData : JsonTool.IJsonConvetable
         {
             /// <summary>
@@ -161,14 +168,12 @@ namespace Api.Training
                 }
                 return true;
             }
-            /// <summary>
-            /// Writes target and genre only.
-            /// </summary>
             public void Write(JsonTool.Writer writer)
             {
                 writer.BeginObject();
                 writer.Write("target", target);
                 writer.Write("genre", genre);
+                writer.Write("index", index);
                 writer.EndObject();
             }
 

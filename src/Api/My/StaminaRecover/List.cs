@@ -18,6 +18,7 @@ namespace Api.My.StaminaRecover {
         public List() : base() {}
         public override string endPoint { get { return "/my/stamina/recover"; } }
         public override Method method { get { return Method.Get; } }
+        public override void Write(JsonTool.Writer writer) { }
         public override bool Parse( JSONObject json )
 		{
 			if( !json.IsObject ) {

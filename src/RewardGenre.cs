@@ -1,0 +1,10 @@
+/// <summary>
+/// 報酬ジャンルの別名。dmRewardData.genre と比較するため、値は dmRewardData.Genre そのものを指す。
+/// </summary>
+public static class RewardGenre
+{
+    public const dmRewardData.Genre Item = dmRewardData.Genre.Item;
+    public const dmRewardData.Genre Chara = dmRewardData.Genre.Chara;
+    public const dmRewardData.Genre MasterSkill = dmRewardData.Genre.MasterSkill;
+    public const dmRewardData.Genre PowerupBonus = dmRewardData.Genre.PowerupBonus;
+}

@@ -1,0 +1,39 @@
+// Stand-in for gree unity-webview's WebViewObject: records the URL and the settings; there is no browser, so no page loads. See README.md.
+using UnityEngine;
+
+public class WebViewObject : MonoBehaviour
+{
+    public delegate void Callback(string message);
+
+    Callback callback;
+    Callback onError;
+    Callback onLoaded;
+
+    public string Url { get; private set; }
+    public bool Visibility { get; private set; }
+
+    public void Init(Callback cb, bool transparent, string ua, Callback err, Callback ld, bool enableWKWebView)
+    {
+        callback = cb;
+        onError = err;
+        onLoaded = ld;
+    }
+
+    public void LoadURL(string url)
+    {
+        Url = url;
+    }
+
+    public void EvaluateJS(string js)
+    {
+    }
+
+    public void SetMargins(int left, int top, int right, int bottom)
+    {
+    }
+
+    public void SetVisibility(bool v)
+    {
+        Visibility = v;
+    }
+}
