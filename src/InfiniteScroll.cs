@@ -5,21 +5,15 @@ using UnityEngine.EventSystems;
 
 /// <summary>
 /// An endless list on the content of a ScrollRect. A fixed number of copies of the template item
-/// are laid out in a row; when the content scrolls one item length, the item that left the view at
-/// one end is moved to the other end and given the next index through onUpdateItem. Indices go on
-/// without end in both directions (negative before the start), so a listener maps them onto its
-/// data (wrapping, hiding, ...).
+/// are laid out one under another; when the content scrolls one item height, the item that left
+/// the view at one end is moved to the other end and given the next index through onUpdateItem.
+/// Indices go on without end in both directions (negative before the start), so a listener maps
+/// them onto its data (wrapping, hiding, ...).
 /// The components beside it that implement IInfiniteScrollSetup fill the first items and are told
 /// when the items have been built.
 /// </summary>
 public class InfiniteScroll : UIBehaviour
 {
-	public enum Direction
-	{
-		Vertical,		// items go down, index 0 at the top
-		Horizontal,		// items go right, index 0 at the left
-	}
-
 	[System.Serializable]
 	public class OnItemPositionChange : UnityEvent<int, GameObject> { }
 
@@ -30,13 +24,10 @@ public class InfiniteScroll : UIBehaviour
 	private RectTransform itemBase;
 
 	/// <summary>
-	/// How many copies are made: enough to cover the view plus one.
+	/// How many copies of the template are made.
 	/// </summary>
 	[SerializeField, Range(1, 30)]
 	private int instantiateItemCount = 9;
-
-	[SerializeField]
-	private Direction direction = Direction.Vertical;
 
 	/// <summary>
 	/// Called with (index, item object) whenever an item is shown at an index.
@@ -51,12 +42,12 @@ public class InfiniteScroll : UIBehaviour
 
 	// Index shown by the first item of itemList.
 	private int firstIndex = 0;
-	// Position of the template: item n is placed at origin + n * itemScale along the direction.
+	// Position of the template: item n is placed at origin + n * itemScale downwards.
 	private Vector2 origin;
 	private bool built = false;
 
 	/// <summary>
-	/// Length of one item along the scroll direction (the template's height or width).
+	/// Height of one item (the template's height).
 	/// </summary>
 	public float itemScale
 	{
@@ -66,7 +57,7 @@ public class InfiniteScroll : UIBehaviour
 			{
 				return 0f;
 			}
-			return direction == Direction.Vertical ? itemBase.rect.height : itemBase.rect.width;
+			return itemBase.rect.height;
 		}
 	}
 
@@ -176,17 +167,14 @@ public class InfiniteScroll : UIBehaviour
 			return 0;
 		}
 		Vector2 pos = content.anchoredPosition;
-		// Scrolling on moves vertical content up (+y) and horizontal content left (-x).
-		float scrolled = direction == Direction.Vertical ? pos.y : -pos.x;
-		return Mathf.FloorToInt(scrolled / scale);
+		// Scrolling on moves the content up (+y).
+		return Mathf.FloorToInt(pos.y / scale);
 	}
 
 	private void Place(RectTransform item, int index)
 	{
 		float offset = itemScale * index;
-		item.anchoredPosition = direction == Direction.Vertical
-			? new Vector2(origin.x, origin.y - offset)
-			: new Vector2(origin.x + offset, origin.y);
+		item.anchoredPosition = new Vector2(origin.x, origin.y - offset);
 	}
 
 	private List<IInfiniteScrollSetup> FindSetups()

@@ -4,7 +4,4 @@
 public static class RewardGenre
 {
     public const dmRewardData.Genre Item = dmRewardData.Genre.Item;
-    public const dmRewardData.Genre Chara = dmRewardData.Genre.Chara;
-    public const dmRewardData.Genre MasterSkill = dmRewardData.Genre.MasterSkill;
-    public const dmRewardData.Genre PowerupBonus = dmRewardData.Genre.PowerupBonus;
 }

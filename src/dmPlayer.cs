@@ -1052,6 +1052,11 @@ public class dmPlayer : IJsonConvetable
             yield return CallApi.Call<Signup>(new Signup(), null, null);
         }
         yield return CallApi.Call<Signin>(new Signin(), null, null);
+        // The config's putGuid flag sends the guid to the server once signed in.
+        if (Config.Get().putGuid)
+        {
+            yield return CallApi.Call<PutGuid>(new PutGuid(), null, null);
+        }
     }
 
     public void Setup(Api.My.Player player)

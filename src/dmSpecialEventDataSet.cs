@@ -7,7 +7,7 @@ using UnityEngine;
 /// </summary>
 public class dmSpecialEventDataSet
 {
-	// アルバム専用：マスターから外れた 2018 年夏イベント
+	// アルバム用：マスターに SPsummer2018 が無い時に作るイベント
 	const string SPsummer2018Model = "SPsummer2018";
 	const string SPsummer2018Name = "サマーイベント2018";
 

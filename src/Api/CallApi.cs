@@ -14,7 +14,51 @@ namespace Api
 			return behaviour.StartCoroutine( Call<T>(api,onSuccess,onError) );
 		}
 
+		/// <summary>
+		/// Runs ApiBase's chain: beforeApi first (its result to beforeApiDone/Error; a failure stops
+		/// here), then the request itself with up to retryCount tries on a network or HTTP error, then on
+		/// success afterApi (afterApiDone/Error), Done(status) and last onSuccess.
+		/// </summary>
 		static public IEnumerator Call<T>(T api, Action<T, Status> onSuccess=null, Action<T, Status> onError=null) where T : ApiInterface
+		{
+			ApiBase chain = api as ApiBase;
+			if (chain == null)
+			{
+				yield return Send(api, onSuccess, onError, 1);
+				yield break;
+			}
+			bool ok = true;
+			ApiInterface before = chain.beforeApi;
+			if (before != null)
+			{
+				ok = false;
+				yield return Call(before, (a, s) => { ok = true; chain.beforeApiDone(a, s); }, chain.beforeApiError);
+				if (!ok)
+				{
+					if (onError != null) onError.Invoke(api, Status.Fatal);
+					yield break;
+				}
+			}
+			ok = false;
+			Status result = Status.Fatal;
+			yield return Send(api, (a, s) => { ok = true; result = s; }, onError, chain.retryCount);
+			if (!ok)
+			{
+				yield break;
+			}
+			ApiInterface after = chain.afterApi;
+			if (after != null)
+			{
+				yield return Call(after, chain.afterApiDone, chain.afterApiError);
+			}
+			chain.Done(result);
+			if (onSuccess != null)
+			{
+				onSuccess.Invoke(api, result);
+			}
+		}
+
+		static IEnumerator Send<T>(T api, Action<T, Status> onSuccess, Action<T, Status> onError, int tries) where T : ApiInterface
 		{
 			float begin = Time.realtimeSinceStartup;
 			JSONObject postdata = null;
@@ -25,6 +69,11 @@ namespace Api
 
 				if(www.isNetworkError || www.isHttpError)
 				{
+					if (tries > 1)
+					{
+						yield return Send(api, onSuccess, onError, tries - 1);
+						yield break;
+					}
 					dmDebug.LogError(www.error + "\n" + www.downloadedBytes.ToString() + "/" + www.uploadedBytes.ToString());
 					dmDebug.LogError( api.method.ToString() + "[" + Config.Get().networkConfig.apiURL + api.endPoint + "]" );
 					yield return ErrorSequence( api, onError );

@@ -182,7 +182,6 @@ namespace Quest
 		private bool erased_;
 
 		public dmBuffData spec { get { return spec_; } }
-		public int owner { get { return owner_; } }
 		public int level { get { return level_; } }
 		public int maxlevel { get { return maxlevel_; } }
 		public float value { get { return value_; } }
@@ -470,7 +469,6 @@ namespace Quest
 				break;
 			case dmBuffData.Type.Paralyze:
 			case dmBuffData.Type.AntiAttack:
-			case dmBuffData.Type.AntiAction:
 				chara.CancelAttack();
 				break;
 			}
@@ -515,7 +513,6 @@ namespace Quest
 				}
 				break;
 			case dmBuffData.Type.Paralyze:
-			case dmBuffData.Type.AntiAction:
 			case dmBuffData.Type.AntiAttack:
 				data.stop = true;
 				break;
@@ -560,8 +557,9 @@ namespace Quest
 			case dmBuffData.Type.DelActSpeed:
 			case dmBuffData.Type.Slow:			data.speedRatio -= value; break;
 			case dmBuffData.Type.Seal:			data.seal = true; break;
-			case dmBuffData.Type.Paralyze:
-			case dmBuffData.Type.AntiAction:
+			// 麻痺はアクティブスキルも使えない (dmBuffData の説明文)
+			case dmBuffData.Type.Paralyze:		data.stop = true; data.seal = true; break;
+			// 行動不能(AntiAction)は移動だけを止め、攻撃はできる
 			case dmBuffData.Type.AntiAttack:	data.stop = true; break;
 			}
 		}

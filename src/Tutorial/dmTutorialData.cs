@@ -221,7 +221,7 @@ namespace Tutorial
 		}
 		private dmQuestTutorialData Find(string name)
 		{
-			return dmQuestTutorialData.LoadFromFile(name);
+			return dmQuestTutorialData.LoadFromFile("/"+name);
 		}
 
 		public System.Collections.IEnumerator Load()
@@ -246,7 +246,7 @@ namespace Tutorial
 			dmQuestTutorialData tutorial=ScriptableObject.CreateInstance<dmQuestTutorialData>();
 			if(tutorial.Parse(new JSONObject(loader.data),name))
 			{
-				tutorial.WriteToFile(name);
+				tutorial.WriteToFile("/"+name);
 			}
         }
 	}

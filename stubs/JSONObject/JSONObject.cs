@@ -131,7 +131,10 @@ public class JSONObject
 
     public bool GetField(ref string field, string name, FieldNotFound fail = null)
     {
-        JSONObject v = Find(name, Type.STRING, fail);
+        // A null string field (as the game's own Write methods print an empty string field) reads back as null.
+        JSONObject v = GetField(name);
+        if (v != null && v.type == Type.NULL) { field = null; return true; }
+        v = Find(name, Type.STRING, fail);
         if (v == null) { return false; }
         field = v.str;
         return true;

@@ -41,10 +41,13 @@ public class GameServer : IDisposable
 
     static string FindData()
     {
-        for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
+        foreach (string start in new[] { AppContext.BaseDirectory, Directory.GetCurrentDirectory() })
         {
-            string path = Path.Combine(dir.FullName, "stubs", "Server", "data");
-            if (Directory.Exists(path)) return path;
+            for (var dir = new DirectoryInfo(start); dir != null; dir = dir.Parent)
+            {
+                string path = Path.Combine(dir.FullName, "stubs", "Server", "data");
+                if (Directory.Exists(path)) return path;
+            }
         }
         throw new DirectoryNotFoundException("stubs/Server/data");
     }

@@ -1,7 +1,8 @@
 // Stand-in for Unity's UnityEngine.Resources and JsonUtility. Resources.Load reads files of the folder named by
 // GAME_RESOURCES_PATH (default: the first src/Resources found above the program or the working folder):
 // <path>.txt/.json/.bytes/... give a TextAsset (a ScriptableObject type is filled from the JSON), .png/.jpg a
-// Texture2D or Sprite, .wav/.mp3/.ogg an AudioClip. Prefabs are engine data: null, as for anything not there.
+// Texture2D or Sprite, .wav/.mp3/.ogg an AudioClip. Prefabs are engine data: null, as for anything not there,
+// unless the host has handed one over with Resources.Add (stand-in only, not Unity API).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -18,6 +19,21 @@ namespace UnityEngine
 
     public static class Resources
     {
+        static readonly Dictionary<string, Object> s_Added = new Dictionary<string, Object>();
+
+        // Stand-in only (not Unity API): the host hands over an asset under its Resources path, e.g. a prefab it built
+        // as the project's assets hold it. A GameObject given here becomes a prefab: it leaves the scenes (kept across
+        // scene loads, its behaviours no longer run); Instantiate makes the live copies. The host may also put such a
+        // prefab into a serialized field of a scene object.
+        public static void Add(string path, Object asset)
+        {
+            s_Added[path] = asset;
+            GameObject go = asset as GameObject;
+            if (go == null) return;
+            go.m_DontDestroyOnLoad = true;
+            foreach (MonoBehaviour mb in go.GetComponentsInChildren<MonoBehaviour>(true)) PlayerLoopRunner.Unregister(mb);
+        }
+
         static readonly string[] s_Extensions = { ".txt", ".json", ".bytes", ".csv", ".xml", ".html", ".htm", ".yaml", ".png", ".jpg", ".jpeg", ".wav", ".mp3", ".ogg" };
 
         internal static string Root
@@ -42,6 +58,13 @@ namespace UnityEngine
         public static T Load<T>(string path) where T : Object { return Load(path, typeof(T)) as T; }
         public static Object Load(string path, Type systemTypeInstance)
         {
+            Object added;
+            if (path != null && s_Added.TryGetValue(path, out added) && added != null)
+            {
+                if (systemTypeInstance.IsInstanceOfType(added)) return added;
+                GameObject go = added as GameObject;
+                if (go != null && typeof(Component).IsAssignableFrom(systemTypeInstance)) return go.GetComponent(systemTypeInstance);
+            }
             string root = Root;
             if (root == null || string.IsNullOrEmpty(path)) return null;
             foreach (string ext in s_Extensions)

@@ -32,8 +32,6 @@ public class Obtain : ApiBase {
 		get { return Method.Post; }
 	}
 
-	public string id { get { return id_; } }
-	public int no { get { return no_; } }
 	public IEnumerable<dmRewardData> rewards { get { return rewards_; } }
 
 	public override bool Parse( JSONObject json ) {

@@ -18,8 +18,6 @@ public class Code : ApiBase {
 	public override Method method { get { return Method.Post; } }
 	public override bool fatalApi { get { return false; } }
 
-	public string mailaddr { get { return mailaddr_; } }
-
 	public override bool Parse( JSONObject json )
 	{
 		return json.IsObject;

@@ -17,8 +17,6 @@ public class DeckUpdate : ApiBase {
 	public override string endPoint { get { return "/my/deck"; } }
 	public override Method method { get { return Method.Post; } }
 
-	public dmDeck deck { get { return deck_; } }
-
 	public override bool Parse( JSONObject json )
 	{
 		if( !json.IsObject )	{ return false; }

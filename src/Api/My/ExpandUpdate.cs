@@ -29,8 +29,6 @@ public class ExpandUpdate : ApiBase {
 	public override string endPoint { get { return "/my/expand"; } }
 	public override Method method { get { return Method.Post; } }
 
-	public Target target { get { return target_; } }
-	public int exchange { get { return exchange_; } }
 	/// <summary>
 	/// Failure until a reply is parsed.
 	/// </summary>

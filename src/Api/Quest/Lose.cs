@@ -152,8 +152,7 @@ namespace Api.Quest{
 
 		public override void Done(Status status){
 			base.Done(status);
-			// The cache is removed whatever the status, so a failed send is not retried from this
-			// file.
+			// The cache is removed whatever the status CallApi passes with a successful send.
 			dmParams.CacheFileRemove(Path);
 		}
 	}//class Lose

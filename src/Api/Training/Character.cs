@@ -48,11 +48,11 @@ namespace Api.Training
 		private string GetSituation() {
 			int count = dmVoiceData.GetMaxVoiceCount (this.voicetype, beforeChara.elem.type, beforeChara.maten);
 			if (count > 1) {
-				// Range(0, count) on ints gives 0 to count-1, e.g. count 3 gives suffix 0, 1 or 2.
-				int r = UnityEngine.Random.Range (0, count);
-				return this.situation + r.ToString();
+				// Script situations are the type name plus a 1-based index, e.g. count 3 gives suffix 1, 2 or 3.
+				int r = UnityEngine.Random.Range (1, count + 1);
+				return this.voicetype.ToString() + r.ToString();
 			}
-			return this.situation + "1";
+			return this.voicetype.ToString() + "1";
 		}
 
 		public override bool Parse (JSONObject json)
