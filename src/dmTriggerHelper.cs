@@ -7,7 +7,7 @@ using System.Collections.Generic;
 /// </summary>
 public static class dmTriggerHelper
 {
-	//! 各クエストで常に計測するトリガー (リザルト送信・敗北送信が読むもの)
+	//! 各クエストで常に計測するトリガー
 	static readonly MeasureTriggerData[] defaultMeasureTriggers = {
 		new MeasureTriggerData( dmTrigger.Kill, dmTriggerData.Genre.Element ),
 		new MeasureTriggerData( dmTrigger.Kill, dmTriggerData.Genre.Character ),
@@ -37,8 +37,9 @@ public static class dmTriggerHelper
 	}
 
 	/// <summary>
-	/// The value a trigger reads when nothing has been recorded: full HP for HpRatio, and the
-	/// largest int for the minimum-tracking KillTime and MinRarity so that any record is smaller.
+	/// The value a trigger reads when nothing has been recorded: full HP for HpRatio, and for the
+	/// minimum-tracking KillTime and MinRarity the values dmQuest starts them with (int.MaxValue
+	/// and 999999) so that any record is smaller.
 	/// </summary>
 	public static int GetCondDefault( dmTrigger trigger )
 	{
@@ -46,7 +47,7 @@ public static class dmTriggerHelper
 		{
 		case dmTrigger.HpRatio:		return 100;
 		case dmTrigger.KillTime:	return int.MaxValue;
-		case dmTrigger.MinRarity:	return int.MaxValue;
+		case dmTrigger.MinRarity:	return 999999;
 		}
 		return 0;
 	}

@@ -145,10 +145,13 @@ namespace Firebase.RemoteConfig
         {
             var path = Environment.GetEnvironmentVariable(EnvironmentVariable);
             if (!string.IsNullOrEmpty(path)) return path;
-            for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
+            foreach (var start in new[] { AppContext.BaseDirectory, Directory.GetCurrentDirectory() })
             {
-                var candidate = Path.Combine(dir.FullName, DefaultFile);
-                if (File.Exists(candidate)) return candidate;
+                for (var dir = new DirectoryInfo(start); dir != null; dir = dir.Parent)
+                {
+                    var candidate = Path.Combine(dir.FullName, DefaultFile);
+                    if (File.Exists(candidate)) return candidate;
+                }
             }
             throw new FileNotFoundException("remote config settings not found (set " + EnvironmentVariable + ")", DefaultFile);
         }
