@@ -259,12 +259,12 @@ public class dmTipsDataSet
 
   private static void ClearTipsCache( dmTipsData.Genre genre )
   {
-    if( !Directory.Exists(dmTipsData.CacheDirectory(genre))    )
+    if( !Directory.Exists(dmParams.CachePath + dmTipsData.CacheDirectory(genre))    )
     {
       return;
     }
 
-    string[] files = Directory.GetFiles( dmTipsData.CacheDirectory(genre) );
+    string[] files = Directory.GetFiles( dmParams.CachePath + dmTipsData.CacheDirectory(genre) );
     foreach( string path in files )
     {
       string ext = Path.GetExtension(path);
@@ -274,7 +274,7 @@ public class dmTipsDataSet
 
   private static IEnumerator ClearTipsImageCache( dmTipsData.Genre genre, HashSet<string> files )
   {
-    if( !Directory.Exists(dmTipsData.CacheDirectory(genre))    )
+    if( !Directory.Exists(dmParams.CachePath + dmTipsData.CacheDirectory(genre))    )
     {
       yield break;
     }
@@ -282,7 +282,7 @@ public class dmTipsDataSet
     float prev_time = Time.realtimeSinceStartup;
     foreach( string name in files )
     {
-      string path = dmTipsData.CacheDirectory(genre) + Path.DirectorySeparatorChar + name;
+      string path = dmParams.CachePath + dmTipsData.CacheDirectory(genre) + Path.DirectorySeparatorChar + name;
       File.Delete( path );
 
       float now_time = Time.realtimeSinceStartup;
@@ -301,12 +301,12 @@ public class dmTipsDataSet
   private static HashSet<string> ImageCacheList( dmTipsData.Genre genre )
   {
     HashSet<string> list = new HashSet<string>();
-    if( !Directory.Exists(dmTipsData.CacheDirectory(genre))    )
+    if( !Directory.Exists(dmParams.CachePath + dmTipsData.CacheDirectory(genre))    )
     {
       return list;
     }
 
-    string[] files = Directory.GetFiles( dmTipsData.CacheDirectory(genre) );
+    string[] files = Directory.GetFiles( dmParams.CachePath + dmTipsData.CacheDirectory(genre) );
     foreach( string path in files )
     {
       string ext = Path.GetExtension(path);

@@ -180,9 +180,7 @@ namespace MyRoom
                 }
 
                 string tabname = Genre2Tab( genrename );
-                // Assigns rather than adds, so when several event genres exist the Event count
-                // holds only the last genre in the list, not their sum.
-                indicatorTable[ tabname ] = numAchievementMission;
+                indicatorTable[ tabname ] += numAchievementMission;
             }
             
             NormalIndicator.Setup( indicatorTable[ "Normal" ] );

@@ -42,8 +42,8 @@ namespace Training
             yield return Api.CallApi.Call(api);
             beforeChara = api.beforeChara;
             afterChara = api.afterChara;
-            // Any result other than Success is shown as FlipFlop.
-            result = api.result == Api.Training.Character.Result.NormalSuccess ? Result.Success : Result.FlipFlop;
+            // Any result other than Success and GreatSuccess is shown as FlipFlop.
+            result = api.result == Api.Training.Character.Result.NormalSuccess ? Result.Success : api.result == Api.Training.Character.Result.GreatSuccess ? Result.GreatSuccess : Result.FlipFlop;
 
             // キャラ画像
             Texture2D charatexture = null;

@@ -27,8 +27,7 @@ namespace Firebase.RemoteConfig
     public enum FetchFailureReason
     {
         Invalid,
-        Throttled,
-        Error,
+        Error = 2,
     }
 
     public class ConfigInfo

@@ -3,17 +3,10 @@ namespace Firebase
 {
     public enum InitResult
     {
-        Success,
-        FailedMissingDependency,
     }
 
     public class InitializationException : System.Exception
     {
         public InitResult InitResult { get; private set; }
-
-        public InitializationException(InitResult result, string message) : base(message)
-        {
-            InitResult = result;
-        }
     }
 }

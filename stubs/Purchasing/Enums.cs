@@ -8,8 +8,7 @@ namespace UnityEngine.Purchasing
 
     public enum PurchaseProcessingResult
     {
-        Complete,
-        Pending,
+        Pending = 1,
     }
 
     // The numbers are Unity IAP's: dmStoreManager casts a PurchaseFailureReason to its own enum by value.
@@ -22,7 +21,6 @@ namespace UnityEngine.Purchasing
 
     public enum PurchaseFailureReason
     {
-        PurchasingUnavailable = 0,
         ExistingPurchasePending = 1,
         ProductUnavailable = 2,
         SignatureInvalid = 3,

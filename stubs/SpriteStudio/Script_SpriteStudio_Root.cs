@@ -9,8 +9,6 @@ public class Script_SpriteStudio_Root : MonoBehaviour
     public enum PlayStyle
     {
         NO_CHANGE = -1,
-        NORMAL = 0,
-        PINGPONG = 1,
     }
 
     public Script_SpriteStudio_ManagerDraw InstanceManagerDraw;

@@ -16,7 +16,7 @@ namespace TMPro
 
     public class TMP_InputField : Selectable
     {
-        public enum CharacterValidation { None, Digit, Integer, Decimal, Alphanumeric, Name, Regex, EmailAddress, CustomValidator }
+        public enum CharacterValidation { None, CustomValidator = 8 }
 
         public delegate char OnValidateInput(string text, int charIndex, char addedChar);
 

@@ -54,9 +54,8 @@ namespace TMPro
 
     public enum TextAlignmentOptions
     {
-        TopLeft, Top, TopRight,
-        Left, Center, Right,
-        BottomLeft, Bottom, BottomRight,
+        TopLeft,
+        BottomRight = 8,
     }
 
     public class TextMeshProUGUI : TMP_Text

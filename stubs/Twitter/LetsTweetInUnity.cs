@@ -10,7 +10,6 @@ namespace LetsTweetInUnity
     public class RequestTokenResponse
     {
         public string Token { get; set; }
-        public string TokenSecret { get; set; }
     }
 
     public class AccessTokenResponse

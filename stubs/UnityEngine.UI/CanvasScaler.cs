@@ -28,9 +28,6 @@ namespace UnityEngine.UI
                 resultAppendList.Add(new RaycastResult
                 {
                     gameObject = hits[i].gameObject,
-                    module = this,
-                    depth = i,
-                    screenPosition = eventData.position,
                 });
             }
         }

@@ -1,15 +1,13 @@
 // Stand-in for Unity's UnityEngine.UI.ScrollRect (uGUI). See README.md.
-// Dragging moves the content by the pointer's delta on the allowed axes; there is no inertia motion
-// after a drag. The normalized position is
-// worked out for content anchored at the top left of the view (the usual list layout): 0..1 over the
-// part of the content that does not fit in the view.
+// The normalized position is worked out for content anchored at the top left of the view (the usual list
+// layout): 0..1 over the part of the content that does not fit in the view.
 using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    public class ScrollRect : UIBehaviour, IBeginDragHandler, IDragHandler, IEndDragHandler
+    public class ScrollRect : UIBehaviour
     {
         public enum MovementType { Unrestricted, Elastic, Clamped }
 
@@ -22,8 +20,6 @@ namespace UnityEngine.UI
         [SerializeField] bool m_Vertical = true;
         [SerializeField] MovementType m_MovementType = MovementType.Elastic;
         [SerializeField] ScrollRectEvent m_OnValueChanged = new ScrollRectEvent();
-
-        bool m_Dragging;
 
         public RectTransform content { get { return m_Content; } set { m_Content = value; } }
         public RectTransform viewport { get { return m_Viewport; } set { m_Viewport = value; } }
@@ -105,23 +101,14 @@ namespace UnityEngine.UI
         public virtual void OnBeginDrag(PointerEventData eventData)
         {
             if (!IsActive()) return;
-            m_Dragging = true;
-        }
-
-        public virtual void OnDrag(PointerEventData eventData)
-        {
-            if (!m_Dragging || !IsActive() || m_Content == null) return;
-            SetContentAnchoredPosition(m_Content.anchoredPosition + eventData.delta);
         }
 
         public virtual void OnEndDrag(PointerEventData eventData)
         {
-            m_Dragging = false;
         }
 
         protected override void OnDisable()
         {
-            m_Dragging = false;
             base.OnDisable();
         }
     }

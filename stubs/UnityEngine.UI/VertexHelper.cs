@@ -12,7 +12,6 @@ namespace UnityEngine.UI
         readonly List<int> indices = new List<int>();
 
         public int currentVertCount { get { return verts.Count; } }
-        public int currentIndexCount { get { return indices.Count; } }
 
         public void Clear()
         {
@@ -24,13 +23,6 @@ namespace UnityEngine.UI
         {
             var v = UIVertex.simpleVert;
             v.position = position;
-            v.color = color;
-            v.uv0 = uv0;
-            verts.Add(v);
-        }
-
-        public void AddVert(UIVertex v)
-        {
             verts.Add(v);
         }
 
@@ -39,16 +31,6 @@ namespace UnityEngine.UI
             indices.Add(idx0);
             indices.Add(idx1);
             indices.Add(idx2);
-        }
-
-        public void PopulateUIVertex(ref UIVertex vertex, int i)
-        {
-            vertex = verts[i];
-        }
-
-        public void SetUIVertex(UIVertex vertex, int i)
-        {
-            verts[i] = vertex;
         }
 
         // The triangles as a flat list, three vertices each.

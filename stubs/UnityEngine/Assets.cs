@@ -25,20 +25,17 @@ namespace UnityEngine
                 return Encoding.UTF8.GetString(m_Bytes, skip, m_Bytes.Length - skip);
             }
         }
-        public byte[] bytes { get { return m_Bytes; } }
         public override string ToString() { return text; }
     }
 
-    public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7, BGRA32 = 14 }
-    public enum FilterMode { Point = 0, Bilinear = 1, Trilinear = 2 }
-    public enum TextureWrapMode { Repeat = 0, Clamp = 1, Mirror = 2, MirrorOnce = 3 }
+    public enum TextureFormat { RGBA32 = 4, ARGB32 = 5 }
+    public enum FilterMode { Point = 0, Bilinear = 1 }
 
     public class Texture : Object
     {
         public virtual int width { get; set; }
         public virtual int height { get; set; }
         public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
-        public TextureWrapMode wrapMode { get; set; }
     }
 
     // Pixels are kept in memory (row 0 at the bottom, as Unity). LoadImage decodes 8-bit non-interlaced PNG;
@@ -51,14 +48,11 @@ namespace UnityEngine
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
         {
-            format = textureFormat;
             Resize(width, height);
         }
 
-        public TextureFormat format { get; private set; }
         public override int width { get { return m_Width; } set { } }
         public override int height { get { return m_Height; } set { } }
-        internal byte[] m_EncodedData;
 
         void Resize(int w, int h)
         {
@@ -97,14 +91,12 @@ namespace UnityEngine
                 for (int i = 0; i < blockWidth; i++) SetPixel(x + i, y + j, colors[j * blockWidth + i]);
         }
         public void Apply() { }
-        public void Apply(bool updateMipmaps) { }
 
         public bool LoadImage(byte[] data)
         {
             int w, h;
             if (!ImageSize(data, out w, out h)) return false;
             Resize(w, h);
-            m_EncodedData = data;
             if (data[0] == 0x89)
             {
                 try { DecodePng(data); } catch (Exception) { }
@@ -212,36 +204,22 @@ namespace UnityEngine
         }
     }
 
-    public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, Default = 7 }
-
     public class RenderTexture : Texture
     {
-        public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; this.depth = depth; }
-        public RenderTexture(int width, int height, int depth, RenderTextureFormat format) : this(width, height, depth) { this.format = format; }
-        public int depth { get; set; }
-        public RenderTextureFormat format { get; set; }
-        public static RenderTexture active { get; set; }
     }
 
-    public enum SpriteMeshType { FullRect = 0, Tight = 1 }
+    public enum SpriteMeshType { Tight = 1 }
 
     public class Sprite : Object
     {
         public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
-        public Vector2 pivot { get; private set; }
-        public float pixelsPerUnit { get; private set; }
-        public Vector4 border { get; private set; }
-        public Bounds bounds { get { return new Bounds(Vector3.zero, new Vector3(rect.width / pixelsPerUnit, rect.height / pixelsPerUnit, 0f)); } }
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) { return Create(texture, rect, pivot, 100f, 0, SpriteMeshType.Tight, Vector4.zero); }
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) { return Create(texture, rect, pivot, pixelsPerUnit, 0, SpriteMeshType.Tight, Vector4.zero); }
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude) { return Create(texture, rect, pivot, pixelsPerUnit, extrude, SpriteMeshType.Tight, Vector4.zero); }
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude, SpriteMeshType meshType) { return Create(texture, rect, pivot, pixelsPerUnit, extrude, meshType, Vector4.zero); }
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude, SpriteMeshType meshType, Vector4 border)
         {
             if (texture == null) throw new ArgumentNullException("texture");
-            return new Sprite { texture = texture, rect = rect, pivot = Vector2.Scale(pivot, rect.size), pixelsPerUnit = pixelsPerUnit, border = border, name = texture.name };
+            return new Sprite { texture = texture, rect = rect, name = texture.name };
         }
     }
 
@@ -253,7 +231,6 @@ namespace UnityEngine
         public Vector3 extents { get { return size * 0.5f; } }
         public Vector3 min { get { return center - extents; } }
         public Vector3 max { get { return center + extents; } }
-        public void Expand(float amount) { size += new Vector3(amount, amount, amount); }
         public void Expand(Vector3 amount) { size += amount; }
         public void Encapsulate(Vector3 point)
         {
@@ -296,49 +273,28 @@ namespace UnityEngine
 
         public Shader shader { get; set; }
         public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
-        public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
-        public int renderQueue { get; set; } = -1;
 
-        T Get<T>(string n) { object v; return m_Props.TryGetValue(n, out v) && v is T ? (T)v : default(T); }
         public void SetColor(string name, Color value) { m_Props[name] = value; }
         public Color GetColor(string name) { object v; return m_Props.TryGetValue(name, out v) && v is Color ? (Color)v : Color.white; }
         public void SetFloat(string name, float value) { m_Props[name] = value; }
-        public float GetFloat(string name) { return Get<float>(name); }
-        public void SetInt(string name, int value) { m_Props[name] = value; }
-        public int GetInt(string name) { return Get<int>(name); }
-        public void SetVector(string name, Vector4 value) { m_Props[name] = value; }
-        public Vector4 GetVector(string name) { return Get<Vector4>(name); }
-        public void SetTexture(string name, Texture value) { m_Props[name] = value; }
-        public Texture GetTexture(string name) { return Get<Texture>(name); }
         public void SetTextureOffset(string name, Vector2 value) { m_Props[name + "_ST_offset"] = value; }
-        public Vector2 GetTextureOffset(string name) { return Get<Vector2>(name + "_ST_offset"); }
-        public bool HasProperty(string name) { return m_Props.ContainsKey(name); }
     }
-
-    public enum AudioDataLoadState { Unloaded = 0, Loading = 1, Loaded = 2, Failed = 3 }
 
     public class AudioClip : Object
     {
         public float length { get; internal set; }
         public int samples { get; internal set; }
-        public int channels { get; internal set; } = 2;
-        public int frequency { get; internal set; } = 44100;
-        internal byte[] m_Data;
-        public AudioDataLoadState loadState { get; private set; } = AudioDataLoadState.Loaded;
 
-        public bool LoadAudioData() { loadState = AudioDataLoadState.Loaded; return true; }
-        public bool UnloadAudioData() { loadState = AudioDataLoadState.Unloaded; return true; }
+        public bool UnloadAudioData() { return true; }
 
         // A clip made from file data: the length is read from a WAV header where there is one.
         internal static AudioClip FromData(string name, byte[] data)
         {
-            AudioClip c = new AudioClip { name = name, m_Data = data };
+            AudioClip c = new AudioClip { name = name };
             if (data != null && data.Length >= 44 && data[0] == 'R' && data[1] == 'I' && data[2] == 'F' && data[3] == 'F')
             {
                 int ch = BitConverter.ToInt16(data, 22), rate = BitConverter.ToInt32(data, 24), bits = BitConverter.ToInt16(data, 34);
                 int bytesPerSample = Math.Max(1, ch * bits / 8);
-                c.channels = ch;
-                c.frequency = rate;
                 c.samples = (data.Length - 44) / bytesPerSample;
                 c.length = rate > 0 ? (float)c.samples / rate : 0f;
             }
@@ -472,7 +428,6 @@ namespace UnityEngine
             r.Complete();
             return r;
         }
-        public AssetBundleRequest LoadAllAssetsAsync() { return LoadAllAssetsAsync(typeof(Object)); }
         // A bundle of scenes: it holds scene files (*.unity).
         public bool isStreamedSceneAssetBundle { get { return m_Names.Exists(n => n.EndsWith(".unity")); } }
         public string[] GetAllAssetNames() { return m_Names.ToArray(); }
@@ -481,7 +436,6 @@ namespace UnityEngine
             s_Loaded.Remove(this);
             m_Destroyed = true;
         }
-        public static AssetBundle[] GetAllLoadedAssetBundles() { return s_Loaded.ToArray(); }
     }
 
     public struct Hash128 : IEquatable<Hash128>
@@ -506,8 +460,6 @@ namespace UnityEngine
         public bool Equals(Hash128 other) { return ToString() == other.ToString(); }
         public override bool Equals(object obj) { return obj is Hash128 && Equals((Hash128)obj); }
         public override int GetHashCode() { return ToString().GetHashCode(); }
-        public static bool operator ==(Hash128 a, Hash128 b) { return a.Equals(b); }
-        public static bool operator !=(Hash128 a, Hash128 b) { return !a.Equals(b); }
     }
 
     // The bundle cache: <persistentDataPath>/UnityCache/<bundle name>/<hash>, filled by
@@ -555,12 +507,6 @@ namespace UnityEngine
             string dir = Path.Combine(Root, BundleName(assetBundleName));
             if (!Directory.Exists(dir)) return;
             foreach (string f in Directory.GetFiles(dir)) outCachedVersions.Add(Hash128.Parse(Path.GetFileName(f)));
-        }
-
-        public static bool ClearCache()
-        {
-            if (Directory.Exists(Root)) Directory.Delete(Root, true);
-            return true;
         }
     }
 }

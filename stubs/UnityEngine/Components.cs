@@ -11,10 +11,7 @@ namespace UnityEngine
     {
         internal int m_Hash;
         public int fullPathHash { get { return m_Hash; } }
-        public int shortNameHash { get { return m_Hash; } }
         public float normalizedTime { get; internal set; }
-        public float length { get; internal set; }
-        public bool loop { get; internal set; }
         public bool IsName(string name) { return Animator.StringToHash(name) == m_Hash && m_Hash != 0; }
     }
 
@@ -23,11 +20,6 @@ namespace UnityEngine
     public class AnimatorControllerParameter
     {
         public string name { get; set; }
-        public AnimatorControllerParameterType type { get; set; }
-    }
-
-    public class RuntimeAnimatorController : Object
-    {
     }
 
     // With no animation data, a state played by Play() counts as played through (normalizedTime 1) once a
@@ -38,7 +30,6 @@ namespace UnityEngine
         readonly Dictionary<int, KeyValuePair<int, float>> m_States = new Dictionary<int, KeyValuePair<int, float>>();
 
         public float speed { get; set; } = 1f;
-        public RuntimeAnimatorController runtimeAnimatorController { get; set; }
         public AnimatorControllerParameter[] parameters
         {
             get
@@ -49,7 +40,7 @@ namespace UnityEngine
                     AnimatorControllerParameterType t = kv.Value is float ? AnimatorControllerParameterType.Float
                         : kv.Value is int ? AnimatorControllerParameterType.Int
                         : kv.Value is bool ? AnimatorControllerParameterType.Bool : AnimatorControllerParameterType.Trigger;
-                    list.Add(new AnimatorControllerParameter { name = kv.Key, type = t });
+                    list.Add(new AnimatorControllerParameter { name = kv.Key });
                 }
                 return list.ToArray();
             }
@@ -60,15 +51,8 @@ namespace UnityEngine
         public void SetTrigger(string name) { m_Params[name] = "trigger"; }
         public void ResetTrigger(string name) { m_Params.Remove(name); }
         public void SetInteger(string name, int value) { m_Params[name] = value; }
-        public int GetInteger(string name) { object v; return m_Params.TryGetValue(name, out v) && v is int ? (int)v : 0; }
-        public void SetBool(string name, bool value) { m_Params[name] = value; }
-        public bool GetBool(string name) { object v; return m_Params.TryGetValue(name, out v) && v is bool && (bool)v; }
-        public void SetFloat(string name, float value) { m_Params[name] = value; }
-        public float GetFloat(string name) { object v; return m_Params.TryGetValue(name, out v) && v is float ? (float)v : 0f; }
 
         public void Play(string stateName) { Play(StringToHash(stateName), -1, 0f); }
-        public void Play(string stateName, int layer) { Play(StringToHash(stateName), layer, 0f); }
-        public void Play(string stateName, int layer, float normalizedTime) { Play(StringToHash(stateName), layer, normalizedTime); }
         public void Play(int stateNameHash, int layer, float normalizedTime)
         {
             m_States[layer < 0 ? 0 : layer] = new KeyValuePair<int, float>(stateNameHash, Time.time - normalizedTime);
@@ -88,11 +72,8 @@ namespace UnityEngine
         public bool IsInTransition(int layerIndex) { return false; }
     }
 
-    public enum WrapMode { Once = 1, Loop = 2, PingPong = 4, Default = 0, ClampForever = 8 }
-
     public struct Keyframe
     {
-        public Keyframe(float time, float value) { this.time = time; this.value = value; inTangent = 0f; outTangent = 0f; }
         public Keyframe(float time, float value, float inTangent, float outTangent) { this.time = time; this.value = value; this.inTangent = inTangent; this.outTangent = outTangent; }
         public float time { get; set; }
         public float value { get; set; }
@@ -108,9 +89,6 @@ namespace UnityEngine
 
         public AnimationCurve(params Keyframe[] keys) { this.keys = keys ?? new Keyframe[0]; }
         public AnimationCurve() : this(new Keyframe[0]) { }
-
-        public int length { get { return keys.Length; } }
-        public Keyframe this[int index] { get { return keys[index]; } }
 
         public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
         {
@@ -140,13 +118,6 @@ namespace UnityEngine
             }
             return last.value;
         }
-        public int AddKey(float time, float value)
-        {
-            var list = new List<Keyframe>(keys) { new Keyframe(time, value) };
-            list.Sort((x, y) => x.time.CompareTo(y.time));
-            keys = list.ToArray();
-            return list.FindIndex(k => k.time == time);
-        }
     }
 
     // ---- audio ----
@@ -156,11 +127,8 @@ namespace UnityEngine
 
         public AudioClip clip { get; set; }
         public float volume { get; set; } = 1f;
-        public float pitch { get; set; } = 1f;
         public bool loop { get; set; }
-        public bool mute { get; set; }
         public bool playOnAwake { get; set; } = true;
-        public float time { get; set; }
 
         // Playing until the clip's length has passed (always, when looping).
         public bool isPlaying
@@ -173,22 +141,16 @@ namespace UnityEngine
         }
 
         public void Play() { m_PlayStart = Time.time; }
-        public void Play(ulong delay) { m_PlayStart = Time.time; }
-        public void PlayOneShot(AudioClip clip) { }
-        public void PlayOneShot(AudioClip clip, float volumeScale) { }
         public void Stop() { m_PlayStart = -1; }
-        public void Pause() { m_PlayStart = -1; }
     }
 
     // ---- rendering ----
-    public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
 
     public struct Ray
     {
         public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; this.direction = direction.normalized; }
         public Vector3 origin { get; set; }
         public Vector3 direction { get; set; }
-        public Vector3 GetPoint(float distance) { return origin + direction * distance; }
     }
 
     // An orthographic camera over the screen: a world unit is (2 * orthographicSize / Screen.height) pixels.
@@ -203,20 +165,9 @@ namespace UnityEngine
             }
         }
 
-        public bool orthographic { get; set; } = true;
         public float orthographicSize { get; set; } = 5f;
-        public float fieldOfView { get; set; } = 60f;
         public float nearClipPlane { get; set; } = 0.3f;
-        public float farClipPlane { get; set; } = 1000f;
-        public float depth { get; set; }
-        public int cullingMask { get; set; } = -1;
-        public Color backgroundColor { get; set; }
-        public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
         public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
-        public float aspect { get { return (float)Screen.width / Screen.height; } }
-        public RenderTexture targetTexture { get; set; }
-        public int pixelWidth { get { return Screen.width; } }
-        public int pixelHeight { get { return Screen.height; } }
 
         float UnitsPerPixel { get { return 2f * orthographicSize / Screen.height; } }
 
@@ -235,45 +186,10 @@ namespace UnityEngine
             Vector3 p = ScreenToWorldPoint(new Vector3(position.x, position.y, nearClipPlane));
             return new Ray(p, transform == null ? Vector3.forward : transform.forward);
         }
-        public Vector3 WorldToViewportPoint(Vector3 position)
-        {
-            Vector3 s = WorldToScreenPoint(position);
-            return new Vector3(s.x / Screen.width, s.y / Screen.height, s.z);
-        }
-        public Vector3 ViewportToWorldPoint(Vector3 position)
-        {
-            return ScreenToWorldPoint(new Vector3(position.x * Screen.width, position.y * Screen.height, position.z));
-        }
-        public void Render() { }
     }
-
-    public enum RenderMode { ScreenSpaceOverlay = 0, ScreenSpaceCamera = 1, WorldSpace = 2 }
 
     public class Canvas : Behaviour
     {
-        public RenderMode renderMode { get; set; }
-        public Camera worldCamera { get; set; }
-        public float planeDistance { get; set; } = 100f;
-        public float scaleFactor { get; set; } = 1f;
-        public int sortingOrder { get; set; }
-        public string sortingLayerName { get; set; } = "Default";
-        public bool overrideSorting { get; set; }
-        public bool pixelPerfect { get; set; }
-        public bool isRootCanvas { get { return transform == null || transform.parent == null || transform.parent.GetComponentInParent<Canvas>() == null; } }
-        public Canvas rootCanvas
-        {
-            get
-            {
-                Canvas root = this;
-                for (Transform t = transform == null ? null : transform.parent; t != null; t = t.parent)
-                {
-                    Canvas c = t.GetComponent<Canvas>();
-                    if (c != null) root = c;
-                }
-                return root;
-            }
-        }
-
         // Layout is not computed here; nothing waits for it.
         public static void ForceUpdateCanvases() { }
     }
@@ -282,20 +198,15 @@ namespace UnityEngine
     {
         public float alpha { get; set; } = 1f;
         public bool interactable { get; set; } = true;
-        public bool blocksRaycasts { get; set; } = true;
-        public bool ignoreParentGroups { get; set; }
     }
 
     public class Renderer : Component
     {
         Material m_Material;
-        Material[] m_Materials = new Material[0];
 
         public bool enabled { get; set; } = true;
-        public bool isVisible { get { return enabled && gameObject != null && gameObject.activeInHierarchy; } }
         public int sortingOrder { get; set; }
         public string sortingLayerName { get; set; } = "Default";
-        public int sortingLayerID { get; set; }
         // Unity gives each renderer its own copy of the shared material when .material is first read.
         public Material sharedMaterial { get; set; }
         public Material material
@@ -307,22 +218,11 @@ namespace UnityEngine
             }
             set { m_Material = value; sharedMaterial = value; }
         }
-        public Material[] materials { get { return m_Materials; } set { m_Materials = value ?? new Material[0]; } }
-        public Material[] sharedMaterials { get { return m_Materials; } set { m_Materials = value ?? new Material[0]; } }
-        public Bounds bounds { get; set; }
     }
 
     public class SpriteRenderer : Renderer
     {
         public Sprite sprite { get; set; }
-        public Color color { get; set; } = Color.white;
-        public bool flipX { get; set; }
-        public bool flipY { get; set; }
-        public Vector2 size { get; set; }
-    }
-
-    public class MeshRenderer : Renderer
-    {
     }
 
     public class MeshFilter : Component
@@ -361,45 +261,28 @@ namespace UnityEngine
     // ---- particles ----
     public class ParticleSystem : Component
     {
-        bool m_Playing;
-
         public struct MainModule
         {
             internal ParticleSystem m_System;
             public float duration { get { return m_System.m_Duration; } set { m_System.m_Duration = value; } }
-            public bool loop { get { return m_System.m_Loop; } set { m_System.m_Loop = value; } }
-            public float simulationSpeed { get { return m_System.m_SimulationSpeed; } set { m_System.m_SimulationSpeed = value; } }
         }
 
         internal float m_Duration = 5f;
         internal bool m_Loop = true;
-        internal float m_SimulationSpeed = 1f;
 
         public MainModule main { get { return new MainModule { m_System = this }; } }
         public bool loop { get { return m_Loop; } set { m_Loop = value; } }
-        public bool isPlaying { get { return m_Playing; } }
-        public bool isStopped { get { return !m_Playing; } }
 
         public void Play() { Play(true); }
         public void Play(bool withChildren)
         {
-            m_Playing = true;
-            if (withChildren) foreach (ParticleSystem p in GetComponentsInChildren<ParticleSystem>(true)) p.m_Playing = true;
         }
-        public void Stop() { Stop(true); }
-        public void Stop(bool withChildren)
-        {
-            m_Playing = false;
-            if (withChildren) foreach (ParticleSystem p in GetComponentsInChildren<ParticleSystem>(true)) p.m_Playing = false;
-        }
-        public void Clear() { }
     }
 
     // ---- 2D physics: colliders are boxes on the XY plane; a ray hits the first box its origin is in ----
     public class Collider2D : Behaviour
     {
         public Vector2 offset { get; set; }
-        public bool isTrigger { get; set; }
         internal virtual bool Contains(Vector2 worldPoint) { return false; }
     }
 
@@ -418,8 +301,6 @@ namespace UnityEngine
     public struct RaycastHit2D
     {
         public Collider2D collider { get; internal set; }
-        public Vector2 point { get; internal set; }
-        public Transform transform { get { return collider == null ? null : collider.transform; } }
     }
 
     public static class Physics2D
@@ -427,7 +308,7 @@ namespace UnityEngine
         public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction)
         {
             foreach (Collider2D c in Object.FindObjectsOfType<Collider2D>())
-                if (c.enabled && c.Contains(origin)) return new RaycastHit2D { collider = c, point = origin };
+                if (c.enabled && c.Contains(origin)) return new RaycastHit2D { collider = c };
             return new RaycastHit2D();
         }
     }

@@ -1,7 +1,6 @@
 // Stand-in for the Unity engine (UnityEngine.CoreModule): GameObject, Component, Behaviour. See README.md.
 using System;
 using System.Collections.Generic;
-using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
@@ -13,33 +12,15 @@ namespace UnityEngine
 
         public GameObject gameObject { get { return m_GameObject; } }
         public Transform transform { get { return m_GameObject == null ? null : m_GameObject.transform; } }
-        public string tag
-        {
-            get { return m_GameObject == null ? "Untagged" : m_GameObject.tag; }
-            set { if (m_GameObject != null) m_GameObject.tag = value; }
-        }
 
         public T GetComponent<T>() { return m_GameObject == null ? default(T) : m_GameObject.GetComponent<T>(); }
-        public Component GetComponent(Type type) { return m_GameObject == null ? null : m_GameObject.GetComponent(type); }
-        public Component GetComponent(string type) { return m_GameObject == null ? null : m_GameObject.GetComponent(type); }
         public T[] GetComponents<T>() { return m_GameObject == null ? new T[0] : m_GameObject.GetComponents<T>(); }
-        public Component[] GetComponents(Type type) { return m_GameObject == null ? new Component[0] : m_GameObject.GetComponents(type); }
         public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
         public T GetComponentInChildren<T>(bool includeInactive) { return m_GameObject == null ? default(T) : m_GameObject.GetComponentInChildren<T>(includeInactive); }
-        public Component GetComponentInChildren(Type t) { return m_GameObject == null ? null : m_GameObject.GetComponentInChildren(t); }
         public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
         public T[] GetComponentsInChildren<T>(bool includeInactive) { return m_GameObject == null ? new T[0] : m_GameObject.GetComponentsInChildren<T>(includeInactive); }
-        public Component[] GetComponentsInChildren(Type t, bool includeInactive = false) { return m_GameObject == null ? new Component[0] : m_GameObject.GetComponentsInChildren(t, includeInactive); }
         public T GetComponentInParent<T>() { return m_GameObject == null ? default(T) : m_GameObject.GetComponentInParent<T>(); }
-        public T[] GetComponentsInParent<T>(bool includeInactive = false) { return m_GameObject == null ? new T[0] : m_GameObject.GetComponentsInParent<T>(includeInactive); }
         public bool CompareTag(string tag) { return m_GameObject != null && m_GameObject.CompareTag(tag); }
-        public void SendMessage(string methodName) { if (m_GameObject != null) m_GameObject.SendMessage(methodName); }
-        public void SendMessage(string methodName, object value) { if (m_GameObject != null) m_GameObject.SendMessage(methodName, value); }
-        public void SendMessage(string methodName, object value, SendMessageOptions options) { if (m_GameObject != null) m_GameObject.SendMessage(methodName, value, options); }
-        public void SendMessage(string methodName, SendMessageOptions options) { if (m_GameObject != null) m_GameObject.SendMessage(methodName, null, options); }
-        public void BroadcastMessage(string methodName) { if (m_GameObject != null) m_GameObject.BroadcastMessage(methodName); }
-        public void BroadcastMessage(string methodName, object parameter) { if (m_GameObject != null) m_GameObject.BroadcastMessage(methodName, parameter); }
-        public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options) { if (m_GameObject != null) m_GameObject.BroadcastMessage(methodName, parameter, options); }
 
         // A copy of this component for a cloned GameObject. Stand-in types are copied whole; the project's own
         // types are built anew (constructor and field initialisers run, as in Unity) and get their serialized fields.
@@ -86,7 +67,6 @@ namespace UnityEngine
         internal readonly List<Component> m_Components = new List<Component>();
         internal bool m_ActiveSelf = true;
         internal bool m_DontDestroyOnLoad;
-        internal string m_SceneName;
 
         public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, false)
@@ -104,7 +84,6 @@ namespace UnityEngine
         internal GameObject(string name, bool noTransform)
         {
             this.name = name;
-            m_SceneName = SceneManager.GetActiveScene().name;
             s_All.Add(this);
         }
 
@@ -123,7 +102,6 @@ namespace UnityEngine
                 return p == null || p.gameObject.activeInHierarchy;
             }
         }
-        public Scene scene { get { return new Scene(m_DontDestroyOnLoad ? "DontDestroyOnLoad" : m_SceneName); } }
 
         internal static GameObject[] AllLive() { return s_All.ToArray(); }
         internal static void ClearAll()
@@ -251,27 +229,10 @@ namespace UnityEngine
             foreach (Component c in m_Components) if (type.IsInstanceOfType(c) && !c.m_Destroyed) return c;
             return null;
         }
-        public Component GetComponent(string type)
-        {
-            foreach (Component c in m_Components)
-                if ((c.GetType().Name == type || c.GetType().FullName == type) && !c.m_Destroyed) return c;
-            return null;
-        }
         public T[] GetComponents<T>()
         {
             var list = new List<T>();
             foreach (Component c in m_Components) if (c is T && !c.m_Destroyed) list.Add((T)(object)c);
-            return list.ToArray();
-        }
-        public void GetComponents<T>(List<T> results)
-        {
-            results.Clear();
-            results.AddRange(GetComponents<T>());
-        }
-        public Component[] GetComponents(Type type)
-        {
-            var list = new List<Component>();
-            foreach (Component c in m_Components) if (type.IsInstanceOfType(c) && !c.m_Destroyed) list.Add(c);
             return list.ToArray();
         }
 
@@ -295,7 +256,6 @@ namespace UnityEngine
             Component c = GetComponentInChildren(typeof(T), includeInactive);
             return c == null ? default(T) : (T)(object)c;
         }
-        public Component GetComponentInChildren(Type type) { return GetComponentInChildren(type, false); }
         public Component GetComponentInChildren(Type type, bool includeInactive)
         {
             var list = new List<Component>();
@@ -309,17 +269,6 @@ namespace UnityEngine
             CollectInChildren(typeof(T), includeInactive, list, false);
             return list.ConvertAll(c => (T)(object)c).ToArray();
         }
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results)
-        {
-            results.Clear();
-            results.AddRange(GetComponentsInChildren<T>(includeInactive));
-        }
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false)
-        {
-            var list = new List<Component>();
-            CollectInChildren(type, includeInactive, list, false);
-            return list.ToArray();
-        }
         public T GetComponentInParent<T>()
         {
             for (Transform t = transform; t != null; t = t.parent)
@@ -330,20 +279,10 @@ namespace UnityEngine
             }
             return default(T);
         }
-        public T[] GetComponentsInParent<T>(bool includeInactive = false)
-        {
-            var list = new List<T>();
-            for (Transform t = transform; t != null; t = t.parent)
-                if (includeInactive || t.gameObject.activeInHierarchy) list.AddRange(t.gameObject.GetComponents<T>());
-            return list.ToArray();
-        }
 
         public bool CompareTag(string tag) { return this.tag == tag; }
 
         // ---- messages ----
-        public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-        public void SendMessage(string methodName, object value) { SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
-        public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
         public void SendMessage(string methodName, object value, SendMessageOptions options)
         {
             bool received = false;
@@ -354,13 +293,6 @@ namespace UnityEngine
             }
             if (!received && options == SendMessageOptions.RequireReceiver)
                 Debug.LogError("SendMessage " + methodName + " has no receiver!");
-        }
-        public void BroadcastMessage(string methodName) { BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-        public void BroadcastMessage(string methodName, object parameter) { BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver); }
-        public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options)
-        {
-            foreach (Component c in GetComponentsInChildren(typeof(MonoBehaviour), false))
-                ((MonoBehaviour)c).CallMessage(methodName, parameter);
         }
 
         // ---- find ----
@@ -382,12 +314,6 @@ namespace UnityEngine
                 if (ok && rooted && t != null) ok = false;
                 if (ok) return go;
             }
-            return null;
-        }
-        public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
-        public static GameObject FindGameObjectWithTag(string tag)
-        {
-            foreach (GameObject go in s_All) if (go.activeInHierarchy && go.tag == tag) return go;
             return null;
         }
         public static GameObject[] FindGameObjectsWithTag(string tag)

@@ -13,7 +13,6 @@ namespace UnityEngine.Networking
 {
     public class UnityWebRequestAsyncOperation : AsyncOperation
     {
-        public UnityWebRequest webRequest { get; internal set; }
     }
 
     public class DownloadHandler : IDisposable
@@ -30,12 +29,10 @@ namespace UnityEngine.Networking
                 return Encoding.UTF8.GetString(m_Data, skip, m_Data.Length - skip);
             }
         }
-        public bool isDone { get; private set; }
 
         internal virtual void Receive(UnityWebRequest request, byte[] body)
         {
             m_Data = body;
-            isDone = true;
         }
 
         public virtual void Dispose() { }
@@ -43,7 +40,6 @@ namespace UnityEngine.Networking
 
     public sealed class DownloadHandlerBuffer : DownloadHandler
     {
-        public static string GetContent(UnityWebRequest www) { return www.downloadHandler == null ? null : www.downloadHandler.text; }
     }
 
     public sealed class DownloadHandlerTexture : DownloadHandler
@@ -64,12 +60,6 @@ namespace UnityEngine.Networking
                 texture = t;
             }
         }
-
-        public static Texture2D GetContent(UnityWebRequest www)
-        {
-            DownloadHandlerTexture h = www.downloadHandler as DownloadHandlerTexture;
-            return h == null ? null : h.texture;
-        }
     }
 
     public sealed class DownloadHandlerAssetBundle : DownloadHandler
@@ -78,7 +68,6 @@ namespace UnityEngine.Networking
         internal readonly Hash128 m_Hash;
 
         public DownloadHandlerAssetBundle(string url, uint crc) { }
-        public DownloadHandlerAssetBundle(string url, uint version, uint crc) { }
         public DownloadHandlerAssetBundle(string url, Hash128 hash, uint crc) { m_HasHash = true; m_Hash = hash; }
 
         public AssetBundle assetBundle { get; private set; }
@@ -90,12 +79,6 @@ namespace UnityEngine.Networking
             string name = Path.GetFileName(new Uri(request.url).AbsolutePath);
             assetBundle = AssetBundle.FromBytes(name, body);
             if (m_HasHash) Caching.Store(request.url, m_Hash, body);
-        }
-
-        public static AssetBundle GetContent(UnityWebRequest www)
-        {
-            DownloadHandlerAssetBundle h = www.downloadHandler as DownloadHandlerAssetBundle;
-            return h == null ? null : h.assetBundle;
         }
     }
 
@@ -114,10 +97,6 @@ namespace UnityEngine.Networking
     public class UnityWebRequest : IDisposable
     {
         public const string kHttpVerbGET = "GET";
-        public const string kHttpVerbPOST = "POST";
-        public const string kHttpVerbPUT = "PUT";
-        public const string kHttpVerbDELETE = "DELETE";
-        public const string kHttpVerbHEAD = "HEAD";
 
         static readonly HttpClient s_Client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = true }) { Timeout = System.Threading.Timeout.InfiniteTimeSpan };
 
@@ -126,7 +105,6 @@ namespace UnityEngine.Networking
         UnityWebRequestAsyncOperation m_Operation;
 
         public UnityWebRequest() { method = kHttpVerbGET; }
-        public UnityWebRequest(string url) : this() { this.url = url; }
         public UnityWebRequest(string url, string method) { this.url = url; this.method = method; }
         public UnityWebRequest(string url, string method, DownloadHandler downloadHandler, UploadHandler uploadHandler)
         {
@@ -140,9 +118,6 @@ namespace UnityEngine.Networking
         public string method { get; set; }
         // Seconds; 0 means no time limit.
         public int timeout { get; set; }
-        public int redirectLimit { get; set; } = 32;
-        public bool chunkedTransfer { get; set; }
-        public bool useHttpContinue { get; set; } = true;
         public DownloadHandler downloadHandler { get; set; }
         public UploadHandler uploadHandler { get; set; }
         public bool disposeDownloadHandlerOnDispose { get; set; } = true;
@@ -153,50 +128,31 @@ namespace UnityEngine.Networking
         public bool isNetworkError { get; private set; }
         public bool isHttpError { get; private set; }
         public bool isDone { get; private set; }
-        public bool isModifiable { get { return m_Operation == null; } }
         public ulong downloadedBytes { get; private set; }
         public ulong uploadedBytes { get; private set; }
         public float downloadProgress { get { return isDone ? 1f : 0f; } }
-        public float uploadProgress { get { return isDone ? 1f : 0f; } }
 
         public static UnityWebRequest Get(string uri) { return new UnityWebRequest(uri, kHttpVerbGET, new DownloadHandlerBuffer(), null); }
-        public static UnityWebRequest Post(string uri, string postData)
-        {
-            UnityWebRequest r = new UnityWebRequest(uri, kHttpVerbPOST, new DownloadHandlerBuffer(),
-                new UploadHandlerRaw(Encoding.UTF8.GetBytes(postData ?? "")) { contentType = "application/x-www-form-urlencoded" });
-            return r;
-        }
 
         public void SetRequestHeader(string name, string value)
         {
             if (m_Operation != null) throw new InvalidOperationException("UnityWebRequest has already been sent; cannot modify headers");
             m_RequestHeaders[name] = value;
         }
-        public string GetRequestHeader(string name) { string v; return m_RequestHeaders.TryGetValue(name, out v) ? v : null; }
         public string GetResponseHeader(string name)
         {
             string v;
             return m_ResponseHeaders != null && m_ResponseHeaders.TryGetValue(name, out v) ? v : null;
         }
-        public Dictionary<string, string> GetResponseHeaders() { return m_ResponseHeaders; }
 
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
             if (m_Operation != null) throw new InvalidOperationException("UnityWebRequest has already been sent");
-            m_Operation = new UnityWebRequestAsyncOperation { webRequest = this };
+            m_Operation = new UnityWebRequestAsyncOperation();
             Perform();
             isDone = true;
             m_Operation.Complete();
             return m_Operation;
-        }
-        public AsyncOperation Send() { return SendWebRequest(); }
-
-        public void Abort()
-        {
-            if (isDone) return;
-            error = "Request aborted";
-            isNetworkError = true;
-            isDone = true;
         }
 
         void Perform()
@@ -315,10 +271,6 @@ namespace UnityEngine.Networking
         public static UnityWebRequest GetAssetBundle(string uri, uint crc)
         {
             return new UnityWebRequest(uri, UnityWebRequest.kHttpVerbGET, new DownloadHandlerAssetBundle(uri, crc), null);
-        }
-        public static UnityWebRequest GetAssetBundle(string uri, uint version, uint crc)
-        {
-            return new UnityWebRequest(uri, UnityWebRequest.kHttpVerbGET, new DownloadHandlerAssetBundle(uri, version, crc), null);
         }
         public static UnityWebRequest GetAssetBundle(string uri, Hash128 hash, uint crc)
         {

@@ -9,7 +9,6 @@ namespace UnityEngine.Playables
 
     public interface IPlayableAsset
     {
-        double duration { get; }
     }
 
     public abstract class PlayableAsset : ScriptableObject, IPlayableAsset
@@ -32,8 +31,6 @@ namespace UnityEngine.Playables
         public event Action<PlayableDirector> played;
         public event Action<PlayableDirector> paused;
         public event Action<PlayableDirector> stopped;
-
-        public PlayState state { get { Advance(); return m_State; } }
 
         public double time
         {
@@ -71,7 +68,6 @@ namespace UnityEngine.Playables
             m_State = PlayState.Playing;
             if (played != null) played(this);
         }
-        public void Play(PlayableAsset asset) { playableAsset = asset; Play(); }
         public void Play(PlayableAsset asset, DirectorWrapMode mode) { playableAsset = asset; extrapolationMode = mode; Play(); }
         public void Stop()
         {
@@ -92,6 +88,5 @@ namespace UnityEngine.Playables
             m_StartedAt = Time.time;
             m_State = PlayState.Playing;
         }
-        public void Evaluate() { Advance(); }
     }
 }

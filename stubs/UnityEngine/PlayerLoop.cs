@@ -15,11 +15,6 @@ namespace UnityEngine
         public static float time { get; internal set; }
         public static float deltaTime { get; internal set; }
         public static float unscaledTime { get; internal set; }
-        public static float unscaledDeltaTime { get; internal set; }
-        public static float timeSinceLevelLoad { get { return time - PlayerLoopRunner.s_LevelLoadTime; } }
-        public static float smoothDeltaTime { get { return deltaTime; } }
-        public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float maximumDeltaTime { get; set; } = 0.3333333f;
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; internal set; }
         // Wall-clock seconds since start (the code uses it to measure work inside a frame).
@@ -30,8 +25,6 @@ namespace UnityEngine
     {
         // Seconds of game time that one Step() advances (before Time.timeScale). Default 1/30 s.
         public static float frameTime = 1f / 30f;
-
-        internal static float s_LevelLoadTime;
 
         static readonly List<MonoBehaviour> s_Behaviours = new List<MonoBehaviour>();
         static readonly List<Coroutine> s_Coroutines = new List<Coroutine>();
@@ -59,25 +52,16 @@ namespace UnityEngine
         {
             s_Invokes.Add(new InvokeEntry { owner = owner, method = method, time = Time.time + delay, repeat = repeat });
         }
-        internal static void CancelInvoke(MonoBehaviour owner, string method)
-        {
-            s_Invokes.RemoveAll(i => i.owner == (object)owner && (method == null || i.method == method));
-        }
-        internal static bool IsInvoking(MonoBehaviour owner, string method)
-        {
-            return s_Invokes.Exists(i => i.owner == (object)owner && (method == null || i.method == method));
-        }
         // Work that the engine does at the start of the next frame (scene loads).
         internal static void AtNextFrame(Action a) { s_FrameActions.Add(a); }
 
         // One frame: time advances; pending scene loads; Start (once) then Update of every active and enabled
-        // behaviour; Invoke calls that are due; coroutines waiting on null, WaitForSeconds, WaitUntil/While,
+        // behaviour; Invoke calls that are due; coroutines waiting on null, WaitForSeconds, a CustomYieldInstruction,
         // AsyncOperation or another coroutine; LateUpdate; coroutines waiting for WaitForEndOfFrame; the
         // Destroy calls that are due. Exceptions are logged (Debug.LogException) and the frame goes on.
         public static void Step()
         {
             Time.frameCount++;
-            Time.unscaledDeltaTime = frameTime;
             Time.unscaledTime += frameTime;
             Time.deltaTime = frameTime * Time.timeScale;
             Time.time += Time.deltaTime;
@@ -134,10 +118,8 @@ namespace UnityEngine
             Time.time = 0f;
             Time.deltaTime = 0f;
             Time.unscaledTime = 0f;
-            Time.unscaledDeltaTime = 0f;
             Time.timeScale = 1f;
             Time.frameCount = 0;
-            s_LevelLoadTime = 0f;
             SceneManager.ResetRecords();
         }
 

@@ -8,7 +8,7 @@ using UnityEngine.Events;
 
 namespace UnityEngine.SceneManagement
 {
-    public enum LoadSceneMode { Single = 0, Additive = 1 }
+    public enum LoadSceneMode { Single = 0 }
 
     public struct Scene : IEquatable<Scene>
     {
@@ -17,23 +17,10 @@ namespace UnityEngine.SceneManagement
         internal Scene(string name) { m_Name = name; }
 
         public string name { get { return m_Name ?? ""; } }
-        public bool isLoaded { get { return m_Name != null; } }
-        public int buildIndex { get { return -1; } }
-        public bool IsValid() { return m_Name != null; }
-
-        public GameObject[] GetRootGameObjects()
-        {
-            var list = new List<GameObject>();
-            foreach (GameObject go in GameObject.AllLive())
-                if (go.transform.parent == null && go.scene.name == name) list.Add(go);
-            return list.ToArray();
-        }
 
         public bool Equals(Scene other) { return name == other.name; }
         public override bool Equals(object obj) { return obj is Scene && Equals((Scene)obj); }
         public override int GetHashCode() { return name.GetHashCode(); }
-        public static bool operator ==(Scene a, Scene b) { return a.Equals(b); }
-        public static bool operator !=(Scene a, Scene b) { return !a.Equals(b); }
     }
 
     public static class SceneManager
@@ -45,23 +32,16 @@ namespace UnityEngine.SceneManagement
 
         // Every scene name passed to LoadScene/LoadSceneAsync, in order (stand-in only).
         public static readonly List<string> loadRequests = new List<string>();
-        // The last of them, or null (stand-in only).
-        public static string lastLoadRequest { get { return loadRequests.Count == 0 ? null : loadRequests[loadRequests.Count - 1]; } }
 
         public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
-
-        public static int sceneCount { get { return 1; } }
 
         public static Scene GetActiveScene() { return new Scene(s_Active); }
 
         public static void LoadScene(string sceneName) { LoadSceneAsync(sceneName, LoadSceneMode.Single); }
-        public static void LoadScene(string sceneName, LoadSceneMode mode) { LoadSceneAsync(sceneName, mode); }
-        public static AsyncOperation LoadSceneAsync(string sceneName) { return LoadSceneAsync(sceneName, LoadSceneMode.Single); }
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
         {
             loadRequests.Add(sceneName);
             AsyncOperation op = new AsyncOperation();
-            op.progress = 0.9f;
             PlayerLoopRunner.AtNextFrame(() => Finish(sceneName, mode, op));
             return op;
         }
@@ -78,7 +58,6 @@ namespace UnityEngine.SceneManagement
             {
                 GameObject.DestroySceneObjects();
                 s_Active = sceneName;
-                PlayerLoopRunner.s_LevelLoadTime = Time.time;
             }
             Scene scene = new Scene(sceneName);
             op.Complete();

@@ -1,6 +1,6 @@
 // Stand-in for Utage's AdvEngine (the scenario engine) and the parts of it the game reaches: config, parameters,
-// data manager and scenario player. No scenario is played: booting finishes at once, and JumpScenario records the
-// label and ends the scenario, so the caller's flow goes on. See README.md.
+// data manager and scenario player. No scenario is played: booting finishes at once, and JumpScenario ends the
+// scenario, so the caller's flow goes on. See README.md.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -12,38 +12,27 @@ namespace Utage
         readonly AdvParamManager param = new AdvParamManager();
         readonly AdvDataManager dataManager = new AdvDataManager();
         readonly AdvScenarioPlayer scenarioPlayer = new AdvScenarioPlayer();
-        readonly List<string> playedScenarios = new List<string>();
 
         public AdvConfig Config { get { return config; } }
         public AdvParamManager Param { get { return param; } }
         public AdvDataManager DataManager { get { return dataManager; } }
         public AdvScenarioPlayer ScenarioPlayer { get { return scenarioPlayer; } }
 
-        /// <summary>The scenarios booted from, and the folder their resources come from.</summary>
-        public AdvImportScenarios Scenarios { get; private set; }
-        public string ResourceDir { get; private set; }
-        /// <summary>Every label given to JumpScenario, in order.</summary>
-        public IList<string> PlayedScenarios { get { return playedScenarios; } }
-
         public bool IsLoading { get; private set; }
         public bool IsEndScenario { get; private set; }
 
         public void BootFromExportData(AdvImportScenarios scenarios, string resourceDir)
         {
-            Scenarios = scenarios;
-            ResourceDir = resourceDir;
             IsLoading = false;
         }
 
         public void JumpScenario(string label)
         {
-            playedScenarios.Add(label);
             IsEndScenario = true;
         }
 
         public void ResumeScenario()
         {
-            scenarioPlayer.IsPausing = false;
         }
 
         public void EndScenario()
@@ -61,11 +50,8 @@ namespace Utage
 
     public class AdvScenarioPlayer
     {
-        public bool IsPausing { get; internal set; }
-
         public void Pause()
         {
-            IsPausing = true;
         }
     }
 

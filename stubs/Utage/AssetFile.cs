@@ -23,8 +23,7 @@ namespace Utage
 
     public enum AssetFileLoadPriority
     {
-        Default,
-        DownloadOnly,
+        DownloadOnly = 1,
     }
 
     public interface IAssetFileSettingData
@@ -35,8 +34,7 @@ namespace Utage
     {
         public enum LoadType
         {
-            Local,
-            Server,
+            Server = 1,
         }
 
         public LoadType LoadTypeSetting { get; set; }
@@ -137,12 +135,10 @@ namespace Utage
         {
             FileManager = mangager;
             FileInfo = fileInfo;
-            SettingData = settingData;
         }
 
         public AssetFileManager FileManager { get; private set; }
         public AssetFileInfo FileInfo { get; private set; }
-        public IAssetFileSettingData SettingData { get; private set; }
         public string FileName { get { return FileInfo.FileName; } }
         public AssetFileType FileType { get { return FileInfo.FileType; } }
         public AssetFileLoadPriority Priority { get; set; }

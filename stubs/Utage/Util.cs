@@ -72,7 +72,6 @@ namespace Utage
         public int RetryCount { get; set; }
         public float TimeOut { get; set; }
         public AssetBundle assetBundle { get; private set; }
-        public string error { get; private set; }
 
         public WWWEx(string url)
         {
@@ -99,7 +98,6 @@ namespace Utage
                 yield return request.SendWebRequest();
                 bool ok = !request.isNetworkError && !request.isHttpError;
                 if (ok) assetBundle = ((DownloadHandlerAssetBundle)request.downloadHandler).assetBundle;
-                error = request.error;
                 request.Dispose();
                 if (ok)
                 {

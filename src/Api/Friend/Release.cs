@@ -8,7 +8,7 @@ namespace Api.Friend {
 /// </summary>
 public class Release : ApiBase {
     public Release(string friend_id) {
-        SetPostData(postdata_ = new PostData(friend_id));
+        SetPostData(new PostData(friend_id));
     }
 
     public override string endPoint {
@@ -27,11 +27,8 @@ public class Release : ApiBase {
         return true;
     }
 
-    PostData postdata_;
-
     public override void Write(JsonTool.Writer writer)
     {
-        postdata_.Write(writer);
     }
 
     class PostData : IJsonConvetable {

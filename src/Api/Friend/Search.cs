@@ -4,7 +4,7 @@ using static JsonTool;
 namespace Api.Friend {
 public class Search : ApiBase {
     public Search(string friend_id) {
-        SetPostData(postdata_ = new PostData(friend_id));
+        SetPostData(new PostData(friend_id));
     }
 
     public override string endPoint {
@@ -77,11 +77,8 @@ public class Search : ApiBase {
         return false;
     }
 
-    PostData postdata_;
-
     public override void Write(JsonTool.Writer writer)
     {
-        postdata_.Write(writer);
     }
 
     class PostData : IJsonConvetable {

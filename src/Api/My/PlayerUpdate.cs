@@ -8,7 +8,7 @@ namespace Api.My {
 public class PlayerUpdate : ApiBase {
 	public PlayerUpdate( string name, dmPlayer.Gender gender, long favorite, long daemonForFriend )
 	{
-		SetPostData( postdata_ = new PostData( name, gender, favorite, daemonForFriend ) );
+		SetPostData( new PostData( name, gender, favorite, daemonForFriend ) );
 	}
 	public override string endPoint { get { return "/my/player"; } }
 	public override Method method { get { return Method.Post; } }
@@ -31,11 +31,8 @@ public class PlayerUpdate : ApiBase {
 		return dmPlayer.Instance.Parse( json );
 	}
 
-	PostData postdata_;
-
 	public override void Write(JsonTool.Writer writer)
 	{
-		postdata_.Write(writer);
 	}
 
 	private class PostData : JsonTool.IJsonConvetable {

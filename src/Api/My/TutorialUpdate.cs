@@ -7,11 +7,11 @@ namespace Api.My {
 	public class TutorialUpdate : ApiBase {
 		public TutorialUpdate() : base()
 		{
-			SetPostData(postdata_ = new PostData(dmPlayer.Instance.tutorial));
+			SetPostData(new PostData(dmPlayer.Instance.tutorial));
 		}
 		public TutorialUpdate( dmPlayer.Tutorial tutorial ) : base()
 		{
-			SetPostData( postdata_ = new PostData( tutorial ) );
+			SetPostData( new PostData( tutorial ) );
 		}
 		public override string endPoint { get { return "/my/tutorial"; } }
 		public override Method method { get { return Method.Post; } }
@@ -66,11 +66,8 @@ namespace Api.My {
 			base.Done(status);
 		}
 
-		PostData postdata_;
-
 		public override void Write(JsonTool.Writer writer)
 		{
-			postdata_.Write(writer);
 		}
 
 		private class PostData : JsonTool.IJsonConvetable {

@@ -25,7 +25,7 @@ namespace Api.Training
 
             // Only the character number and the use count are sent; everything else comes back in
             // the reply.
-            SetPostData(postdata_ = new PostData(chara, number));
+            SetPostData(new PostData(chara, number));
         }
 
         public override string endPoint => "/training/limitbreak";
@@ -154,11 +154,8 @@ namespace Api.Training
             }
         }
 
-        PostData postdata_;
-
         public override void Write(JsonTool.Writer writer)
         {
-            postdata_.Write(writer);
         }
 
         /// <summary>

@@ -21,7 +21,7 @@ namespace Api.Training
         /// </summary>
         public Maten(dmCharacter chara)
         {
-            SetPostData(postdata_ = new PostData(chara.characterNo));
+            SetPostData(new PostData(chara.characterNo));
             beforeChara_ = chara.Clone();
 
             beforePoint_ = new dmGamePoint();
@@ -119,11 +119,8 @@ namespace Api.Training
             return true;
         }
 
-        PostData postdata_;
-
         public override void Write(JsonTool.Writer writer)
         {
-            postdata_.Write(writer);
         }
 
         /// <summary>

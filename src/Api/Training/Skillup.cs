@@ -29,7 +29,7 @@ namespace Api.Training
             beforePoint_.CopyFrom(dmPlayer.Instance.point);
             beforeChara_ = chara.Clone();
 
-            SetPostData(postdata_ = new PostData(chara.characterNo, (int)genre, index));
+            SetPostData(new PostData(chara.characterNo, (int)genre, index));
         }
 
         public override string endPoint => "/training/skillup";
@@ -116,11 +116,8 @@ namespace Api.Training
             return true;
         }
 
-        PostData postdata_;
-
         public override void Write(JsonTool.Writer writer)
         {
-            postdata_.Write(writer);
         }
 
         private class PostData : JsonTool.IJsonConvetable

@@ -36,7 +36,7 @@ namespace Api.My.StaminaRecover {
 			stamina.CopyFrom( dmPlayer.Instance.stamina );
 			beforeStamina.CopyFrom( dmPlayer.Instance.stamina );
 
-			SetPostData( postdata_ = new PostData( recover.no, number ) );
+			SetPostData( new PostData( recover.no, number ) );
 		}
         public override string endPoint { get { return "/my/stamina/recover"; } }
         public override Method method { get { return Method.Post; } }
@@ -101,11 +101,8 @@ namespace Api.My.StaminaRecover {
 			return true;
 		}
 
-		PostData postdata_;
-
 		public override void Write(JsonTool.Writer writer)
 		{
-			postdata_.Write(writer);
 		}
 
 		private class PostData : JsonTool.IJsonConvetable {
