@@ -1,0 +1,93 @@
+using System;
+using System.Collections;
+using System.Linq;
+using System.Reflection;
+using Api;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    // What the job tests of J02-J20 share: the prefabs that the project's Resources would hold, a way to follow a
+    // call to its error callback (CallApi then waits on a dialog nobody closes), and the requests the server saw.
+    static class JobKit
+    {
+        public class Host : MonoBehaviour { }
+
+        // A fresh frame world with a Canvas, the confirm dialog, the SE and BGM players (two sources, as the
+        // prefab has). Shared singletons that pointed at the old objects make their own again.
+        public static void Engine()
+        {
+            PlayerLoopRunner.Reset();
+            new GameObject("Canvas");
+            GameObject confirm = new GameObject("ConfirmDialog");
+            confirm.AddComponent<dmConfirmDialog>();
+            Resources.Add("ConfirmDialog", confirm);
+            GameObject se = new GameObject("SE");
+            se.AddComponent<AudioSource>();
+            se.AddComponent<dmSe>();
+            Resources.Add("SE", se);
+            GameObject bgm = new GameObject("BGM");
+            bgm.AddComponent<AudioSource>();
+            bgm.AddComponent<AudioSource>();
+            bgm.AddComponent<dmBGM>();
+            Resources.Add("BGM", bgm);
+        }
+
+        // Steps frames until done (bounded); the server stand-in answers at once, so frames suffice.
+        public static void Until(Func<bool> done, string what)
+        {
+            Assert.True(PlayerLoopRunner.RunUntil(done, 30f), what);
+        }
+
+        // Sends one request and stops at its first callback. Gives the status of the error callback, or null
+        // when the request succeeded. The host (and the dialog sequence CallApi started) goes away after.
+        public static Status? CallToError<T>(T api) where T : ApiInterface
+        {
+            bool ended = false;
+            Status? error = null;
+            GameObject host = new GameObject("call host");
+            host.AddComponent<Host>().StartCoroutine(CallApi.Call(api, (a, s) => ended = true, (a, s) => { error = s; ended = true; }));
+            Until(() => ended, "no callback from CallApi");
+            UnityEngine.Object.DestroyImmediate(host);
+            return error;
+        }
+
+        // The messages of the confirm dialogs now open (not the prefab).
+        public static string[] ConfirmMessages()
+        {
+            return UnityEngine.Object.FindObjectsOfType<dmConfirmDialog>()
+                .Select(d => (string)RuleData.Get(d, "message_")).Where(m => m != null).ToArray();
+        }
+
+        // The last request the server saw for a path ("POST /api/refund {...}"), or null.
+        public static string Request(string path)
+        {
+            lock (GameWorld.Server.requests)
+            {
+                return GameWorld.Server.requests.LastOrDefault(r => r.Split(' ')[1] == path);
+            }
+        }
+
+        public static string[] Paths()
+        {
+            lock (GameWorld.Server.requests)
+            {
+                return GameWorld.Server.requests.Select(r => r.Split(' ')[1]).ToArray();
+            }
+        }
+
+        // A private member of a game class (a screen's routine or its state).
+        public static object Invoke(object target, string method, params object[] args)
+        {
+            Type[] types = args.Select(a => a.GetType()).ToArray();
+            MethodInfo m = target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public, null, types, null);
+            return m.Invoke(target, args);
+        }
+
+        public static void Run(IEnumerator routine)
+        {
+            GameWorld.Run(routine);
+        }
+    }
+}

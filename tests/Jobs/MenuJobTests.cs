@@ -1,0 +1,139 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Xunit;
+using static Game.Tests.JobKit;
+
+namespace Game.Tests
+{
+    // The main menu and the library screens: menu data, gift, present box, missions, album and encyclopedia
+    // (J10-J15), each through its requests against the server stand-in.
+    public class MenuJobTests
+    {
+        static int Count(int itemNo)
+        {
+            dmItemSet set;
+            return dmPlayer.Instance.items.TryGetValue(itemNo, out set) ? set.number : 0;
+        }
+
+        static string In(TimeSpan t) { return DateTime.Now.Add(t).ToString("yyyy-MM-ddTHH:mm:sszzz"); }
+
+        // J10: the menu's first load (mainmenu/all) replaces the player's state and then loads the deck.
+        [Fact]
+        public void MainMenuAllReplacesThePlayerAndLoadsTheDeck()
+        {
+            GameWorld.Ensure();
+            GameWorld.Server.ClearReplies();   // the requests of this test only
+            dmPlayer player = dmPlayer.Instance;
+            player.level = 1;
+            player.items.Remove(1000);
+            player.tutorial = dmPlayer.Tutorial.TutorialEnd;
+            var api = new Api.MainMenu.All();
+            Assert.Equal(Api.Status.Success, GameWorld.Call(api));
+
+            Assert.Equal(new[] { "/api/mainmenu/all", "/api/my/deck" }, Paths());
+            Assert.Equal(5, player.level);
+            Assert.Equal(60, player.point.stone);
+            Assert.Equal(10, Count(1000));
+            Assert.Equal(6, player.characters.Count);
+            Assert.Equal((dmPlayer.Tutorial)6, player.tutorial);
+            Assert.Equal(1, api.presentIndicator);
+            Assert.Equal(1, api.missionIndicator);
+            Assert.True(player.loadspec);
+        }
+
+        // J11: a gift merges its items into the player, tells whether more remain and when the next one is
+        // due, and the favourite character has the line the gift window plays.
+        [Fact]
+        public void GiftMergesItemsAndGivesTheNextTime()
+        {
+            GameWorld.Ensure();
+            GameWorld.Server.ClearReplies();
+            int friend = Count(60);
+            string due = In(TimeSpan.FromHours(3));
+            GameWorld.Server.SetReply("GET", "/api/mainmenu/gift", "{\"result\":\"GreatSuccess\",\"gifts\":[{\"genre\":\"Item\",\"no\":60,\"number\":10}],"
+                + "\"items\":[{\"no\":60,\"number\":" + (friend + 10) + "}],\"giftRemain\":1,\"giftRecover\":\"" + due + "\"}");
+            var api = new Api.MainMenu.Gift();
+            Assert.Equal(Api.Status.Success, GameWorld.Call(api));
+
+            Assert.Equal(friend + 10, Count(60));
+            Assert.Equal(Api.MainMenu.Gift.Result.GreatSuccess, api.result);
+            Assert.Equal(60, api.gifts.Single().no);
+            Assert.Equal(1, api.giftRemain);
+            Assert.InRange((api.giftRecover.Value - DateTime.Now).TotalMinutes, 178, 181);
+            Assert.DoesNotContain("/api/my/point", Paths());   // no stones: no point refresh
+            string favorite = dmPlayer.Instance.characters[dmPlayer.Instance.favorite].baseElementId;
+            Assert.NotNull(dmVoiceScriptDataSet.Instance.Find(favorite, "GreatGift1"));
+        }
+
+        // J12: the present box lists the presents, and claiming them all adds the rewards to the player.
+        [Fact]
+        public void PresentsListedThenObtainedAddTheRewards()
+        {
+            GameWorld.Ensure();
+            dmPlayer.Instance.items[700] = new dmItemSet(700, 1);
+            var list = new Api.Present.List();
+            Assert.Equal(Api.Status.Success, GameWorld.Call(list));
+            Assert.Equal(new[] { "P0001", "P0002" }, list.presents.Select(p => p.id));
+            Assert.Equal(700, list.presents[0].rewards.Single().no);
+
+            var obtain = new Api.Present.Obtain(list.presents.Select(p => p.id).ToList());
+            Assert.Equal(Api.Status.Success, GameWorld.Call(obtain));
+            Assert.Contains("{\"list\":[\"P0001\",\"P0002\"]", Request("/api/present/obtain"));
+            Assert.Equal(4, Count(700));
+            Assert.Equal(700, obtain.rewards.Single().no);
+        }
+
+        // J13: the mission list writes the states into the cached missions, and claiming one sends its id and
+        // number and adds the reward.
+        [Fact]
+        public void MissionStatesAreCachedAndAClearedOneIsClaimed()
+        {
+            GameWorld.Ensure();
+            GameWorld.Server.SetReply("GET", "/api/mission/list", "{\"missions\":[{\"id\":\"N001\",\"no\":2,\"state\":\"Clear\",\"progress\":7}]}");
+            Assert.Equal(Api.Status.Success, GameWorld.Call(new Api.Mission.List()));
+            dmMissionData mission = dmMissionDataSet.Get().Find("Normal").FindGroup("N001").Find(2);
+            Assert.Equal(Api.Mission.List.MissionState.Clear, mission.state);
+            Assert.Equal(7, mission.progress);
+
+            int friend = Count(60);
+            GameWorld.Server.SetReply("POST", "/api/mission/obtain", "{\"rewards\":[{\"genre\":\"Item\",\"no\":60,\"number\":5}],\"items\":[{\"no\":60,\"number\":" + (friend + 5) + "}]}");
+            var obtain = new Api.Mission.Obtain("N001", 2);
+            Assert.Equal(Api.Status.Success, GameWorld.Call(obtain));
+            Assert.Contains("\"id\":\"N001\",\"no\":2", Request("/api/mission/obtain"));
+            Assert.Equal(friend + 5, Count(60));
+            Assert.Equal(5, obtain.rewards.Single().number);
+        }
+
+        // J14: the album shows only the stories the achievement list unlocks.
+        [Fact]
+        public void AlbumShowsTheUnlockedStories()
+        {
+            GameWorld.Ensure();
+            GameWorld.Server.SetReply("GET", "/api/achieve/list", "{\"questlist\":[201]}");
+            var api = new Api.Achieve.List();
+            Assert.Equal(Api.Status.Success, GameWorld.Call(api));
+            Assert.NotNull(MyRoom.dmAlbumData.CreateMainStory(api.questlist).Find(201));
+            Assert.Null(MyRoom.dmAlbumData.CreateMainStory(new HashSet<int>()).Find(201));
+        }
+
+        // J15: the encyclopedia lists what the server reports and adds the other listed elements as unknown.
+        [Fact]
+        public void EncyclopediaAddsUnreportedElementsAsUnknown()
+        {
+            GameWorld.Ensure();
+            GameWorld.Server.SetReply("GET", "/api/encyclopedia/characters", "{\"characters\":[{\"no\":1001,\"state\":\"Open\",\"level\":5}]}");
+            var charas = new Api.Encyclopedia.Characters();
+            Assert.Equal(Api.Status.Success, GameWorld.Call(charas));
+            var byNo = charas.characters.ToDictionary(c => c.no);
+            Assert.Equal(Api.Encyclopedia.CharaData.State.Open, byNo[1001].state);
+            Assert.Equal(Api.Encyclopedia.CharaData.State.Unknown, byNo[1002].state);
+            Assert.False(byNo.ContainsKey(1012));    // not shown in the encyclopedia (a maten rank)
+            Assert.NotNull(byNo[1002].chara);
+
+            var items = new Api.Encyclopedia.Items();
+            Assert.Equal(Api.Status.Success, GameWorld.Call(items));
+            Assert.Contains(700, items.items);
+        }
+    }
+}

@@ -1,0 +1,168 @@
+using System.Linq;
+using Api;
+using Xunit;
+
+namespace Game.Tests
+{
+    // The quest jobs (J22-J28) through the request classes against the server stand-in, as the quest screens
+    // join them.
+    public class QuestJobTests
+    {
+        // J22: the quest list sets each quest's status by number or id; a quest left out falls back to hidden.
+        [Fact]
+        public void QuestListUpdatesTheStatuses()
+        {
+            JobRequests.Ensure();
+            GameWorld.Server.SetReply("GET", "/api/quest/list", "{\"questlist\":{\"201\":\"Clear\",\"M0101\":\"Open\"}}");
+            Assert.Equal(Status.Success, GameWorld.Call(new Api.Quest.List()));
+            dmQuestDataSet set = dmQuestDataSet.Instance;
+            Assert.Equal(dmQuestData.Status.Clear, set.Find(201).status);
+            Assert.Equal(dmQuestData.Status.Open, set.Find(101).status);
+            Assert.Equal(dmQuestData.Status.Hidden, set.Find(9001).status);
+        }
+
+        // J23: the helpers for a quest come with their kind, and each kind maps to the id the start sends.
+        [Fact]
+        public void QuestFriendGivesTheHelpers()
+        {
+            JobRequests.Ensure();
+            var api = new Api.Quest.Friend(201, 0);
+            Assert.Equal(Status.Success, GameWorld.Call(api));
+            Assert.Equal(new[] { dmFriendKind.Friend, dmFriendKind.Guest }, api.friends.Select(f => f.kind));
+            Assert.Equal("300000001", api.friends[1].GetApiFriendId());
+            Assert.Equal(1001, api.friends[1].chara.elem.no);
+            Assert.Equal(5, api.friends[1].friend_point);
+        }
+
+        // J24: saving a deck posts {name, index, daemon, monster, gimmick, masterskill}; a reply carrying decks
+        // replaces the player's list.
+        [Fact]
+        public void DeckUpdateWritesTheDeck()
+        {
+            JobRequests.Ensure();
+            var saved = dmPlayer.Instance.deck;
+            try
+            {
+                var deck = (dmDeck)saved[0].Clone();
+                deck.name = "edited";
+                GameWorld.Server.SetReply("POST", "/api/my/deck", "{\"deck\":[{\"name\":\"fromServer\",\"index\":0,"
+                    + "\"daemon\":[0,0,0,0,0],\"monster\":[0,0,0,0,0],\"gimmick\":[0,0,0,0,0],\"masterskill\":[0,0,0,0,0]}]}");
+                Assert.Equal(Status.Success, GameWorld.Call(new Api.My.DeckUpdate(deck)));
+                var body = new JSONObject(JobRequests.Body("POST /api/my/deck"))["deck"];
+                Assert.Equal("edited", body["name"].str);
+                Assert.Equal(0, body["index"].i);
+                foreach (string key in new[] { "daemon", "monster", "gimmick", "masterskill" })
+                {
+                    Assert.Equal(dmDeck.DeckSize, body[key].Count);
+                }
+                Assert.Equal(deck.daemon(0).characterNo, body["daemon"][0].i);
+                Assert.Equal("fromServer", dmPlayer.Instance.deck.Single().name);
+            }
+            finally
+            {
+                dmPlayer.Instance.deck = saved;
+            }
+        }
+
+        // J25: the start sends the helper and matches the enemies to the degree's spec; go deducts the quest's
+        // stamina when the reply has none; continue sets the points and items.
+        [Fact]
+        public void QuestStartGoAndContinue()
+        {
+            JobRequests.Ensure();
+            dmQuestData quest = dmQuestDataSet.Instance.FindQuest(201);
+            var start = new Api.Quest.Start(quest, 201, 0, dmFriendKind.Guest, "300000001");
+            Assert.Equal(Status.Success, GameWorld.Call(start));
+            string body = JobRequests.Body("POST /api/quest/start");
+            Assert.Contains("\"friendType\":\"Guest\"", body);
+            Assert.Contains("\"friendId\":\"300000001\"", body);
+            Assert.Equal(new[] { 1, 2 }, start.enemies.Select(e => e.enemyno));
+            Assert.All(start.enemies, e => Assert.NotNull(e.spec));
+            Assert.Single(start.enemies[1].rewards);
+
+            dmPlayer.Instance.stamina = new dmStamina { current = 20, max = 50 };
+            GameWorld.Server.SetReply("GET", "/api/quest/go", "{}");
+            Assert.Equal(Status.Success, GameWorld.Call(new Api.Quest.Go(quest)));
+            Assert.Equal(20 - quest.stamina, dmPlayer.Instance.stamina.current);
+
+            GameWorld.Server.SetReply("GET", "/api/quest/continue", "{\"point\":{\"maso\":1,\"stone\":40,\"pay\":0,\"free\":40,\"friend\":0},"
+                + "\"items\":[{\"no\":10,\"number\":40}]}");
+            Assert.Equal(Status.Success, GameWorld.Call(new Api.Quest.Continue(10)));
+            Assert.Equal(40, dmPlayer.Instance.point.stone);
+            Assert.Equal(40, dmPlayer.Instance.items[10].number);
+        }
+
+        // J26: the win reply applies the player's level and exp, the drops' item counts, the points and the master
+        // skills' exp, and keeps the state from before for the result screens.
+        [Fact]
+        public void QuestWinAppliesExpAndDrops()
+        {
+            JobRequests.Ensure();
+            dmPlayer.Instance.level = 1;
+            dmCrypt.WriteToFile(Api.Quest.Win.Path, new Api.Quest.Win.PostData());
+            var win = Api.Quest.Win.LoadCache();
+            Assert.Equal(Status.Success, GameWorld.Call(win));
+            Assert.Equal(1, win.beforePlayer.level);
+            Assert.Equal(5, dmPlayer.Instance.level);
+            Assert.Equal(170, dmPlayer.Instance.exp);
+            Assert.Equal(50, win.playerexp);
+            Assert.True(win.firstClearFee);
+            Assert.Equal(610, win.drops.Single().no);
+            Assert.Equal(6, dmPlayer.Instance.items[610].number);
+            Assert.Equal(60, dmPlayer.Instance.point.stone);
+            Assert.Equal(10, dmPlayer.Instance.masterskills[1].exp);
+            Assert.Equal("game-0001", win.gameId);
+        }
+
+        // J27: results left unsent are resent in the menu's order: the cached win as it was, then the cached
+        // stat with the id the win reply gave.
+        [Fact]
+        public void UnsentResultsAreResent()
+        {
+            JobRequests.Ensure();
+            dmCrypt.WriteToFile(Api.Quest.Win.Path, "{\"enemies\":[1,2],\"kills\":[2],\"killElements\":{\"5002\":1},\"challenges\":[0],"
+                + "\"realtimeEvolve\":[],\"totalKill\":1,\"totalKilled\":0,\"summon\":[1001],\"activeSkillCount\":1,\"masterskills\":[1]}");
+            // The stat is cached at the quest's end, before any win id exists.
+            dmCrypt.WriteToFile(Api.Quest.Stat.Path, "{\"id\":null,\"deck\":0,\"setCharacters\":[1001],\"useCharacters\":[1001],"
+                + "\"setFriendCharacter\":0,\"useFriendCharacter\":0}");
+
+            var win = Api.Quest.Win.LoadCache();
+            Assert.Equal(Status.Success, GameWorld.Call(win));
+            var stat = Api.Quest.Stat.LoadCache();
+            Assert.NotNull(stat);
+            Assert.Equal(Status.Success, GameWorld.Call(new Api.Quest.Stat(stat, win)));
+
+            var sent = new JSONObject(JobRequests.Body("POST /api/quest/win"));
+            Assert.Equal(2, sent["kills"][0].i);
+            Assert.Equal(1, sent["killElements"]["5002"].i);
+            Assert.Equal(1001, sent["summon"][0].i);
+            Assert.Contains("\"id\":\"game-0001\"", JobRequests.Body("POST /api/quest/stat"));
+            Assert.False(Api.Quest.Stat.CacheExists);
+        }
+
+        // J28: ending a tutorial stage posts it, sets the player's stage from the reply and hands the next
+        // stage's scene (the tutorial summon after quest 1), then refreshes the player's holdings.
+        [Fact]
+        public void TutorialEndMovesToTheNextStage()
+        {
+            JobRequests.Ensure();
+            var before = dmPlayer.Instance.tutorial;
+            try
+            {
+                GameWorld.Server.SetReply("POST", "/api/my/tutorial", "{\"tutorial\":3}");
+                dmSceneController.ISceneSetting next = null;
+                GameWorld.Run(Tutorial.dmTutorialManager.Instance.TutorialEnd(dmPlayer.Tutorial.TutorialQuest1, s => next = s));
+                Assert.Contains("{\"tutorial\":2", JobRequests.Body("POST /api/my/tutorial"));
+                Assert.Equal(dmPlayer.Tutorial.TutorialSummon, dmPlayer.Instance.tutorial);
+                var summon = Assert.IsType<Summon.dmSummonAnimSetting>(next);
+                Assert.Equal(Tutorial.dmTutorialManager.TutorialSummon, summon.summon.no);
+                Assert.Equal(new[] { "/api/my/tutorial", "/api/my/characters", "/api/my/items", "/api/my/masterskills", "/api/my/point" },
+                    JobRequests.Paths());
+            }
+            finally
+            {
+                dmPlayer.Instance.tutorial = before;
+            }
+        }
+    }
+}
