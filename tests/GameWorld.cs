@@ -47,13 +47,18 @@ namespace Game.Tests
         {
             bool done = false;
             new GameObject("test host").AddComponent<Host>().StartCoroutine(Then(routine, () => done = true));
-            // Bounded by the wall clock: some loads parse on a worker thread while the frames go on.
+            Until(() => done, seconds, "the coroutine did not end");
+        }
+
+        // Steps frames until done, bounded by the wall clock: some loads parse on a worker thread while the frames go on.
+        static void Until(Func<bool> done, float seconds, string what)
+        {
             var clock = System.Diagnostics.Stopwatch.StartNew();
-            while (!done && clock.Elapsed.TotalSeconds < seconds)
+            while (!done() && clock.Elapsed.TotalSeconds < seconds)
             {
                 PlayerLoopRunner.Step();
             }
-            Assert.True(done, "the coroutine did not end");
+            Assert.True(done(), what);
         }
 
         static IEnumerator Then(IEnumerator routine, Action end)
@@ -62,11 +67,14 @@ namespace Game.Tests
             end();
         }
 
-        // Sends one request through CallApi and gives back the status it ended with (null: the error path ran).
+        // Sends one request through CallApi and stops at its first callback: the status of a success, or null when
+        // the error callback came (CallApi's error sequence then waits on dialogs nobody closes).
         public static Status? Call<T>(T api) where T : ApiInterface
         {
+            bool ended = false;
             Status? status = null;
-            Run(CallApi.Call(api, (a, s) => status = s, (a, s) => status = null));
+            new GameObject("call host").AddComponent<Host>().StartCoroutine(CallApi.Call(api, (a, s) => { status = s; ended = true; }, (a, s) => ended = true));
+            Until(() => ended, 30f, "no callback from CallApi");
             return status;
         }
     }

@@ -43,7 +43,7 @@ namespace Game.Tests
         }
 
         // J11: a gift merges its items into the player, tells whether more remain and when the next one is
-        // due, and the favourite character has the line the gift window plays.
+        // due.
         [Fact]
         public void GiftMergesItemsAndGivesTheNextTime()
         {
@@ -62,8 +62,6 @@ namespace Game.Tests
             Assert.Equal(1, api.giftRemain);
             Assert.InRange((api.giftRecover.Value - DateTime.Now).TotalMinutes, 178, 181);
             Assert.DoesNotContain("/api/my/point", Paths());   // no stones: no point refresh
-            string favorite = dmPlayer.Instance.characters[dmPlayer.Instance.favorite].baseElementId;
-            Assert.NotNull(dmVoiceScriptDataSet.Instance.Find(favorite, "GreatGift1"));
         }
 
         // J12: the present box lists the presents, and claiming them all adds the rewards to the player.

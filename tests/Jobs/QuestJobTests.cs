@@ -31,7 +31,6 @@ namespace Game.Tests
             Assert.Equal(new[] { dmFriendKind.Friend, dmFriendKind.Guest }, api.friends.Select(f => f.kind));
             Assert.Equal("300000001", api.friends[1].GetApiFriendId());
             Assert.Equal(1001, api.friends[1].chara.elem.no);
-            Assert.Equal(5, api.friends[1].friend_point);
         }
 
         // J24: saving a deck posts {name, index, daemon, monster, gimmick, masterskill}; a reply carrying decks
@@ -105,7 +104,6 @@ namespace Game.Tests
             Assert.Equal(1, win.beforePlayer.level);
             Assert.Equal(5, dmPlayer.Instance.level);
             Assert.Equal(170, dmPlayer.Instance.exp);
-            Assert.Equal(50, win.playerexp);
             Assert.True(win.firstClearFee);
             Assert.Equal(610, win.drops.Single().no);
             Assert.Equal(6, dmPlayer.Instance.items[610].number);

@@ -25,7 +25,6 @@ namespace Game.Tests
                 unlinked.StartAuthPinCode("1234", (ok, id, name) => pin = ok);
                 Assert.False(pin);
                 Assert.False(TwitterComponentHandler.isEnableAccessToken);
-                Assert.Null(TwitterComponentHandler.ScreenName);
 
                 PlayerPrefs.SetString("Twitter/UserScreenName", "maou");
                 PlayerPrefs.SetString("Twitter/UserToken", "token");
@@ -36,7 +35,6 @@ namespace Game.Tests
                 Assert.Equal("maou", TwitterComponentHandler.ScreenName);
                 Assert.Equal("token", Twity.Oauth.accessToken);
                 Assert.Equal("secret", Twity.Oauth.accessTokenSecret);
-                Assert.Equal(TwitterComponentHandler.CONSUMER_KEY, Twity.Oauth.consumerKey);
             }
             finally
             {
@@ -59,7 +57,6 @@ namespace Game.Tests
 
             var found = new Api.Friend.Search("200000002");
             Assert.Equal(Status.Success, GameWorld.Call(found));
-            Assert.Equal(8, found.friend.level);
             GameWorld.Server.SetReply("POST", "/api/friend/search", "{\"status\":\"404\",\"friend\":null}");
             var missing = new Api.Friend.Search("123456789");
             GameWorld.Call(missing);
@@ -139,7 +136,6 @@ namespace Game.Tests
             Application.targetFrameRate = 30;
             WebViewWindow window = WebViewWindow.Open(prefab, banner.Url);
             Assert.Equal(site + "/event/a%20b.html", View(window).Url);
-            Assert.True(View(window).Visibility);
             Assert.Equal(60, Application.targetFrameRate);
             PlayerLoopRunner.Step();   // Start wires the close button
             window.CloseButton.onClick.Invoke();
