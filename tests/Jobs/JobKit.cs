@@ -4,6 +4,7 @@ using System.Linq;
 using System.Reflection;
 using Api;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Game.Tests
@@ -32,6 +33,22 @@ namespace Game.Tests
             bgm.AddComponent<AudioSource>();
             bgm.AddComponent<dmBGM>();
             Resources.Add("BGM", bgm);
+        }
+
+        // A time that far from now, as the server writes times.
+        public static string In(TimeSpan t) { return DateTime.Now.Add(t).ToString("yyyy-MM-ddTHH:mm:sszzz"); }
+
+        public static T Add<T>(string name) where T : Component
+        {
+            return new GameObject(name).AddComponent<T>();
+        }
+
+        // A button as a prefab holds it: with the image that is its target graphic.
+        public static Button NewButton(string name)
+        {
+            Button b = Add<Button>(name);
+            b.gameObject.AddComponent<Image>();
+            return b;
         }
 
         // Steps frames until done (bounded); the server stand-in answers at once, so frames suffice.

@@ -16,8 +16,6 @@ namespace Game.Tests
             return dmPlayer.Instance.items.TryGetValue(itemNo, out set) ? set.number : 0;
         }
 
-        static string In(TimeSpan t) { return DateTime.Now.Add(t).ToString("yyyy-MM-ddTHH:mm:sszzz"); }
-
         // J10: the menu's first load (mainmenu/all) replaces the player's state and then loads the deck.
         [Fact]
         public void MainMenuAllReplacesThePlayerAndLoadsTheDeck()

@@ -12,19 +12,6 @@ namespace Game.Tests
     // recovery (J16-J20).
     public class PlayerJobTests
     {
-        static T Add<T>(string name) where T : Component
-        {
-            return new GameObject(name).AddComponent<T>();
-        }
-
-        static Button NewButton(string name)
-        {
-            Button b = Add<Button>(name);
-            b.gameObject.AddComponent<Image>();
-            return b;
-        }
-
-        static string In(TimeSpan t) { return DateTime.Now.Add(t).ToString("yyyy-MM-ddTHH:mm:sszzz"); }
 
         const string Player = "{\"id\":\"100000001\",\"name\":\"{0}\",\"gender\":\"Male\",\"level\":5,\"exp\":120,\"currLevelExp\":100,"
             + "\"nextLevelExp\":200,\"mana\":10,\"maxmana\":30,\"favorite\":{1},\"daemonForFriend\":1}";

@@ -13,18 +13,6 @@ namespace Game.Tests
     // asset download (J02, J04-J08).
     public class TitleJobTests
     {
-        static T Add<T>(string name) where T : Component
-        {
-            return new GameObject(name).AddComponent<T>();
-        }
-
-        static Button NewButton(string name)
-        {
-            Button b = Add<Button>(name);
-            b.gameObject.AddComponent<Image>();
-            return b;
-        }
-
         // J02: remote config (fetched from this machine's settings file) fills the application configs the
         // title reads: URLs, flags, notices, bundles to load first, Twitter keys and the service-close texts.
         [Fact]
