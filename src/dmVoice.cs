@@ -158,7 +158,7 @@ public class dmVoice
 						// voiceid_ is the one set by the most recent indexed Load.
 						list[j].UnloadAudioData();
 
-						dmVoiceData.dmVoicePath	vpath = new dmVoiceData.dmVoicePath(voiceid_, (dmVoiceData.Type) i, j);
+						dmVoiceData.dmVoicePath	vpath = new dmVoiceData.dmVoicePath(voiceid_, (dmVoiceData.Type) i, j + 1);
 						dmBundleManager.Get().ClearBundle("voice/", vpath.bundle);
 					}
 				}

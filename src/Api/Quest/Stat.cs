@@ -37,11 +37,11 @@ namespace Api.Quest
 
             /// <summary>
             /// Copies a cached or earlier body and adds the game id from a finished win; a null win
-            /// leaves the id null. The lists are shared with the source body, not copied.
+            /// keeps the body's own id. The lists are shared with the source body, not copied.
             /// </summary>
             public PostData(PostData data, Win win)
             {
-                this.gameId = win == null ? null : win.gameId;
+                this.gameId = win == null ? data.gameId : win.gameId;
                 this.deck = data.deck;
                 this.setCharacters = data.setCharacters;
                 this.useCharacters = data.useCharacters;

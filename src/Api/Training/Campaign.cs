@@ -69,7 +69,7 @@ namespace Api.Training
 		{
 			writer.BeginObject ();
 			writer.Write ("campaigns", campaigns);
-			writer.Write ("expireDate", expireDate_.ToLongTimeString ());
+			writer.Write ("expireDate", TimeFormatter.LocalTimeString (expireDate_));
 			writer.EndObject ();
 		}
 	}
