@@ -66,6 +66,7 @@ namespace Game.Tests
             Assert.Equal(Status.Success, GameWorld.Call(powerup));
             Assert.Contains("\"target\":31001,\"characters\":[31002]", JobRequests.Body("POST /api/training/character"));
             Assert.Equal(Api.Training.Character.Result.GreatSuccess, powerup.result);
+            Assert.Matches("^GreatPowerUp[1-9]$", powerup.situation);   // the voice line the result screen plays
             Assert.Equal(6, dmPlayer.Instance.characters[31001].level);
             Assert.False(dmPlayer.Instance.characters.ContainsKey(31002));
 

@@ -86,6 +86,8 @@ namespace Game.Tests
             Assert.Equal(new[] { 1001, 2001 }, Ints(body["setCharacters"]));
             Assert.Equal(new[] { 1001 }, Ints(body["useCharacters"]));
             Assert.Equal(new long[] { 0, 0 }, new[] { body["setFriendCharacter"].i, body["useFriendCharacter"].i });
+            // Resent on its own (the win already went through), the body keeps its game id.
+            Assert.Equal("g1", new Stat(stat, null).postData["id"].str);
             dmCrypt.WriteToFile(Stat.Path, "{\"id\":\"g1\",\"deck\":2,\"setCharacters\":[]}");
             Assert.Null(Stat.LoadCache());
             dmParams.CacheFileRemove(Stat.Path);
@@ -101,6 +103,19 @@ namespace Game.Tests
             DateTime t;
             Assert.True(TimeFormatter.TryParse(text, out t));
             Assert.Equal(new DateTime(2018, 11, 2, 15, 49, 3, DateTimeKind.Utc).ToLocalTime(), t.AddTicks(-(t.Ticks % TimeSpan.TicksPerSecond)));
+        }
+
+        // J31: the campaign list is cached with its reply's Write and read back with Parse: the expiry date survives.
+        [Fact]
+        public void CachedCampaignKeepsItsExpiryDate()
+        {
+            var campaign = new Api.Training.Campaign();
+            Assert.True(campaign.Parse(new JSONObject("{\"expireDate\":\"2030-01-02T03:04:05+09:00\"}")));
+            var writer = new JsonTool.Writer();
+            campaign.Write(writer);
+            var cached = new Api.Training.Campaign();
+            Assert.True(cached.Parse(new JSONObject(writer.ToString())));
+            Assert.Equal(campaign.expireDate, cached.expireDate);
         }
 
         [Fact]
