@@ -28,6 +28,7 @@ namespace Game.Tests
             new GameObject("splash").AddComponent<dmSplashController>();
             Assert.True(PlayerLoopRunner.RunUntil(() => SceneManager.loadRequests.Count > loads, 5f));
             Assert.Equal("00100_title", dmSceneController.Instance.sceneName);
+            PlayerLoopRunner.Step();   // the transit scene loads at the next frame, here and not in another test
         }
     }
 }

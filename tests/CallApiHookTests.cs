@@ -12,8 +12,6 @@ namespace Game.Tests
     [Collection("Engine")]
     public class CallApiHookTests : IDisposable
     {
-        public class Host : MonoBehaviour { }
-
         // Every reply is set by the test; an empty data folder answers 404 to the rest. A free port of this
         // machine keeps it apart from other servers running at the same time.
         readonly GameServer server;
@@ -22,10 +20,7 @@ namespace Game.Tests
 
         public CallApiHookTests()
         {
-            var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-            probe.Start();
-            prefix = "http://127.0.0.1:" + ((System.Net.IPEndPoint)probe.LocalEndpoint).Port + "/";
-            probe.Stop();
+            prefix = GameWorld.FreePrefix();
             server = new GameServer(prefix, System.IO.Directory.CreateTempSubdirectory().FullName);
             PlayerLoopRunner.Reset();
             Config.Get().networkConfig.apiURL = prefix + "api";
@@ -35,18 +30,10 @@ namespace Game.Tests
 
         static void Run(IEnumerator routine)
         {
-            bool done = false;
-            new GameObject("host").AddComponent<Host>().StartCoroutine(Then(routine, () => done = true));
-            Assert.True(PlayerLoopRunner.RunUntil(() => done, 10f));
+            Assert.True(PlayerLoopRunner.RunUntil(GameWorld.Start(routine), 10f));
         }
 
-        static IEnumerator Then(IEnumerator routine, Action end)
-        {
-            yield return routine;
-            end();
-        }
-
-        string[] Paths() { lock (server.requests) return server.requests.Select(r => r.Split(' ')[1]).ToArray(); }
+        string[] Paths() { return JobRequests.PathsOf(server); }
 
         // J03/J39: sign-in follows with the shop's item list (which creates dmStoreManager), then PutGuid when
         // the config asks for it.
@@ -131,9 +118,8 @@ namespace Game.Tests
         [Fact]
         public void FailedCallIsTriedRetryCountTimes()
         {
-            bool failed = false;
-            new GameObject("host").AddComponent<Host>().StartCoroutine(CallApi.Call(new Api.My.Point(), null, (a, s) => failed = true));
-            Assert.True(PlayerLoopRunner.RunUntil(() => failed, 10f));
+            GameWorld.Sent sent = GameWorld.Send(new Api.My.Point());
+            Assert.True(PlayerLoopRunner.RunUntil(() => sent.error != null, 10f));
             Assert.Equal(new[] { "/api/my/point", "/api/my/point", "/api/my/point" }, Paths());
         }
     }

@@ -20,10 +20,7 @@ namespace Game.Tests
         {
             if (Server == null)
             {
-                var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-                probe.Start();
-                prefix = "http://127.0.0.1:" + ((System.Net.IPEndPoint)probe.LocalEndpoint).Port + "/";
-                probe.Stop();
+                prefix = FreePrefix();
                 Server = new GameServer(prefix, DataPath());
             }
             Server.ClearReplies();
@@ -36,6 +33,16 @@ namespace Game.Tests
             Assert.True(dmPlayer.Instance.loadspec);
         }
 
+        // The address of a free port of this machine, for a server stand-in of its own.
+        public static string FreePrefix()
+        {
+            var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            probe.Start();
+            string free = "http://127.0.0.1:" + ((System.Net.IPEndPoint)probe.LocalEndpoint).Port + "/";
+            probe.Stop();
+            return free;
+        }
+
         // stubs/Server/data of this checkout, wherever the build output is.
         static string DataPath([System.Runtime.CompilerServices.CallerFilePath] string source = "")
         {
@@ -45,9 +52,15 @@ namespace Game.Tests
         // Runs a coroutine on a fresh behaviour through the player loop until it ends.
         public static void Run(IEnumerator routine, float seconds = 30f)
         {
+            Until(Start(routine), seconds, "the coroutine did not end");
+        }
+
+        // Starts a coroutine on a fresh behaviour; the answer tells whether it has ended.
+        public static Func<bool> Start(IEnumerator routine)
+        {
             bool done = false;
             new GameObject("test host").AddComponent<Host>().StartCoroutine(Then(routine, () => done = true));
-            Until(() => done, seconds, "the coroutine did not end");
+            return () => done;
         }
 
         // Steps frames until done, bounded by the wall clock: some loads parse on a worker thread while the frames go on.
@@ -71,11 +84,25 @@ namespace Game.Tests
         // the error callback came (CallApi's error sequence then waits on dialogs nobody closes).
         public static Status? Call<T>(T api) where T : ApiInterface
         {
-            bool ended = false;
-            Status? status = null;
-            new GameObject("call host").AddComponent<Host>().StartCoroutine(CallApi.Call(api, (a, s) => { status = s; ended = true; }, (a, s) => ended = true));
-            Until(() => ended, 30f, "no callback from CallApi");
-            return status;
+            Sent sent = Send(api);
+            Until(() => sent.ended, 30f, "no callback from CallApi");
+            return sent.ok;
+        }
+
+        // One request sent through CallApi from a fresh host: ended once its first callback came, with the
+        // status of a success in ok or of an error in error.
+        public class Sent
+        {
+            public GameObject host;
+            public bool ended;
+            public Status? ok, error;
+        }
+
+        public static Sent Send<T>(T api) where T : ApiInterface
+        {
+            var sent = new Sent { host = new GameObject("call host") };
+            sent.host.AddComponent<Host>().StartCoroutine(CallApi.Call(api, (a, s) => { sent.ok = s; sent.ended = true; }, (a, s) => { sent.error = s; sent.ended = true; }));
+            return sent;
         }
     }
 }

@@ -11,8 +11,6 @@ namespace Game.Tests
     // Resources hold are built here; the player taps the dialogs.
     public class ErrorPathJobTests
     {
-        public class Host : MonoBehaviour { }
-
         static T Part<T>(GameObject parent, string name) where T : Component
         {
             var go = new GameObject(name);
@@ -54,13 +52,10 @@ namespace Game.Tests
         // Starts the call and steps until one of its callbacks; gives the error status, or null on success.
         static Status? Start<T>(T api, out Status success) where T : ApiInterface
         {
-            bool ended = false;
-            Status? error = null;
-            Status ok = Status.Success;
-            new GameObject("call").AddComponent<Host>().StartCoroutine(CallApi.Call(api, (a, s) => { ok = s; ended = true; }, (a, s) => { error = s; ended = true; }));
-            Assert.True(PlayerLoopRunner.RunUntil(() => ended, 10f), "no callback from CallApi");
-            success = ok;
-            return error;
+            GameWorld.Sent sent = GameWorld.Send(api);
+            Assert.True(PlayerLoopRunner.RunUntil(() => sent.ended, 10f), "no callback from CallApi");
+            success = sent.ok ?? Status.Success;
+            return sent.error;
         }
 
         static dmNoticeDialog Notice()

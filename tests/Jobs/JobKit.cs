@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Linq;
-using System.Reflection;
 using Api;
 using UnityEngine;
 using UnityEngine.UI;
@@ -13,8 +12,6 @@ namespace Game.Tests
     // call to its error callback (CallApi then waits on a dialog nobody closes), and the requests the server saw.
     static class JobKit
     {
-        public class Host : MonoBehaviour { }
-
         // A fresh frame world with a Canvas, the confirm dialog, the SE and BGM players (two sources, as the
         // prefab has). Shared singletons that pointed at the old objects make their own again.
         public static void Engine()
@@ -61,13 +58,10 @@ namespace Game.Tests
         // when the request succeeded. The host (and the dialog sequence CallApi started) goes away after.
         public static Status? CallToError<T>(T api) where T : ApiInterface
         {
-            bool ended = false;
-            Status? error = null;
-            GameObject host = new GameObject("call host");
-            host.AddComponent<Host>().StartCoroutine(CallApi.Call(api, (a, s) => ended = true, (a, s) => { error = s; ended = true; }));
-            Until(() => ended, "no callback from CallApi");
-            UnityEngine.Object.DestroyImmediate(host);
-            return error;
+            GameWorld.Sent sent = GameWorld.Send(api);
+            Until(() => sent.ended, "no callback from CallApi");
+            UnityEngine.Object.DestroyImmediate(sent.host);
+            return sent.error;
         }
 
         // The messages of the confirm dialogs now open (not the prefab).
@@ -88,18 +82,7 @@ namespace Game.Tests
 
         public static string[] Paths()
         {
-            lock (GameWorld.Server.requests)
-            {
-                return GameWorld.Server.requests.Select(r => r.Split(' ')[1]).ToArray();
-            }
-        }
-
-        // A private member of a game class (a screen's routine or its state).
-        public static object Invoke(object target, string method, params object[] args)
-        {
-            Type[] types = args.Select(a => a.GetType()).ToArray();
-            MethodInfo m = target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public, null, types, null);
-            return m.Invoke(target, args);
+            return JobRequests.PathsOf(GameWorld.Server);
         }
 
         public static void Run(IEnumerator routine)

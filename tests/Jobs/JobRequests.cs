@@ -16,7 +16,13 @@ namespace Game.Tests
         // The paths asked for, in order, without the error logs that any failed parse sends.
         public static string[] Paths()
         {
-            lock (GameWorld.Server.requests) return GameWorld.Server.requests.Select(r => r.Split(' ')[1]).Where(p => p != "/api/putlog").ToArray();
+            return PathsOf(GameWorld.Server).Where(p => p != "/api/putlog").ToArray();
+        }
+
+        // Every path a server stand-in was asked for, in order.
+        public static string[] PathsOf(GameServer server)
+        {
+            lock (server.requests) return server.requests.Select(r => r.Split(' ')[1]).ToArray();
         }
 
         // The bodies of the requests "METHOD /path", in order.

@@ -35,7 +35,7 @@ namespace Game.Tests
             prefab.ProfileText = Add<TMPro.TextMeshProUGUI>("profile text");
             Resources.Add("test/ProfileDialog", prefab.gameObject);
             var connecting = new GameObject("connecting");
-            dmProfileDialog.CreateDialog(Add<Host>("menu"), prefab, connecting, closed);
+            dmProfileDialog.CreateDialog(Add<GameWorld.Host>("menu"), prefab, connecting, closed);
             Until(() => !connecting.activeSelf, "the profile did not load");
             var dialog = UnityEngine.Object.FindObjectsOfType<dmProfileDialog>().Single(d => d != prefab);
             PlayerLoopRunner.Step();
@@ -141,14 +141,14 @@ namespace Game.Tests
                 window.OverGaugeImage = Add<Image>("over");
                 window.RecoverButton = NewButton("recover");
                 PlayerLoopRunner.Step();
-                Invoke(window, "OnApplicationPause", false);
+                RuleData.Call(window, "OnApplicationPause", false);
                 Until(() => dmPlayer.Instance.stamina.current == 10, "no stamina sync");
                 Until(() => window.NowText.text == "10", "the window did not update");
                 Assert.Equal("50", window.MaxText.text);
                 Assert.Matches("^0[34]:[0-5][0-9]$", window.RecoverTimeText.text);
 
                 var notice = new GameObject("notice").AddComponent<dmNotificationStaminaRecoverAll>();
-                Invoke(notice, "OnApplicationPause", true);
+                RuleData.Call(notice, "OnApplicationPause", true);
                 var registered = (System.Collections.IList)typeof(UniLocalNotification).GetField("registered", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null);
                 var entry = (System.Collections.Generic.KeyValuePair<DateTime, string>)registered.Cast<object>().Single();
                 Assert.Equal(dmPlayer.LOCALPUSH_MESSAGE_AT_STAMINA_RECOVER_ALL, entry.Value);

@@ -185,7 +185,7 @@ namespace Game.Tests
             var download = new GameObject("download").AddComponent<dmDownloadTips>();
             download.enabled = false;
             download.SpecDownloadProgressText = Add<TMPro.TextMeshProUGUI>("spec count");
-            Run((System.Collections.IEnumerator)Invoke(download, "LoadSpec"));
+            Run((System.Collections.IEnumerator)RuleData.Call(download, "LoadSpec"));
             Until(() => dmQuestDataSet.Get().loaded, "the quests did not load");
             Assert.True(dmPlayer.Instance.loadspec);
             Assert.Equal(dmPlayer.Error.None, dmPlayer.Instance.error);
@@ -200,7 +200,7 @@ namespace Game.Tests
         {
             GameWorld.Ensure();
             Engine();
-            var host = new GameObject("download").AddComponent<Host>();
+            var host = new GameObject("download").AddComponent<GameWorld.Host>();
             Run(ManifestUtility.ListupDownloadFiles());
             Run(ManifestUtility.LoadFileToOnlyCriticalData());
             Run(ManifestUtility.LoadFile(host));

@@ -26,9 +26,11 @@ namespace Game.Tests
             return target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(target);
         }
 
+        // A member method of a game class (a screen's routine or its state), the overload that takes these arguments.
         public static object Call(object target, string method, params object[] args)
         {
-            return target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(target, args);
+            System.Type[] types = System.Array.ConvertAll(args, a => a.GetType());
+            return target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public, null, types, null).Invoke(target, args);
         }
 
         // Runs a test with its own spec table in the encrypted spec cache, then puts back what was there.
