@@ -18,6 +18,7 @@ namespace Game.Tests
         // Points the network config at the server (other tests may have moved it) and loads the world once.
         public static void Ensure()
         {
+            PlayerLoopRunner.Step();   // a scene load another test asked for happens now, not under this test's hosts
             if (Server == null)
             {
                 prefix = FreePrefix();
