@@ -530,7 +530,11 @@ public class JsonTool
 				string v = value as string;
 				PreWork();
 				sb.Append( '\"' );
-				sb.Append( v );
+				foreach ( char c in v )
+				{
+					int e = "\"\\\b\f\n\r\t".IndexOf( c );
+					sb.Append( e >= 0 ? "\\" + "\"\\bfnrt"[e] : c < ' ' ? "\\u" + ((int)c).ToString( "x4" ) : c.ToString() );
+				}
 				sb.Append( '\"' );
 				PostWork();
 			}

@@ -387,9 +387,11 @@ public class dmParams
     static IEnumerator LoadParam(string path, Action<bool> call)
     {
         dmLoadSpec loader = new dmLoadSpec(path);
-        // The callback is never called, so the LoadParams checks for these tables never set result
-        // to false.
         yield return loader.Load();
+        if (call != null)
+        {
+            call(loader.success);
+        }
     }
 
     //------------------------

@@ -245,7 +245,7 @@ public class dmStaminaRecoverDialog : MonoBehaviour
 			if(status != Status.Success)
 			{
 				// エラーポップアップ
-				StaminaRecoverFailedDialog(StaminaRecover.Exec.Result.Error);
+				StaminaRecoverFailedDialog(api.result);
 				return;
 			}
 

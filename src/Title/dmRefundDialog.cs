@@ -93,8 +93,8 @@ namespace Title
 			}
 
 			ConnectingParts.SetActive(true);
-			// Defaults to Success in case the callback never sets a status.
-			Api.Refund.Status status = Api.Refund.Status.Success;
+			// Stays Fatal when the request fails and the callback never sets a status.
+			Api.Refund.Status status = Api.Refund.Status.Fatal;
 			yield return Api.CallApi.Call(new Api.Refund(dmPlayer.Instance.guid, mailaddr), (api, s) => status = api.status);
 			ConnectingParts.SetActive(false);
 

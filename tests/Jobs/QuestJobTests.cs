@@ -43,12 +43,12 @@ namespace Game.Tests
             try
             {
                 var deck = (dmDeck)saved[0].Clone();
-                deck.name = "edited";
+                deck.name = "G3 \"改\"";
                 GameWorld.Server.SetReply("POST", "/api/my/deck", "{\"deck\":[{\"name\":\"fromServer\",\"index\":0,"
                     + "\"daemon\":[0,0,0,0,0],\"monster\":[0,0,0,0,0],\"gimmick\":[0,0,0,0,0],\"masterskill\":[0,0,0,0,0]}]}");
                 Assert.Equal(Status.Success, GameWorld.Call(new Api.My.DeckUpdate(deck)));
                 var body = new JSONObject(JobRequests.Body("POST /api/my/deck"))["deck"];
-                Assert.Equal("edited", body["name"].str);
+                Assert.Equal("G3 \"改\"", body["name"].str);
                 Assert.Equal(0, body["index"].i);
                 foreach (string key in new[] { "daemon", "monster", "gimmick", "masterskill" })
                 {

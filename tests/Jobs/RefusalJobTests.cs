@@ -101,5 +101,24 @@ namespace Game.Tests
             Assert.Equal(Api.My.StaminaRecover.Exec.Result.End, exec.result);
             Assert.Equal(stamina, dmPlayer.Instance.stamina.current);
         }
+
+        // J20: in the recovery dialog, tapping an option the server refuses (401) shows the refusal's own message.
+        [Fact]
+        public void RefusedRecoveryShowsItsOwnMessage()
+        {
+            GameWorld.Ensure();
+            Engine();
+            GameWorld.Server.SetReply("POST", "/api/my/stamina/recover", "{\"status\":401}");
+            var dialog = new GameObject("recover").AddComponent<dmStaminaRecoverDialog>();
+            dialog.CloseButton = NewButton("close");
+            dialog.ConnectingPrefab = new GameObject("connecting");
+            dialog.ItemContent = new GameObject("content").GetComponent<RectTransform>();
+            dialog.ItemPrefab = NewButton("row").gameObject.AddComponent<dmStaminaRecoverItem>();
+            Until(() => dialog.ItemContent.childCount == 3, "no recovery options");
+            PlayerLoopRunner.Step();   // the rows' Start wires their buttons
+            dialog.ItemContent.GetChild(0).GetComponent<Button>().onClick.Invoke();
+            Until(() => ConfirmMessages().Length > 0, "no answer dialog");
+            Assert.Equal("スタミナ回復に失敗しました。\n回復権がありませんでした。", ConfirmMessages().Single());
+        }
     }
 }

@@ -12,5 +12,21 @@ namespace Game.Tests
             Assert.False(string.IsNullOrEmpty(dmPlayer.Instance.session));
             Assert.NotEmpty(dmPlayer.Instance.characters);
         }
+
+        // J08/J09: a parameter table served empty with nothing cached (a first start) fails the parameter load,
+        // which the download screen and the dummy load turn into their fatal error.
+        [Fact]
+        public void EmptyParameterTableFailsTheLoad()
+        {
+            GameWorld.Ensure();
+            GameWorld.Server.SetReply("GET", "/spec/levelup-daemon.json", "");
+            dmParams.CacheFileRemove("/spec/levelup-daemon");
+            bool loaded = true;
+            GameWorld.Run(dmParams.LoadParams(r => loaded = r));
+            Assert.False(loaded);
+            Assert.Equal("levelup-daemon", dmPlayer.Instance.errorMessage);
+            GameWorld.Server.ClearReplies();
+            GameWorld.Run(dmParams.LoadParams(null));   // the table cached again for the other tests
+        }
     }
 }

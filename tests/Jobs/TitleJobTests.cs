@@ -131,6 +131,40 @@ namespace Game.Tests
             GameWorld.Ensure();
             Engine();
             GameWorld.Server.SetReply("POST", "/api/refund", "{\"status\":" + status + "}");
+            var dialog = ApplyRefund();
+
+            Until(() => ConfirmMessages().Length > 0, "no answer dialog");
+            Assert.StartsWith(message, ConfirmMessages()[0]);
+            Assert.Contains("\"guid\":\"" + dmPlayer.Instance.guid + "\"", Request("/api/refund"));
+            Assert.Contains("\"mailaddr\":\"maou@example.jp\"", Request("/api/refund"));
+            Assert.Equal(!closes, dialog.gameObject.activeSelf);
+            Assert.False(dialog.ConnectingParts.activeSelf);
+        }
+
+        // J06: a refund request that fails (a reply that is not JSON) says so once CallApi's two error dialogs
+        // on the title are closed.
+        [Fact]
+        public void FailedRefundSaysSo()
+        {
+            GameWorld.Ensure();
+            Engine();
+            RuleData.Set(dmSceneController.Instance, "sceneName_", "00100_title");
+            GameWorld.Server.SetReply("POST", "/api/refund", "<html>busy</html>");
+            ApplyRefund();
+            Func<dmConfirmDialog> open = () => UnityEngine.Object.FindObjectsOfType<dmConfirmDialog>().FirstOrDefault(d => !d.closed && RuleData.Get(d, "message_") != null);
+            for (int tap = 0; tap < 2; ++tap)
+            {
+                Until(() => open() != null, "no error dialog");
+                open().OnClick(true);
+            }
+            Until(() => open() != null, "no answer dialog");
+            Assert.StartsWith("通信エラーが発生しました。通信環境の良いところで再度申し込みを", (string)RuleData.Get(open(), "message_"));
+            dmPlayer.Instance.error = dmPlayer.Error.None;
+        }
+
+        // The refund dialog as the title opens it, the same address typed twice and applied.
+        static dmRefundDialog ApplyRefund()
+        {
             var dialog = new GameObject("refund").AddComponent<dmRefundDialog>();
             dialog.MailAddrField = Add<TMPro.TMP_InputField>("mail");
             dialog.ConfirmField = Add<TMPro.TMP_InputField>("confirm");
@@ -142,13 +176,7 @@ namespace Game.Tests
             dialog.MailAddrField.text = "maou@example.jp";
             dialog.ConfirmField.text = "maou@example.jp";
             dialog.ApplyButton.onClick.Invoke();
-
-            Until(() => ConfirmMessages().Length > 0, "no answer dialog");
-            Assert.StartsWith(message, ConfirmMessages()[0]);
-            Assert.Contains("\"guid\":\"" + dmPlayer.Instance.guid + "\"", Request("/api/refund"));
-            Assert.Contains("\"mailaddr\":\"maou@example.jp\"", Request("/api/refund"));
-            Assert.Equal(!closes, dialog.gameObject.activeSelf);
-            Assert.False(dialog.ConnectingParts.activeSelf);
+            return dialog;
         }
 
         // J07: the title's cache-clear confirmation deletes the caches but keeps the player's GUID, and the
