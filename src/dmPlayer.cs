@@ -1212,6 +1212,7 @@ public class dmPlayer : IJsonConvetable
             yield return dmVoiceScriptDataSet.Get().Load();
             yield return dmTipsDataSet.Load();
             yield return dmSpecialEventDataSet.Load();
+            yield return dmPowerupBonusDataSet.Get().Load();
             yield return dmTutorialManager.Instance.Load();
             loadspec = true;
         }

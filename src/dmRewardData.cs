@@ -120,7 +120,13 @@ public class dmRewardData : JsonTool.IJsonConvetable, IEquatable<dmRewardData>
 
     dmResourceData GetPowerupBonusResource()
     {
-        return null;
+        var bonus = dmPowerupBonusDataSet.Get().Find(no);
+        if (bonus == null)
+            return null;
+        var elem = dmElementDataSet.Get().Find(bonus.elementNo);
+        if (elem == null)
+            return null;
+        return new dmResourceData("chara/", elem.icon_bundle_path(0), elem.icon_asset_path(0));
     }
 
     //---------------------------

@@ -32,7 +32,7 @@ namespace Title
 		/// </summary>
 		private const float ProgressBarWidth = 1582.19f;
 		private int spec_index = 0;
-		private const int spec_max = 30;
+		private const int spec_max = 31;
 		private dmDownloadSetting.Genre genre;
 		private dmTipsDataSet.ITwoWayEnumrator<dmTipsData> tips = null;
 		private bool tipsLoading = false;
@@ -139,7 +139,7 @@ namespace Title
 		}
 
 		/// <summary>
-		/// Step counter for spec loading, clamped to spec_max, so extra calls leave it at 30 of 30.
+		/// Step counter for spec loading, clamped to spec_max, so extra calls leave it at 31 of 31.
 		/// </summary>
 		private void SetSpecProgressText()
 		{
@@ -199,6 +199,8 @@ namespace Title
 			yield return dmTipsDataSet.Load();
 			SetSpecProgressText();
 			yield return dmSpecialEventDataSet.Load();
+			SetSpecProgressText();
+			yield return dmPowerupBonusDataSet.Get().Load();
 			SetSpecProgressText();
 			yield return Tutorial.dmTutorialManager.Instance.Load();
 			SetSpecProgressText();

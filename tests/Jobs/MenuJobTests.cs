@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using UnityEngine;
 using Xunit;
 using static Game.Tests.JobKit;
 
@@ -60,6 +61,26 @@ namespace Game.Tests
             Assert.Equal(1, api.giftRemain);
             Assert.InRange((api.giftRecover.Value - DateTime.Now).TotalMinutes, 178, 181);
             Assert.DoesNotContain("/api/my/point", Paths());   // no stones: no point refresh
+        }
+
+        // J11: the stand-in's gift, a power-up bonus, is received and the gift window opens with the favourite's
+        // graphic and the bonus's icon.
+        [Fact]
+        public void GiftWindowShowsAPowerupBonus()
+        {
+            GameWorld.Ensure();
+            Engine();
+            var prefab = Add<Menu.dmGiftWindow>("gift window");
+            prefab.CharaRenderer = Add<SpriteRenderer>("chara");
+            prefab.RewardRenderer = Add<SpriteRenderer>("reward");
+            prefab.FrameRenderer = Add<SpriteRenderer>("frame");
+            prefab.BgRenderer = Add<SpriteRenderer>("bg");
+            prefab.RewardNumberText = Add<TMPro.TextMeshPro>("number");
+            prefab.ClickTarget = NewButton("close");
+            prefab.framreResource = ScriptableObject.CreateInstance<dmItemFrameResource>();
+            GameWorld.Start(Menu.dmGiftWindow.Execute(prefab, null, new GameObject("loading"), null));
+            Until(() => UnityEngine.Object.FindObjectsOfType<Menu.dmGiftWindow>().Length > 1, "the gift window did not open");
+            Assert.Contains(dmPlayer.Instance.powerupbonus, b => b.no == 1);
         }
 
         // J12: the present box lists the presents, and claiming them all adds the rewards to the player.

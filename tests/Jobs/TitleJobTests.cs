@@ -191,6 +191,7 @@ namespace Game.Tests
             Assert.Equal(dmPlayer.Error.None, dmPlayer.Instance.error);
             Assert.NotNull(dmElementDataSet.Get().Find(1001));
             Assert.Contains("/spec/elemset.json", Paths());
+            Assert.Equal("31/31", download.SpecDownloadProgressText.text);   // every table counted, the bonuses too
         }
 
         // J08: the download lists the manifest, keeps the bundles the configs require, downloads them into
