@@ -7,7 +7,8 @@ namespace Title
 	/// Title screen (00100_title): reads remote config into Config, then waits for the tap. The tap
 	/// shows the terms on a first start (no GUID yet), signs up and in through dmPlayer and opens the
 	/// download scene (Compact), which loads the specs, checks the resource version and goes on to
-	/// the main menu. After the service has closed, the tap opens the refund dialog instead.
+	/// the main menu. After the service has closed, the tap opens the refund dialog instead. The transfer
+	/// button sends the address and code to Succeed; its done dialog's start button goes on as the tap does.
 	/// </summary>
 	public class dmTitleController : MonoBehaviour
 	{
@@ -17,6 +18,13 @@ namespace Title
 		public dmRefundDialog RefundPrefab;
 		[SerializeField]
 		public dmCacheClearConfirmDialog CacheClearPrefab;
+		[SerializeField]
+		public dmSucceedDoneDialog SucceedDonePrefab;
+		//! 引き継ぎ: メールアドレスとコード
+		[SerializeField]
+		public TMPro.TMP_InputField MailAddrField;
+		[SerializeField]
+		public TMPro.TMP_InputField CodeField;
 
 		//! MessagePack の登録は一度だけ (テーブルを読む前, dmPlayer.RunDummyLoad と同じ組)
 		private static bool resolverRegistered_ = false;
@@ -71,6 +79,38 @@ namespace Title
 			{
 				if (yes) { StartCoroutine(ClearCacheRoutine()); }
 			});
+		}
+
+		//! 引き継ぎボタン
+		public void OnClickSucceed()
+		{
+			if (!ready_) { return; }
+			ready_ = false;
+			StartCoroutine(SucceedRoutine(MailAddrField.text, CodeField.text));
+		}
+
+		private IEnumerator SucceedRoutine(string mailaddr, string code)
+		{
+			if (string.IsNullOrEmpty(mailaddr) || string.IsNullOrEmpty(code))
+			{
+				dmConfirmDialog.Create("メールアドレスと引き継ぎコードを入力してください", "閉じる", false, true);
+				ready_ = true;
+				yield break;
+			}
+			var api = new Api.Auth.Succeed(mailaddr, code);
+			yield return Api.CallApi.Call(api, (a, s) =>
+			{
+				// 失敗はサーバのメッセージを表示
+				if (a.status != Api.Status.Success) { dmConfirmDialog.Create(a.message, "閉じる", false, true); }
+			});
+			// 通信エラーは CallApi が表示済み; 次のタップでやり直す
+			dmPlayer.Instance.error = dmPlayer.Error.None;
+			ready_ = true;
+			if (api.status == Api.Status.Success)
+			{
+				var done = Instantiate(SucceedDonePrefab, CanvasRect());
+				done.GameStartButton.onClick.AddListener(OnClickStart);
+			}
 		}
 
 		private IEnumerator StartRoutine()

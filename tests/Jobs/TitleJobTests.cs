@@ -54,26 +54,49 @@ namespace Game.Tests
             }
         }
 
-        // J04: a transfer code signs in with a new GUID and writes it to pg.dat.
-        [Fact]
-        public void SucceedWritesTheNewGuid()
+        // J04: the title's transfer button refuses an empty field without sending; a good code writes the new
+        // GUID and opens the done dialog, whose start button goes on to the download as the tap does; a wrong
+        // code shows the server's message.
+        [Theory]
+        [InlineData("{\"status\":0,\"session\":\"s-j04\"}", null)]
+        [InlineData("{\"status\":404,\"session\":\"s-j04\",\"message\":\"コードが違います\"}", "コードが違います")]
+        public void TitleTransfersTheAccountWithACode(string reply, string refusal)
         {
             GameWorld.Ensure();
+            Engine();
+            Resources.Add("SceneChanger", new GameObject("SceneChanger", typeof(dmSceneChanger)));
             dmPlayer player = dmPlayer.Instance;
             string guid = player.guid, session = player.session;
             try
             {
-                GameWorld.Server.SetReply("POST", "/api/succeed", "{\"status\":0,\"session\":\"s-j04\"}");
-                var api = new Api.Auth.Succeed("a@b.jp", "CODE1");
-                Assert.Equal(Api.Status.Success, GameWorld.Call(api));
-                Assert.Equal(Api.Status.Success, api.status);
-                string sent = Request("/api/succeed");
-                Assert.Contains("\"code\":\"CODE1\"", sent);
-                Assert.Equal("s-j04", player.session);
+                GameWorld.Server.SetReply("POST", "/api/succeed", reply);
+                var title = new GameObject("title").AddComponent<dmTitleController>();
+                title.enabled = false;   // its Start (remote config, BGM) is not what this job needs
+                title.MailAddrField = Add<TMPro.TMP_InputField>("mail");
+                title.CodeField = Add<TMPro.TMP_InputField>("code");
+                title.SucceedDonePrefab = new GameObject("succeed done").AddComponent<dmSucceedDoneDialog>();
+                title.SucceedDonePrefab.GameStartButton = NewButton("start");
+                RuleData.Set(title, "ready_", true);
+                title.MailAddrField.text = "a@b.jp";
+                title.OnClickSucceed();
+                Until(() => ConfirmMessages().Length > 0, "an empty code was not refused");
+                Assert.Null(Request("/api/succeed"));
+
+                title.CodeField.text = "CODE1";
+                title.OnClickSucceed();
+                if (refusal != null)
+                {
+                    Until(() => ConfirmMessages().Contains(refusal), "the server's message was not shown");
+                    Assert.Equal(guid, player.LoadGUID());
+                    return;
+                }
+                Until(() => UnityEngine.Object.FindObjectsOfType<dmSucceedDoneDialog>().Length > 1, "no done dialog");
                 Assert.NotEqual(guid, player.LoadGUID());
-                Assert.Contains("\"guid\":\"" + player.LoadGUID() + "\"", sent);
-                Assert.Equal(player.LoadGUID(), player.guid);
-                Assert.False(player.firstStartUp);
+                Assert.Contains("\"code\":\"CODE1\"", Request("/api/succeed"));
+                Assert.Contains("\"guid\":\"" + player.LoadGUID() + "\"", Request("/api/succeed"));
+                UnityEngine.Object.FindObjectsOfType<dmSucceedDoneDialog>().Last().GameStartButton.onClick.Invoke();
+                Until(() => dmSceneController.Instance.sceneName == "00300_download", "the start button did not go on");
+                PlayerLoopRunner.Step();   // the transit scene loads at the next frame, here and not in another test
             }
             finally
             {
