@@ -288,6 +288,7 @@ namespace Menu
 					var img = Instantiate(pickupBanner.indicator, pickupBanner.indicatorHolder);
 					pickupBanner.displayIndicators.Add(img);
 				}
+				pickupBanner.contents.Setup();
 			}
 			else
 			{
@@ -801,7 +802,7 @@ namespace Menu
 
 		public void OnUpdateBanner(int index, GameObject obj)
 		{
-			if (this.api.pickupBanners == null)
+			if (this.api == null || this.api.pickupBanners == null)
 			{
 				return;
 			}

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 using static Game.Tests.JobKit;
 
@@ -38,6 +40,45 @@ namespace Game.Tests
             Assert.Equal(1, api.presentIndicator);
             Assert.Equal(1, api.missionIndicator);
             Assert.True(player.loadspec);
+        }
+
+        // J10: the menu's pickup banners: once mainmenu/all has come, each banner row is set up with a banner of
+        // the reply, whichever of the scene's objects starts first (here the banner scroll).
+        [Fact]
+        public void MainMenuBannerRowsShowTheRepliedBanners()
+        {
+            GameWorld.Ensure();
+            Engine();
+            var scene = new GameObject("menu");
+            scene.SetActive(false);   // the scene's objects wake together once wired
+            Func<string, GameObject, GameObject> part = (name, parent) => { var go = new GameObject(name); go.transform.SetParent(parent.transform, false); return go; };
+            GameObject pickup = part("pickup", scene), pager = part("pager", pickup), contents = part("contents", pager);
+            var scroll = contents.AddComponent<InfiniteScroll>();
+            var row = part("row", contents).AddComponent<dmMenuBannerItem>();
+            row.banner = row.gameObject.AddComponent<Image>();
+            row.gameObject.AddComponent<Button>();
+            RuleData.Set(scroll, "itemBase", row.GetComponent<RectTransform>());
+            var menu = scene.AddComponent<Menu.dmMainMenu>();
+            scene.AddComponent<AudioSource>();
+            scene.AddComponent<dmVoiceScript>();
+            menu.pickupBanner = new Menu.dmMainMenu.PickupBanner { pickup = pickup, pager = pager.AddComponent<PageScrollRect>(), contents = scroll,
+                indicatorHolder = part("dots", pickup).GetComponent<RectTransform>(), leftButton = NewButton("left"), rightButton = NewButton("right") };
+            menu.pickupBanner.pager.content = contents.GetComponent<RectTransform>();
+            menu.pickupBanner.indicator = part("dot", menu.pickupBanner.indicatorHolder.gameObject).AddComponent<Image>();
+            menu.headerData = new Menu.dmMainMenu.HeaderData { InformationButton = NewButton("info"), ProfileButton = NewButton("profile"), StaminaWindow = Add<dmStaminaWindow>("stamina") };
+            menu.headerData.StaminaWindow.RecoverButton = NewButton("recover");
+            menu.FavoriteChara = NewButton("favorite");
+            menu.ChangeFavoriteButton = NewButton("change");
+            menu.PresentButton = NewButton("present");
+            menu.GiftButton = NewButton("gift");
+            menu.MissionButton = NewButton("mission");
+            menu.LoadingPatrs = new GameObject("loading");
+            scene.SetActive(true);   // the header is left out: the loading stops there, after the banners
+
+            var rows = scroll.itemList.Select(r => r.GetComponent<dmMenuBannerItem>());
+            Until(() => rows.Any() && rows.All(r => RuleData.Get(r, "data_") != null), "the banner rows were not set up");
+            Assert.Equal(new[] { "images/banner/pickup01.png", "images/banner/pickup02.png" },
+                rows.Take(2).Select(r => ((Api.MainMenu.dmPickupBannerData)RuleData.Get(r, "data_")).banner));
         }
 
         // J11: a gift merges its items into the player, tells whether more remain and when the next one is
