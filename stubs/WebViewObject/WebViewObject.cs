@@ -1,4 +1,4 @@
-// Stand-in for gree unity-webview's WebViewObject: records the URL and the settings; there is no browser, so no page loads. See README.md.
+// Stand-in for gree unity-webview's WebViewObject: records the URL, the settings and the last script; there is no browser, so a loaded URL is reported to the load callback at once. See README.md.
 using UnityEngine;
 
 public class WebViewObject : MonoBehaviour
@@ -11,6 +11,7 @@ public class WebViewObject : MonoBehaviour
 
     public string Url { get; private set; }
     public bool Visibility { get; private set; }
+    public string Script { get; private set; }
 
     public void Init(Callback cb, bool transparent, string ua, Callback err, Callback ld, bool enableWKWebView)
     {
@@ -22,10 +23,12 @@ public class WebViewObject : MonoBehaviour
     public void LoadURL(string url)
     {
         Url = url;
+        if (onLoaded != null) onLoaded(url);
     }
 
     public void EvaluateJS(string js)
     {
+        Script = js;
     }
 
     public void SetMargins(int left, int top, int right, int bottom)

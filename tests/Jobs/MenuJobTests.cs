@@ -101,7 +101,7 @@ namespace Game.Tests
             Assert.Equal(5, obtain.rewards.Single().number);
         }
 
-        // J14: the album shows only the stories the achievement list unlocks.
+        // J14: the album shows only the stories the achievement list unlocks, with their scenes to replay.
         [Fact]
         public void AlbumShowsTheUnlockedStories()
         {
@@ -109,8 +109,26 @@ namespace Game.Tests
             GameWorld.Server.SetReply("GET", "/api/achieve/list", "{\"questlist\":[201]}");
             var api = new Api.Achieve.List();
             Assert.Equal(Api.Status.Success, GameWorld.Call(api));
-            Assert.NotNull(MyRoom.dmAlbumData.CreateMainStory(api.questlist).Find(201));
+            Assert.True(MyRoom.dmAlbumData.CreateMainStory(api.questlist).Find(201).canClick);   // it has scenes to replay
             Assert.Null(MyRoom.dmAlbumData.CreateMainStory(new HashSet<int>()).Find(201));
+        }
+
+        // J10: the favourite's voice tap (the library's voice button, as the menu's portrait) plays its flavour line to its end.
+        [Fact]
+        public void LibraryVoicePlaysTheFavouritesLine()
+        {
+            GameWorld.Ensure();
+            var library = new UnityEngine.GameObject("library");
+            library.SetActive(false);   // only the button's handler, not the screen's Start
+            var controller = library.AddComponent<MyRoom.dmLibraryController>();
+            var voice = Add<dmVoiceScript>("voice");
+            RuleData.Set(controller, "voicescript", voice);
+            RuleData.Set(controller, "favorite", dmPlayer.Instance.characters[dmPlayer.Instance.favorite]);
+            string played = null;
+            voice.onFinish.AddListener(v => played = v.situation);
+            controller.OnClickVoice();
+            Until(() => played != null, "the line did not end");
+            Assert.Equal("Flavor1", played);
         }
 
         // J15: the encyclopedia lists what the server reports and adds the other listed elements as unknown.

@@ -122,7 +122,7 @@ namespace Game.Tests
         }
 
         // J37/J38: a banner's site-relative link and the library's help open in the web view on siteURL (spaces
-        // escaped) at 60 fps; closing hides the page and gives the frame rate back.
+        // escaped) at 60 fps and the loaded page gets the guid; closing hides the page and gives the frame rate back.
         [Fact]
         public void WebPagesOpenOnTheSite()
         {
@@ -136,6 +136,7 @@ namespace Game.Tests
             Application.targetFrameRate = 30;
             WebViewWindow window = WebViewWindow.Open(prefab, banner.Url);
             Assert.Equal(site + "/event/a%20b.html", View(window).Url);
+            Assert.StartsWith("document.cookie='guid=" + dmPlayer.Instance.guid + ";", View(window).Script);   // the load callback's cookie
             Assert.Equal(60, Application.targetFrameRate);
             PlayerLoopRunner.Step();   // Start wires the close button
             window.CloseButton.onClick.Invoke();
