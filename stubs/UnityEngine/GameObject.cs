@@ -159,7 +159,7 @@ namespace UnityEngine
             if (m_Destroyed) return;
             if (activeInHierarchy) DeactivateTree();
             DestroyTreeInner();
-            if (transform != null && transform.m_Parent != null)
+            if ((object)transform != null && transform.m_Parent != null)
             {
                 transform.m_Parent.m_Children.Remove(transform);
                 transform.m_Parent = null;

@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Menu;
+using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 using static Game.Tests.JobKit;
 
@@ -78,6 +81,39 @@ namespace Game.Tests
             Assert.Contains("{\"list\":[\"P0001\",\"P0002\"]", Request("/api/present/obtain"));
             Assert.Equal(4, Count(700));
             Assert.Equal(700, obtain.rewards.Single().no);
+        }
+
+        // J12: in the present box, a tapped expired row goes away; take-all then claims the rows still shown.
+        [Fact]
+        public void PresentBoxTakesAllAfterAnExpiredRowWentAway()
+        {
+            GameWorld.Ensure();
+            Engine();
+            GameWorld.Server.SetReply("GET", "/api/present/list", "{\"presents\":[{\"id\":\"P0001\",\"reward\":{\"genre\":\"Item\",\"no\":700,\"number\":1},"
+                + "\"reason\":\"\",\"limit\":\"2000-01-01T00:00:00+09:00\"},{\"id\":\"P0002\",\"reward\":{\"genre\":\"Item\",\"no\":60,\"number\":20},\"reason\":\"\"}]}");
+            var text = Add<TMPro.TextMeshProUGUI>("text");
+            var image = Add<Image>("image");
+            var box = Add<dmPresentDialog>("present");
+            box.DaemonText = box.MonsterText = box.GimmickText = box.FriendPointText = box.StoneNumberText = box.MasoNumberText = text;
+            box.PresentCountText = Add<TMPro.TextMeshProUGUI>("count");
+            box.PresentContents = (RectTransform)new GameObject("contents").transform;
+            var row = box.PresentItemPrefab = Add<dmPresentDialogItem>("row");
+            row.transform.SetParent(box.PresentContents, false);
+            row.IconImage = row.FrameImage = row.BgImage = image;
+            row.NameText = row.NumberText = row.ReasonText = row.ExpireDateText = text;
+            box.AllGetButton = NewButton("all");
+            box.HistoryButton = NewButton("history");
+            box.CloseButton = NewButton("close");
+            box.ConnectingPrefab = new GameObject("connecting");
+            Until(() => box.PresentCountText.text == "2", "the presents were not listed");
+            PlayerLoopRunner.Step();   // the rows' Start
+
+            var rows = box.PresentContents.Cast<Transform>().Select(t => t.GetComponent<dmPresentDialogItem>());
+            rows.Single(r => r.data != null && r.data.id == "P0001").GetComponent<Button>().onClick.Invoke();
+            PlayerLoopRunner.Step();   // the row is destroyed at the end of the frame
+            box.AllGetButton.onClick.Invoke();
+            Until(() => Request("/api/present/obtain") != null, "take-all sent nothing");
+            Assert.Contains("{\"list\":[\"P0002\"]", Request("/api/present/obtain"));
         }
 
         // J13: the mission list writes the states into the cached missions, and claiming one sends its id and
