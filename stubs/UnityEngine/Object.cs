@@ -141,6 +141,10 @@ namespace UnityEngine
                     if (f.DeclaringType == typeof(MonoBehaviour)) continue;
                     // The enabled flag of a Behaviour is serialized data too.
                     if (!all && !IsSerializedField(f) && f.DeclaringType != typeof(Behaviour)) continue;
+                    // Nor is a field of a plain class not marked [Serializable]: the copy keeps its own value.
+                    Type ft = f.FieldType;
+                    if (!all && !ft.IsValueType && ft != typeof(string) && !typeof(Object).IsAssignableFrom(ft) && !typeof(IList).IsAssignableFrom(ft)
+                        && (ft.Attributes & TypeAttributes.Serializable) == 0) continue;
                     object v = f.GetValue(src);
                     f.SetValue(dst, CopyValue(v, map, all, 0));
                 }

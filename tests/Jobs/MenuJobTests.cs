@@ -149,6 +149,29 @@ namespace Game.Tests
             Assert.Null(MyRoom.dmAlbumData.CreateMainStory(new HashSet<int>()).Find(201));
         }
 
+        // J14: the album's confirm is answered by its own dialog only: cancelled, a later confirm dialog (the friend
+        // search's) closes without starting the replay.
+        [Fact]
+        public void AlbumReplayIsNotStartedByALaterConfirm()
+        {
+            GameWorld.Ensure();
+            Engine();
+            Resources.Add("SceneChanger", Add<dmSceneChanger>("SceneChanger").gameObject);
+            var screen = new GameObject("screen");   // the screens' controllers without their Start
+            screen.SetActive(false);
+            var scene = screen.AddComponent<MyRoom.dmAlbumButton>();
+            scene.Setup(MyRoom.dmAlbumData.CreateMainStory(new HashSet<int> { 201 }).Find(201), null);
+            Func<dmConfirmDialog> open = () => UnityEngine.Object.FindObjectsOfType<dmConfirmDialog>().Single(d => RuleData.Get(d, "message_") != null && !d.closed);
+            RuleData.Call(screen.AddComponent<MyRoom.dmAlbumController>(), "OnClickButton", scene);
+            open().OnClick(false);   // cancelled
+            var friend = screen.AddComponent<Friend.dmFriendController>();
+            friend.SearchFriendIdField = screen.AddComponent<TMPro.TMP_InputField>();
+            RuleData.Set(friend, "canvas", GameObject.Find("Canvas").GetComponent<RectTransform>());
+            RuleData.Call(friend, "OnClickSearch");
+            open().OnClick(true);    // closed
+            Assert.Single(UnityEngine.Object.FindObjectsOfType<dmSceneChanger>());   // the prefab: no scene change
+        }
+
         // J15: the encyclopedia lists what the server reports and adds the other listed elements as unknown.
         [Fact]
         public void EncyclopediaAddsUnreportedElementsAsUnknown()
