@@ -236,15 +236,16 @@ namespace UnityEngine
             return list.ToArray();
         }
 
+        // The object it is called on is always searched; its inactive children only with includeInactive.
         void CollectInChildren(Type type, bool includeInactive, List<Component> into, bool firstOnly)
         {
-            if (!includeInactive && !activeInHierarchy) return;
             foreach (Component c in m_Components)
             {
                 if (type.IsInstanceOfType(c) && !c.m_Destroyed) { into.Add(c); if (firstOnly) return; }
             }
             foreach (Transform child in transform.m_Children.ToArray())
             {
+                if (!includeInactive && !child.gameObject.activeInHierarchy) continue;
                 child.gameObject.CollectInChildren(type, includeInactive, into, firstOnly);
                 if (firstOnly && into.Count > 0) return;
             }

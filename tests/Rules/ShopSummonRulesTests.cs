@@ -4,14 +4,15 @@ using Shop;
 using Summon;
 using TMPro;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 using static Game.Tests.RuleData;
 using Target = Api.My.ExpandUpdate.Target;
 
 namespace Game.Tests
 {
-    // J34 storage expansion (10 stones buy 5 slots, 200 at most) and J30 CanSummon, with the summon
-    // specs and run counts taken from a /summon/list reply.
+    // J34 storage expansion (10 stones buy 5 slots, 200 at most) and J30 CanSummon and the lobby's pick icons,
+    // with the summon specs and run counts taken from a /summon/list reply.
     [Collection("Engine")]
     public class ShopSummonRulesTests
     {
@@ -125,6 +126,37 @@ namespace Game.Tests
             Assert.Equal(SummonFailure.StoneShortage, Why(lobby, 6, 1));
             dmPlayer.Instance.items[10] = new dmItemSet(10, 5);
             Assert.Equal(SummonFailure.None, Why(lobby, 6, 1));
+        }
+
+        // The lobby makes each summon's pick icon from its hidden template; the icon takes its own button, and
+        // the summon shown is the one whose icon cannot be tapped.
+        [Fact]
+        public void LobbyPickIconsTakeTheirButtons()
+        {
+            JobKit.Engine();
+            var screen = new GameObject("lobby");
+            screen.SetActive(false);   // the scene's objects, without their Start
+            GameObject Part(string name) { var go = new GameObject(name); go.transform.SetParent(screen.transform); return go; }
+            dmLobby lobby = screen.AddComponent<dmLobby>();
+            lobby.StoneText = lobby.FriendPointText = Part("points").AddComponent<TextMeshProUGUI>();
+            lobby.loading = Part("loading");
+            lobby.selectionObject = (RectTransform)Part("selection").transform;
+            dmLobbySelectIcon template = lobby.friendSelectIconPrefab = Part("icon").AddComponent<dmLobbySelectIcon>();
+            template.maskImage = template.gameObject.AddComponent<Image>();
+            template.gameObject.AddComponent<Button>();
+            template.gameObject.SetActive(false);
+            lobby.premiumWindow = Part("premium").AddComponent<dmLobbyPremium>();
+            dmLobbyFriend friend = lobby.friendWindow = Part("friend").AddComponent<dmLobbyFriend>();
+            friend.foregroundImage = lobby.bgImage = Part("images").AddComponent<Image>();
+            friend.noticeWindow = Part("notice");
+            friend.onceButton = friend.oneButton = friend.tenButton = Part("buttons").AddComponent<dmLobbyButton>();
+            lobby.defaultSpriteStudioEffectList = new System.Collections.Generic.List<GameObject>();
+            List api = new List();
+            Assert.True(api.Parse(J("{'summons':[7,8],'expand':{'daemon':1,'monster':1,'gimmick':1},'numberOfRun':{},"
+                + "'specs':[{'no':7,'id':'s7','genre':'Friend'},{'no':8,'id':'s8','genre':'Friend','priority':1}]}")));
+            Call(lobby, "Initialize", api);
+            Button[] picks = lobby.selectionObject.GetComponentsInChildren<Button>(true);
+            Assert.Equal(new[] { true, false }, picks.Select(b => b.interactable));   // 7, and 8 (the top one, shown)
         }
 
         [Fact]
