@@ -164,6 +164,7 @@ namespace Game.Tests
             box.HistoryButton = NewButton("history");
             box.CloseButton = NewButton("close");
             box.ConnectingPrefab = new GameObject("connecting");
+            box.ObtainDialogPrefab = Add<Menu.dmPresentObtainDialog>("obtain");
             Until(() => box.PresentCountText.text == "2", "the presents were not listed");
             PlayerLoopRunner.Step();   // the rows' Start
 
@@ -173,6 +174,7 @@ namespace Game.Tests
             box.AllGetButton.onClick.Invoke();
             Until(() => Request("/api/present/obtain") != null, "take-all sent nothing");
             Assert.Contains("{\"list\":[\"P0002\"]", Request("/api/present/obtain"));
+            Until(() => UnityEngine.Object.FindObjectsOfType<Menu.dmPresentObtainDialog>().Length > 1, "no obtain dialog");
         }
 
         // J13: the mission list writes the states into the cached missions, and claiming one sends its id and
