@@ -71,6 +71,12 @@ namespace Game.Tests
                 .Select(d => (string)RuleData.Get(d, "message_")).Where(m => m != null).ToArray();
         }
 
+        // The confirm dialogs now open and not yet closed (not the prefab).
+        public static dmConfirmDialog[] OpenConfirms()
+        {
+            return UnityEngine.Object.FindObjectsOfType<dmConfirmDialog>().Where(d => !d.closed && RuleData.Get(d, "message_") != null).ToArray();
+        }
+
         // The last request the server saw for a path ("POST /api/refund {...}"), or null.
         public static string Request(string path)
         {

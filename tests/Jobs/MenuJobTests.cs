@@ -240,7 +240,7 @@ namespace Game.Tests
             screen.SetActive(false);
             var scene = screen.AddComponent<MyRoom.dmAlbumButton>();
             scene.Setup(MyRoom.dmAlbumData.CreateMainStory(new HashSet<int> { 201 }).Find(201), null);
-            Func<dmConfirmDialog> open = () => UnityEngine.Object.FindObjectsOfType<dmConfirmDialog>().Single(d => RuleData.Get(d, "message_") != null && !d.closed);
+            Func<dmConfirmDialog> open = () => OpenConfirms().Single();
             RuleData.Call(screen.AddComponent<MyRoom.dmAlbumController>(), "OnClickButton", scene);
             open().OnClick(false);   // cancelled
             var friend = screen.AddComponent<Friend.dmFriendController>();

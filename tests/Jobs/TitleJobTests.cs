@@ -174,7 +174,7 @@ namespace Game.Tests
             RuleData.Set(dmSceneController.Instance, "sceneName_", "00100_title");
             GameWorld.Server.SetReply("POST", "/api/refund", "<html>busy</html>");
             ApplyRefund();
-            Func<dmConfirmDialog> open = () => UnityEngine.Object.FindObjectsOfType<dmConfirmDialog>().FirstOrDefault(d => !d.closed && RuleData.Get(d, "message_") != null);
+            Func<dmConfirmDialog> open = () => OpenConfirms().FirstOrDefault();
             for (int tap = 0; tap < 2; ++tap)
             {
                 Until(() => open() != null, "no error dialog");
