@@ -133,7 +133,7 @@ namespace Api
                 // maten picks the displayed variant only when the maten list exists, maten is at
                 // most 4 and inside the list. E.g. maten 2 with five entries uses
                 // matens[2].elementNo; otherwise the base no is used.
-                if (baseElement.daemon != null && baseElement.daemon.maten != null && baseElement.daemon.maten.matens != null
+                if (baseElement != null && baseElement.daemon != null && baseElement.daemon.maten != null && baseElement.daemon.maten.matens != null
                     && this.maten <= 4 && this.maten < baseElement.daemon.maten.matens.Count)
                 {
                     realElemno = baseElement.daemon.maten.matens[this.maten].elementNo;
@@ -144,7 +144,10 @@ namespace Api
 				chara.SetupSkillLevel(activeSkill, passiveSkill);
 				// dictionary always comes from the base element, even when a maten variant is
 				// displayed.
-				dictionary = baseElement.dictionary;
+				if (baseElement != null)
+				{
+					dictionary = baseElement.dictionary;
+				}
 
 				return chara;
 			}
