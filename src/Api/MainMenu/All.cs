@@ -60,9 +60,9 @@ public class All : Fetch {
                 var d = new My.MasterSkillData();
                 if (!d.Parse(child)) return false;
                 // The catalogue entry itself receives the server level and exp and is stored in
-                // the player's map. An unknown number gives null, and that null is then
-                // dereferenced.
+                // the player's map. An unknown number gives null and fails the parse.
                 var data = dmMasterSkillDataSet.Get().Find(d.no);
+                if (data == null) return false;
                 data.level = d.level;
                 data.exp = d.exp;
                 player.masterskills.Add(data.no, data);
