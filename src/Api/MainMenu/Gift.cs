@@ -83,9 +83,8 @@ public class Gift : ApiBase {
             List<dmCharacter> li = new List<dmCharacter>();
             if(!ParseList(json["characters"], ref li)) return false;
             foreach (var cha in li) {
-                // Uses Add with no existence check, so a characterNo the player already owns
-                // throws.
-                player.characters.Add(cha.characterNo, cha);
+                // A characterNo the player already owns replaces the old entry.
+                player.characters[cha.characterNo] = cha;
             }
         }
 
