@@ -224,12 +224,12 @@ namespace Atelier
         /// <param name="data"></param>
         void OnItemlizeCommit(dmItemlizeButton button, dmItemlizeData data, int number)
         {
-            // Loading is closed only in the success path of the reply handler.
+            // Loading is closed in the reply handler, on success and on failure.
             Loading.Open();
             Api.CallApi.Call<Api.Alchemy.Itemlize>(this, new Api.Alchemy.Itemlize(data, number),
                  (api, status) =>
                  {
-                     if (status != Api.Status.Succeeded) return;
+                     if (status != Api.Status.Succeeded) { this.Loading.Close(); return; }
 
                      var newObj = GameObject.Instantiate(ItemlizeResultDialogPrefab,
                          GameObject.Find("Canvas").GetComponent<RectTransform>());
