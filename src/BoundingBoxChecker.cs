@@ -18,8 +18,12 @@ public class BoundingBoxChecker : MonoBehaviour{
         {
             return;
         }
-		// Reading .mesh in the editor can give this object its own mesh instance.
-		var mesh = GetComponent<MeshFilter>().mesh;
+		// Reading .sharedMesh keeps this object on the shared mesh asset in the editor.
+		var mesh = GetComponent<MeshFilter>().sharedMesh;
+		if (mesh == null)
+		{
+			return;
+		}
 		mesh.RecalculateBounds();
 
 		var b = mesh.bounds;
