@@ -417,6 +417,8 @@ namespace CharaDialog
 			int voiceindex = UnityEngine.Random.Range(0, dmVoiceData.GetMaxVoiceCount(voicetype, chara.elemtype, chara.maten));
 			yield return voice_.Load(chara.elemtype, voicetype, chara.voicedata, chara.maten, voiceindex);
 			AudioClip audio = voice_.GetAudioClip(voicetype, chara.elemtype, chara.maten, voiceindex);
+			voicetype_ = voicetype;
+			voiceindex_ = voiceindex;
 			if(audio != null) {
 				if (audioSource_.isPlaying) {
 					audioSource_.Stop();
