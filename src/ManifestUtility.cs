@@ -139,12 +139,12 @@ public class ManifestUtility
             yield break;
         }
 
-        var files = Directory.GetFiles(dmParams.CachePath + "/manifests/scene/");
+        var files = Directory.Exists(dmParams.CachePath + "/manifests/scene/") ? Directory.GetFiles(dmParams.CachePath + "/manifests/scene/") : new string[0];
         if ( files == null || files.Length == 0)
         {
             Debug.LogError("manifests/scene/ FILES EMPTY");
             yield return ListupDownloadFiles();
-            files = Directory.GetFiles(dmParams.CachePath + "/manifests/scene/");
+            files = Directory.Exists(dmParams.CachePath + "/manifests/scene/") ? Directory.GetFiles(dmParams.CachePath + "/manifests/scene/") : new string[0];
         }
 
         updatefiles.Clear();
