@@ -424,15 +424,17 @@ namespace Menu
                     if (damon.genre == dmRewardData.Genre.Chara)
                     {
                         var element = dmElementDataSet.Get().Find(damon.no);
-                        if (dicwork.ContainsKey(element.type))
+                        var type = element.type == dmElementData.ElementType.Circle ? dmElementData.ElementType.Monster : element.type;
+                        if (dicwork.ContainsKey(type))
                         {
-                            dicwork[element.type] = dicwork[element.type] - 1;
+                            dicwork[type] = dicwork[type] - 1;
                         }
                         else
                         {
-                            // A type missing from dic, for example Circle, makes this indexer
-                            // throw, because only Daemon, Monster and Gimmick are seeded.
-                            dicwork.Add(element.type, dic[element.type] - 1);
+                            // Circle is charged against the Monster slots. Any other type missing
+                            // from dic makes this indexer throw, because only Daemon, Monster and
+                            // Gimmick are seeded.
+                            dicwork.Add(type, dic[type] - 1);
                         }
                     }
                 }
