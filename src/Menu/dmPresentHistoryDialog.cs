@@ -5,7 +5,7 @@ using System.Collections;
 namespace Menu
 {
     /// <summary>
-    /// Shows the claim history. Closing stays disabled until the history call succeeds.
+    /// Shows the claim history. Closing stays disabled until the history call finishes.
     /// </summary>
     public class dmPresentHistoryDialog : MonoBehaviour
     {
@@ -32,13 +32,14 @@ namespace Menu
 
             var api = new Api.Present.History();
             var done = false;
-            // done is set only on Ok. On any other status, the loop below waits forever with the
-            // overlay showing.
+            var ok = false;
+            // done is set on any status; ok records whether the call succeeded.
             Api.CallApi.Call(this, api, (Api.Present.History a,Api.Status status) => {
                 if (status == Api.Status.Ok)
                 {
-                    done = true;
+                    ok = true;
                 }
+                done = true;
             });
 
             // A minimum wait, so the connecting overlay does not just flicker on and off.
@@ -49,7 +50,19 @@ namespace Menu
                 yield return null;
             }
 
-            Initialize(api);
+            if (ok)
+            {
+                Initialize(api);
+            }
+            else
+            {
+                if (connectingParts_ != null)
+                {
+                    Destroy(connectingParts_);
+                    connectingParts_ = null;
+                }
+                CloseButton.interactable = true;
+            }
         }
 
         void Initialize(Api.Present.History api)
