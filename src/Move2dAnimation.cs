@@ -39,13 +39,14 @@ public class Move2dAnimation : MonoBehaviour
         {
             this.vec /= len;
             this.animCurve = AnimationCurve.Linear(0, 0, sec, len);
+            StopAllCoroutines();
             StartCoroutine(move());
         }
     }
 
     /// <summary>
-    /// Start re-runs Setup with the inspector values; calling Setup before Start also leads to a
-    /// second run here.
+    /// Start re-runs Setup with the inspector values; a run begun by calling Setup before Start
+    /// is replaced here.
     /// </summary>
     private void Start()
     {
