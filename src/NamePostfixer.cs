@@ -20,31 +20,32 @@ public class NamePostfixer
     public string GetPostfix(int c)
     {
         bool frag = false;
+        int start = c;
 
         var buffer = new StringBuilder();
         int r;
         do
         {
             c = System.Math.DivRem(c, NamePostfixer.alphabet.Length, out r);
-            if ( buffer.Length == 0 && r == 0 )
+            if ( r == 0 )
             {
-                // A zero lowest digit sets frag, and the counter skips one more so that value is
-                // not reused.
+                // A zero digit sets frag, and the counter skips ahead to the value the postfix reads
+                // as, so that value is not reused.
                 frag = true;
             }
             buffer.Append(NamePostfixer.alphabet.Substring(r, 1));
         } while( c > 0 );
-
-        if ( frag )
-        {
-            counter_++;
-        }
 
         var buff = new StringBuilder();
         // Digits were collected least significant first, so they are reversed.
         for (int i = buffer.Length - 1; i >= 0; --i)
         {
             buff.Append(buffer[i]);
+        }
+
+        if ( frag )
+        {
+            counter_ += GetPostfixCounter(buff.ToString()) - start;
         }
 
         return buff.ToString();
