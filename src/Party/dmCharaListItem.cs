@@ -63,6 +63,8 @@ namespace Party {
 		private bool favrite_;
 		private bool initialized_;
 		private bool loaded_;
+		// Counts Setup calls, so a portrait load begun before the last Setup can tell it is stale.
+		private int setupCount_;
 		private dmCharaListPosition position_;
 
 		private Action<dmCharaListItem> onloaded_;
@@ -158,6 +160,7 @@ namespace Party {
 			SetOnLoaded(onLoaded);
 			SetOnClick(onClick);
 			SetOnLongTouch(onLongTouch);
+			++setupCount_;
 			gameObject.SetActive(true);
 			initialized_ = false;
 		}
@@ -178,6 +181,7 @@ namespace Party {
 			SetOnLoaded(onLoaded);
 			SetOnClick(onClick);
 			SetOnLongTouch(onLongTouch);
+			++setupCount_;
 			gameObject.SetActive(true);
 			initialized_ = false;
 		}
@@ -331,8 +335,17 @@ namespace Party {
 		}
 
 		private IEnumerator LoadCharaImage() {
-			// The loaded callback runs whatever the result flag and message are.
-			yield return dmBundleManager.Get().LoadImage(property_.prefix(this), property_.bundle(this), property_.asset(this), CharaImage, (bool r, string m) => {
+			// A load that finishes after a newer Setup is ignored: it neither sets the portrait nor
+			// calls the loaded callback. Otherwise the callback runs whatever the result flag and
+			// message are.
+			int setup = setupCount_;
+			yield return dmBundleManager.Get().LoadSprite(property_.prefix(this), property_.bundle(this), property_.asset(this), (Sprite sprite, bool r, string m) => {
+				if (setup != setupCount_) {
+					return;
+				}
+				if (sprite != null) {
+					CharaImage.sprite = sprite;
+				}
 				if (onloaded_ != null) {
 					onloaded_(this);
 				}
