@@ -208,14 +208,13 @@ namespace Party
 
                     break;
 
-                // The dps difference is truncated to int before testing, so values less than 1
-                // apart count as equal and fall through to DefaultCompare. For example, 10.7 minus
-                // 10.2 gives 0.
+                // The dps values are compared directly, so only equal values fall through to
+                // DefaultCompare.
                 case Key.Dps:
                     {
                         var dps = this.order == Order.Asc
-                            ? (int)(x.property.dps(x) - y.property.dps(y))
-                            : (int)(y.property.dps(y) - x.property.dps(x));
+                            ? x.property.dps(x).CompareTo(y.property.dps(y))
+                            : y.property.dps(y).CompareTo(x.property.dps(x));
 
                         if (dps != 0)
                         {
@@ -244,15 +243,13 @@ namespace Party
 
                     break;
 
-                // The difference between the two DateTime values is cast from TotalSeconds to int.
-                // A gap of about 68 years or more overflows int and can flip the sign, and a gap
-                // under one second gives 0 even though the dates differ.
+                // The two DateTime values are compared directly, so any gap orders them.
                 case Key.WelcomeDate:
                     if (x.property.welcomeDate(x) != y.property.welcomeDate(y))
                     {
-                        return (int)(this.order == Order.Asc
-                            ? x.property.welcomeDate(x) - y.property.welcomeDate(y)
-                            : y.property.welcomeDate(y) - x.property.welcomeDate(x)).TotalSeconds;
+                        return this.order == Order.Asc
+                            ? x.property.welcomeDate(x).CompareTo(y.property.welcomeDate(y))
+                            : y.property.welcomeDate(y).CompareTo(x.property.welcomeDate(x));
                     }
 
                     break;
@@ -496,8 +493,8 @@ namespace Party
                 case Key.Dps:
                     {
                         var dps = this.order == Order.Asc
-                            ? (int)(x.dps - y.dps)
-                            : (int)(y.dps - x.dps);
+                            ? x.dps.CompareTo(y.dps)
+                            : y.dps.CompareTo(x.dps);
 
                         if (dps != 0)
                         {
@@ -529,9 +526,9 @@ namespace Party
                 case Key.WelcomeDate:
                     if (x.welcomeDate != y.welcomeDate)
                     {
-                        return (int)(this.order == Order.Asc
-                            ? x.welcomeDate - y.welcomeDate
-                            : y.welcomeDate - x.welcomeDate).TotalSeconds;
+                        return this.order == Order.Asc
+                            ? x.welcomeDate.CompareTo(y.welcomeDate)
+                            : y.welcomeDate.CompareTo(x.welcomeDate);
                     }
 
                     break;

@@ -67,11 +67,11 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void DpsBelowOneApartCountsAsEqual()
+        public void DpsComparesTheExactValues()
         {
             PlayerLoopRunner.Reset();
             dmCharaListSort sort = new dmCharaListSort(Key.Dps, Order.Desc);
-            Assert.Equal(0, sort.Compare(Tile("x", 1, dps: 10.7f), Tile("y", 1, dps: 10.2f)));
+            Assert.True(sort.Compare(Tile("x", 1, dps: 10.7f), Tile("y", 1, dps: 10.2f)) < 0);
             Assert.True(sort.Compare(Tile("x", 1, dps: 9f), Tile("y", 1, dps: 11f)) > 0);
         }
 
