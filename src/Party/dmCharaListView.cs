@@ -215,7 +215,7 @@ namespace Party
             }
             foreach( var item in this.items ) {
                 SelectData data;
-                if( this.selected.TryGetValue(item.chara.characterNo, out data) ) {
+                if( item.chara!=null && this.selected.TryGetValue(item.chara.characterNo, out data) ) {
                     item.SetChoice(data.index);
                 } else {
                     item.ResetChoice();
@@ -497,7 +497,7 @@ namespace Party
         {
             // The limit grey-out is set or cleared again on every re-setup. It only covers the
             // case where the selection is exactly at choiceLimit.
-            if (selected.Count == choiceLimit)
+            if (selected.Count == choiceLimit && (item.chara == null || !selected.ContainsKey(item.chara.characterNo)))
             {
                 item.SetLimitGrayout("選択数上限");
             }
@@ -511,6 +511,13 @@ namespace Party
                 item.Setup(item.summaryType, item.property, item.property.position(), item.isLevelDisplay, this.rarityResource, this.Loaded, this.OnClickCharacter, this.OnLongTouchCharacter);
             }
             setupcall_(item);
+            if (item.chara != null) {
+                foreach (var grayout in this.grayoutCharas) {
+                    if (grayout.charas.Contains(item.chara.characterNo)) {
+                        item.SetGrayout(grayout.reason);
+                    }
+                }
+            }
         }
 
         private dmCharaListItem LoadCharacter(dmCharacter chara)
@@ -698,7 +705,7 @@ namespace Party
                             {
                                 // Chosen items and items already greyed for another reason are
                                 // skipped, so their own state and reason are kept.
-                                if (this.selected.ContainsKey(refresh_item.chara.characterNo))
+                                if (refresh_item.chara != null && this.selected.ContainsKey(refresh_item.chara.characterNo))
                                 {
                                     continue;
                                 }
