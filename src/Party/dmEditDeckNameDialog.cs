@@ -60,7 +60,8 @@ namespace Party
 					return (char)0;
 				}
 
-				// The validator must advance the caret itself for an accepted character.
+				// The validator must insert an accepted character and advance the caret itself.
+				text = text.Insert(pos, ch.ToString());
 				pos++;
 				return ch;
 			}
