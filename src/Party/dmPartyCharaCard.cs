@@ -34,6 +34,8 @@ namespace Party
         private bool initialied_ = false;
         private bool loaded_ = false;
         private bool longtouch_ = false;
+        // Counts the loads started, so a load begun for an earlier SetSpec can tell it is stale.
+        private int load_count_ = 0;
 
         private CardType card_type_;
         private int card_index_;
@@ -78,11 +80,11 @@ namespace Party
         private void Initialied()
         {
             initialied_ = true;
-            StartCoroutine(ExecLoad());
+            StartCoroutine(ExecLoad(++load_count_));
         }
 
         // キャラクター情報の反映処理
-        private System.Collections.IEnumerator ExecLoad()
+        private System.Collections.IEnumerator ExecLoad(int load)
         {
             if (SpecialImage != null) {
                 // The bonus mark is set before the portrait load yields, so it appears ahead of
@@ -91,8 +93,18 @@ namespace Party
             }
 
             // キャラクター画像ロード
-            yield return dmBundleManager.Get().LoadImage(
-                "chara/", chara_.deck_bundle_path, chara_.deck_asset_path, CharaImage);
+            // A load overtaken by a newer one neither sets the portrait nor goes on to the fields.
+            yield return dmBundleManager.Get().LoadSprite(
+                "chara/", chara_.deck_bundle_path, chara_.deck_asset_path, (Sprite sprite, bool r, string m) => {
+                    if (load == load_count_ && sprite != null)
+                    {
+                        CharaImage.sprite = sprite;
+                    }
+                });
+            if (load != load_count_)
+            {
+                yield break;
+            }
 
             // レアリティでフレーム画像を変更
             Sprite frame = LoadFrameImage();
