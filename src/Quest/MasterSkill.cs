@@ -368,8 +368,8 @@ namespace Quest
 				if(option.createResult != null)
 				{
 					var chara = option.createResult;
-					// Lifetime uses spec.level, not the skill's level_.
-					float counter = ability.CalcLifeCounter(spec.level, 100);
+					// Lifetime uses the skill's level_.
+					float counter = ability.CalcLifeCounter(level, 100);
 					chara.SetApotosis(counter);
 
 					// イベントカウンタ0で消えるまでの表現
