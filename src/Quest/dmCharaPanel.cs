@@ -347,8 +347,10 @@ namespace Quest {
 			if( chara.activeSkill != null )
 			{
 				ActiveSkillLv.text = chara.activeSkill.level.ToString();
+				ActiveSkillLv.interactable = true;
 				MaxSkillGauge.text = "/ " + chara.activeSkill.maxSkillGauge;
 				SkillGauge.text = chara.skillGauge.ToString();
+				SkillGauge.interactable = true;
 			}
 			else
 			{
@@ -360,6 +362,7 @@ namespace Quest {
 			if( chara.passiveSkills != null && chara.passiveSkills.Count > 0 )
 			{
 				PassiveSkillLv.text = chara.passiveSkills[0].level.ToString();
+				PassiveSkillLv.interactable = true;
 			}
 			else
 			{
@@ -444,10 +447,18 @@ namespace Quest {
 			}
 
 			// 元スペックからの差分を出力
-			var dPeriod = ( chara.attackData.period / chara.spec.attackData.period - 1.0f );
 			var dSpeed  = ( chara.move.speed        / chara.spec.move.speed        - 1.0f );
-			AtkPeriod.text = string.Format( "{0:N3}({1:N3})", chara.attackData.period, -dPeriod );
-			AtkSpeed.text  = string.Format( "{0:N3}({1:N3})", chara.attackData.speed,  chara.attackData.speed - chara.spec.attackData.speed );
+			if( chara.attackData != null )
+			{
+				var dPeriod = ( chara.attackData.period / chara.spec.attackData.period - 1.0f );
+				AtkPeriod.text = string.Format( "{0:N3}({1:N3})", chara.attackData.period, -dPeriod );
+				AtkSpeed.text  = string.Format( "{0:N3}({1:N3})", chara.attackData.speed,  chara.attackData.speed - chara.spec.attackData.speed );
+			}
+			else
+			{
+				AtkPeriod.text = "-";
+				AtkSpeed.text  = "-";
+			}
 			MoveSpeed.text = string.Format( "{0:N3}({1:N3})", chara.move.speed,        dSpeed );
 
 			string str = "NONE";
@@ -513,7 +524,7 @@ namespace Quest {
 			changeRealtimeEvolve = false;
 
 			// A gate's max HP comes from the quest's gate data, not from the unit.
-			if( this.chara.chara.elemtype == dmElementData.ElementType.Gate )
+			if( this.chara.chara.elemtype == dmElementData.ElementType.Gate && chara.quest.degree.gate != null )
 			{
 				// ゲートエレメントの場合はクエストのゲートを元にする
 				maxhp = chara.quest.degree.gate.maxHp;
@@ -528,7 +539,7 @@ namespace Quest {
 		{
 			// DPS is attack divided by the full cycle time. For example, atk 100 with speed 0.5
 			// and period 1.5 gives 50.000.
-			var dps = this.atk / ( chara.attackData.speed + chara.attackData.period );
+			var dps = chara.attackData != null ? this.atk / ( chara.attackData.speed + chara.attackData.period ) : 0.0f;
 			Level.text = level.ToString();
 			MaxHp.text = maxhp.ToString();
 			Hp.text    = hp.ToString();
