@@ -224,8 +224,8 @@ namespace Quest
 		}
 		public virtual dmQuestChara CreateCharacter(dmQuest quest)
 		{
-			// The result may be null. The sub-character branch below still dereferences it, so a
-			// failed create there would throw.
+			// The result may be null. The sub-character branch below skips its setup when the
+			// create failed.
 			var chara = quest.CreateObject(chara_, pos_, 0, null);
 			if(chara != null)
 			{
@@ -244,7 +244,7 @@ namespace Quest
 						d = v;
 					}
 				}
-				if (d != null)
+				if (d != null && chara != null)
 				{
 					if (d.immortal)
 					{
