@@ -326,7 +326,11 @@ namespace Quest
         {
             // The obstacle stays pending until OnElemCreateClick supplies chara_. A cancel from
             // the element panel returns to the menu.
-            if(modechange_	)	elemPanel.SetActive(true);
+            if(modechange_	)
+            {
+                cancelled_ = false;
+                elemPanel.SetActive(true);
+            }
             if(cancelled_)
             {
                 cancelled_ = false;
