@@ -331,7 +331,7 @@ namespace Quest {
 						continue;
 					}
 					//今回の経路のほうが良好な経路は今回の経路に書き換える
-					transporterMap_[floorIndex, transporterData.dest.y] = item.index;
+					transporterMap_[floorIndex, transporterData.dest.y] = item.start;
 					endpointValue[transporterData.dest.y] = item.weight;
 					//不整合経路は除外する
 					for (int i = 0; i < spec.transporters.Count; i++){
