@@ -236,8 +236,8 @@ namespace Quest {
 		}
 		private void DisplayPlateOne(dmQuest quest, dmChipPos pos) {
 			var worldpos = quest.map.ChipPos2World(pos);
-			// Plates are lifted slightly above the floor at y 0.05, whatever floor the chip is on.
-			worldpos.y = 0.05f;
+			// Plates are lifted slightly, by 0.05, above the height of the chip's floor.
+			worldpos.y += 0.05f;
 			if (plateindex >= plates.Count) {
 				plates.Add(MakePlate(quest, worldpos));
 			}
