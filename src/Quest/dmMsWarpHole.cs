@@ -245,6 +245,7 @@ namespace Quest
                 else
                 {
                     Awake(quest);
+                    WarpDone(quest);
                     Object.DestroyImmediate(o1);
                     Object.DestroyImmediate(o2);
                 }
@@ -253,6 +254,7 @@ namespace Quest
             else
             {
                 Awake(quest);
+                WarpDone(quest);
             }
 
         }
