@@ -16,6 +16,7 @@ namespace Quest
         private dmButton button_;
         private dmCursor cursor_;
         private dmQuest.SummonType clickmode_;
+        private bool loadFailed_;
 
         public dmPanelController(dmQuest quest)
         {
@@ -52,6 +53,7 @@ namespace Quest
         /// </summary>
         public IEnumerator Load()
         {
+            loadFailed_ = false;
             dmDebug.Pop("daemon");
             yield return LoadCharacters(quest, dmQuest.SummonType.Daemon);
             dmDebug.Pop("monster");
@@ -60,6 +62,7 @@ namespace Quest
             yield return LoadCharacters(quest, dmQuest.SummonType.Gimmick);
             dmDebug.Pop("master");
             yield return LoadCharacters(quest, dmQuest.SummonType.Master);
+            if (loadFailed_) yield break;
             this.loaded_ = true;
         }
 
@@ -281,6 +284,7 @@ namespace Quest
                 if (!ok) {
                     dmPlayer.Instance.error = dmPlayer.Error.Network;
                     dmPlayer.Instance.errorMessage = ms.name;
+                    loadFailed_ = true;
                     yield break; // 通信エラー
                 }
                 if (ms.se != null) {
