@@ -969,7 +969,7 @@ namespace Quest
 				var posg = map.floors[floor].spec.size.x;
 				// On the gate's floor one column is taken off before halving. Width 21 with the
 				// gate gives 20/2 = 10.
-				if( map.spec.gate.pos.y==floor ) --posg;
+				if( map.spec.gate!=null && map.spec.gate.pos.y==floor ) --posg;
 				return posg/2;
 			} else {
 				//敵が来ているフロアなら、もっとも奥に進軍している敵からの一歩奥か、設置フロアの中央。
@@ -992,7 +992,7 @@ namespace Quest
 
 				//中央
 				var posg = map.floors[floor].spec.size.x;
-				if( map.spec.gate.pos.y==floor ) --posg;
+				if( map.spec.gate!=null && map.spec.gate.pos.y==floor ) --posg;
 				posg /= 2;
 				posg = Mathf.Max( posg, minx );
 				// The centre column is clamped into [minx, maxx]. For example, centre 10 with minx
@@ -5652,13 +5652,13 @@ namespace Quest
 				if( tags!=null ){
 					// Any summon lacking a registered personality tag clears that tag's flag to 0.
 					// Nothing here sets it back to 1.
-					foreach( var key in summonOnlyPersonalityChecker.Keys ){
+					foreach( var key in new List<string>( summonOnlyPersonalityChecker.Keys ) ){
 						if( !tags.Contains(key) ){
 							summonOnlyPersonalityChecker[key] = 0;
 						}
 					}
 				} else {
-					foreach( var key in summonOnlyPersonalityChecker.Keys ){
+					foreach( var key in new List<string>( summonOnlyPersonalityChecker.Keys ) ){
 						summonOnlyPersonalityChecker[key] = 0;
 					}
 				}
