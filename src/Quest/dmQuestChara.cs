@@ -299,6 +299,7 @@ namespace Quest
 
 			var modelTransform = child.transform.Find("model");
 			model_ = modelTransform != null ? modelTransform.gameObject : null;
+			hasAttackAfter_ = false;
 
 			ChangeAttackCutscene();
 			SetAnimState(AnimState.Idle);
@@ -3739,13 +3740,13 @@ namespace Quest
 			public int maxZ;
 
 			/// <summary>
-			/// Bounds start at min 0 and max 999999, and Update only widens them with the cells it
-			/// receives.
+			/// Bounds start empty (min at int.MaxValue, max at int.MinValue), and Update widens
+			/// them with the cells it receives.
 			/// </summary>
 			public DistItem()
 			{
-				minX = minZ = 0;
-				maxX = maxZ = 999999;
+				minX = minZ = int.MaxValue;
+				maxX = maxZ = int.MinValue;
 			}
 
 			public void Update(int x, int y, int z)
@@ -4436,7 +4437,10 @@ namespace Quest
 			// Equal offsets on both axes push along x. A unit on the source cell has a zero
 			// offset, so it is pushed along -z.
 			if (absX == absZ)
+			{
 				diff.z = 0;
+				absZ = 0;
+			}
 
 			if (absX > absZ)
 				vec = new dmChipPos(diff.x > 0 ? 1 : -1, 0, 0);
