@@ -233,7 +233,7 @@ namespace Quest
 					yield return new WaitForSecondsRealtime(0.5f);
 			}
 			// チャレンジクリア報酬．
-			if(ChallengeClearPrefab != null && clearChallenges != null && clearChallenges.Count > 0)
+			if(ChallengeClearPrefab != null && clearChallenges != null && clearChallenges.Exists(c => c.clearNow))
 			{
 				SetSpriteStudioEffect(false);
 				yield return FirstChallengeDialogWork();
