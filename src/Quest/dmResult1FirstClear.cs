@@ -98,9 +98,9 @@ namespace Quest
 			dmQuest.Instance.winSe.PlayFirstClearFee();
 
 			var sscroot = GetComponentInChildren<Script_SpriteStudio_Root>();
-			// The layout index is the reward count minus one, so counts above 3 ask for a layout
-			// beyond 2.
-			sscroot.AnimationPlay((fees.Count - 1), 1, -1);
+			// The layout index is the reward count minus one, so counts above 3 use the
+			// three-icon layout at index 2.
+			sscroot.AnimationPlay((Mathf.Min(fees.Count, 3) - 1), 1, -1);
 			sscroot.FunctionPlayEnd = OnAnimationEnd;
 
 			loaded_ = true;
