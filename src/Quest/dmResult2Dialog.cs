@@ -86,9 +86,9 @@ namespace Quest
 
             // 効果表示の生成（初回は作成前のフラグで判別することに注意）
             bool firstClearFlag = quest.WinResult.firstClearFee;
-            // Every first-clear reward is always listed. The last Setup argument marks it as newly
-            // earned only when the pre-quest flag was not already set. The maso from these rewards
-            // is added even if first clear was achieved before.
+            // Every first-clear reward is always listed. firstClearFee is true when the first-clear
+            // reward is granted in this play; otherwise the last Setup argument marks it as already
+            // acquired, and its maso is not added.
             for (int i = 0; i < quest.degree.firstClearFees.fees.Count; i++)
             {
                 GameObject g = Instantiate(ItemPrefab, FirstClearContent);
@@ -97,7 +97,8 @@ namespace Quest
                 m.SetOnDetailDialog();
 
                 // ドロップアイテムで加算されるやつがあるか確認
-                if (quest.degree.firstClearFees.fees[i].genre == RewardGenre.Item
+                if (firstClearFlag
+                    && quest.degree.firstClearFees.fees[i].genre == RewardGenre.Item
                     && quest.degree.firstClearFees.fees[i].no == 380)
                 {
                     sumMaso += quest.degree.firstClearFees.fees[i].number;
