@@ -954,8 +954,8 @@ namespace Quest
         }
 
         /// <summary>
-        /// Only handles the Side genre. Turning both toggles off resets optnum to 0 but keeps
-        /// optnum_enable_ and skips the redraw. If both are on, enemy (2) wins.
+        /// Only handles the Side genre. Turning both toggles off resets optnum to 0 and clears
+        /// optnum_enable_. If both are on, enemy (2) wins.
         /// </summary>
         void OnClickSideToggle(bool r)
         {
@@ -970,11 +970,8 @@ namespace Quest
                 {
                     target_.optnum = 2;
                 }
-                if(target_.optnum > 0)
-                {
-                    optnum_enable_ = true;
-                    Initialize();
-                }
+                optnum_enable_ = (target_.optnum > 0);
+                Initialize();
             }
         }
         void OnClickTabButton(TabKind kind)
@@ -1031,9 +1028,8 @@ namespace Quest
         }
         /// <summary>
         /// Reads the trait field. An empty entry is saved as null with its flag cleared, so Decide
-        /// stays disabled. For the two optstr genres the text is only taken once a character is
-        /// chosen (objno_enable_). For ElementPersonal that means a character is required even
-        /// though this genre picks an element.
+        /// stays disabled. For CharaPersonal the text is only taken once a character is chosen
+        /// (objno_enable_). ElementPersonal takes it without a character.
         /// </summary>
         void OnClickPersonalDecide()
         {
@@ -1075,7 +1071,7 @@ namespace Quest
 
                     case dmTriggerData.Genre.CharaPersonal:
                     case dmTriggerData.Genre.ElementPersonal:
-                        if(objno_enable_)
+                        if(objno_enable_ || target_.genre == dmTriggerData.Genre.ElementPersonal)
                         {
                             target_.optstr = PersonalField.text;
                             if(target_.optstr != string.Empty)
