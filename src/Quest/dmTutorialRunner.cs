@@ -121,7 +121,7 @@ namespace Quest {
 			if (currentIndex < 0) {
 				SetupFirst();
 			}
-			else {
+			else if (current.execList != null) {
 				// The exec table is replayed every frame. The executed_ set makes each exec fire
 				// once per step, but an exec that did not record itself is tried again, such as a
 				// skill gauge with no matching character yet.
@@ -153,6 +153,12 @@ namespace Quest {
 						SetupCurrentStep();
 					} else {
 						ended_ = true;
+						ClearObject();
+						SetupCurrentStep(dmQuestTutorialStepData.Action.PauseButton, dmQuestTutorialStepData.Flag.On);
+						SetupCurrentStep(dmQuestTutorialStepData.Action.SlotButton, dmQuestTutorialStepData.Flag.On);
+						SetupCurrentStep(dmQuestTutorialStepData.Action.PanelAll, dmQuestTutorialStepData.Flag.On);
+						SetupCurrentStep(dmQuestTutorialStepData.Action.SummonAll, dmQuestTutorialStepData.Flag.On);
+						quest.setting.canDisplayCharaDialog = canCharaSelect;
 					}
 				}
 			}
@@ -269,7 +275,7 @@ namespace Quest {
 			// チュートリアルキャラ台詞
 			if (!string.IsNullOrEmpty(current.voiceScript)) {
 				dmVoiceScriptData data = null;
-				if (voicescripts.TryGetValue(current.voiceScript, out data)) {
+				if (voicescripts.TryGetValue(current.voiceScript, out data) && data != null) {
 					CharaImage.gameObject.SetActive(true);
 					// The coroutine is kept so ClearObject can stop the voice when the step
 					// changes.
