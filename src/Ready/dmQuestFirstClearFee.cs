@@ -90,6 +90,7 @@ namespace Ready
             // cases state_ is never Wait, so Update does not animate.
             if (fee_.fees.Count == 0)
             {
+                state_ = State.Init;
                 Item1.gameObject.SetActive(false);
                 Item2.gameObject.SetActive(false);
                 NumText.gameObject.SetActive(false);
