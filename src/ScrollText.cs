@@ -31,6 +31,7 @@ public class ScrollText : MonoBehaviour
         SetStartPos();
         SetLastPos();
 
+        curr = this.start;
         trans.anchoredPosition = this.start;
         // Matches the parent's height while keeping the width.
         trans.sizeDelta = new Vector2(trans.sizeDelta.x, parent.sizeDelta.y);
