@@ -25,8 +25,8 @@ public class SideQuest : MonoBehaviour {
 
     public void QuestSide()
     {
-        // Both branches close Event, Side and Special and store 0 here; they differ only in the
-        // Story triggers.
+        // Both branches close Event, Side and Special; they differ in the Story triggers and in
+        // the value stored here.
         if (click_num == 1)
         {
             Story.SetTrigger("Open");
@@ -50,7 +50,7 @@ public class SideQuest : MonoBehaviour {
             Event.SetTrigger("Close");
             Side.SetTrigger("Close");
             Special.SetTrigger("Close");
-            click_num = 0;
+            click_num = 1;
             StoryQuest.click_num = 1;
             EventQuest.click_num = 1;
             SpecialQuest.click_num = 1;
