@@ -27,15 +27,15 @@ public class SpecialQuest : MonoBehaviour {
 
     public void QuestSpecial()
     {
-        // Both branches close Event, Side and Special and store 0 here; they differ only in the
-        // Story triggers.
+        // The opening branch opens Special, closes the other three and stores 0 here; the closing
+        // branch closes all four and stores 1.
         if (click_num == 1)
         {
-            Story.SetTrigger("Open");
-            Story.ResetTrigger("Close");
+            Special.SetTrigger("Open");
+            Special.ResetTrigger("Close");
             Event.SetTrigger("Close");
             Side.SetTrigger("Close");
-            Special.SetTrigger("Close");
+            Story.SetTrigger("Close");
             click_num = 0;
             // Marks the other three panels as closed, so each one takes its opening branch on its
             // next click.
@@ -46,12 +46,12 @@ public class SpecialQuest : MonoBehaviour {
         }
         else
         {
-            Story.SetTrigger("Close");
-            Story.ResetTrigger("Open");
+            Special.SetTrigger("Close");
+            Special.ResetTrigger("Open");
             Event.SetTrigger("Close");
             Side.SetTrigger("Close");
-            Special.SetTrigger("Close");
-            click_num = 0;
+            Story.SetTrigger("Close");
+            click_num = 1;
             SideQuest.click_num = 1;
             EventQuest.click_num = 1;
             StoryQuest.click_num = 1;
