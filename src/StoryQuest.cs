@@ -38,7 +38,7 @@ public class StoryQuest : MonoBehaviour {
             Story.SetTrigger("Close");
             Story.ResetTrigger("Open");
             Event.SetTrigger("Close");
-            click_num = 0;
+            click_num = 1;
             EventQuest.click_num = 1;
             eventQuest.transform.SetAsLastSibling();
         }
