@@ -137,7 +137,9 @@ namespace Summon {
                 CharaName.text = spec.name;
 
                 // 攻撃タイプ
-                AttackIconImage.sprite = spec.attackData.isHealing ? HealIconSprite : AttackIconSprite;
+                if(spec.attackData != null) {
+                    AttackIconImage.sprite = spec.attackData.isHealing ? HealIconSprite : AttackIconSprite;
+                }
 
                 // Uses existing star children only, so rarity above the child count shows every
                 // star.
@@ -249,14 +251,17 @@ namespace Summon {
         public void Setup(dmLobby lobby, dmSummonData spec, WebViewWindow prefab) {
 
             // サモン画面のピックアップ変更処理
+            dmLobby oldLobby = lobby_;
             lobby_ = lobby;
             spec_ = spec;
             prefab_ = prefab;
 
             if(lobby == null || spec == null) {
-                // When lobby is null this line throws if a routine is still stored.
-                if(pickupRoutine_ != null) {  lobby.StopCoroutine(pickupRoutine_); }
-                if(modelRoutine_ != null) { lobby.StopCoroutine(modelRoutine_); }
+                // Routines were started on the previous lobby, so they are stopped there.
+                if(oldLobby != null) {
+                    if(pickupRoutine_ != null) {  oldLobby.StopCoroutine(pickupRoutine_); }
+                    if(modelRoutine_ != null) { oldLobby.StopCoroutine(modelRoutine_); }
+                }
                 pickupRoutine_ = null;
                 modelRoutine_ = null;
                 return;
@@ -639,9 +644,8 @@ namespace Summon {
 
         private void OnPickupCharasSlideFinish(int index) {
             if(pickupList_ == null) { pickupData.Reset(); return; }
-            // Negative page indices are mirrored rather than wrapped, so -1 maps to entry 1, not
-            // to the last entry.
-            if(index < 0) { index = -1 * index; }
+            // Negative page indices wrap like the scroll entries, so -1 maps to the last entry.
+            while(index < 0) { index += pickupList_.Count; }
             pickupIndex_ = index % pickupList_.Count;
             ChangePickupChara(pickupIndex_);
         }
