@@ -26,12 +26,12 @@ public class TextWaveAnimation : BaseMeshEffect
 
         List<UIVertex> vectors = new List<UIVertex>();
         vh.GetUIVertexStream(vectors);
-        if (first)
+        if (first && vectors.Count >= 6)
         {
             first = false;
             // Each character is one quad of six vertices, so the phase step spreads one full sine
             // cycle over the text. It is computed once, so later changes to the text length keep
-            // the old step, and empty text divides by zero.
+            // the old step; it waits until the text has at least one character.
             wordstep = 2 * UnityEngine.Mathf.PI / (vectors.Count / 6);
         }
 
