@@ -11,8 +11,8 @@ public class ToggleQuest : MonoBehaviour {
     public GameObject sideQuest;
     public GameObject specialQuest;
     /// <summary>
-    /// This flag is per instance, unlike the panels' static flags. Both branches send the same
-    /// triggers, so only this flag differs.
+    /// This flag is per instance, unlike the panels' static flags. The branches differ only in
+    /// whether Event opens or closes, and in this flag.
     /// </summary>
     private int click_num = 1;
     // Use this for initialization
@@ -30,10 +30,10 @@ public class ToggleQuest : MonoBehaviour {
         if (click_num == 1)
         {
             
-            // Close is set before Open on Event, so both triggers are pending when the animator
-            // next evaluates its transitions.
-            Event.SetTrigger("Close");
+            // Open is set on Event and its Close trigger is cleared, so only Open is pending when
+            // the animator next evaluates its transitions.
             Event.SetTrigger("Open");
+            Event.ResetTrigger("Close");
             click_num = 0;
            
             // The other three panels close, and their static flags go back to 1 so each reopens on
@@ -51,7 +51,7 @@ public class ToggleQuest : MonoBehaviour {
         else
         {
             Event.SetTrigger("Close");
-            Event.SetTrigger("Open");
+            Event.ResetTrigger("Open");
             click_num = 1;
 
             Side.SetTrigger("Close");
