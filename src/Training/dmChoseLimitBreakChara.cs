@@ -47,9 +47,9 @@ namespace Training {
 			dmSceneController.ISceneSetting ss = dmSceneController.Instance.PreviousSceneSetting();
 			dmLimitBreakCharaSetting previous_setting = ss as dmLimitBreakCharaSetting;
 			if(previous_setting != null){
-				// Cancelling or getting more than one result clears the previous screen's
+				// Cancelling or getting anything but exactly one result clears the previous screen's
 				// character.
-				if(res.cancel || res.select.Count > 1){
+				if(res.cancel || res.select.Count != 1){
 					previous_setting.chara = null;
 				}else{
 					// Picking the character that is already selected works as a toggle that clears
