@@ -126,7 +126,8 @@ namespace Training
             root.FunctionPlayEnd = OnAnimEnd;
             root.AnimationPlay(GetAnimFlag(afterChara), 1, 0, 1.0f, Script_SpriteStudio_Root.PlayStyle.NO_CHANGE, string.Empty, int.MinValue, string.Empty, int.MaxValue);
             audioSource = dmSe.Instance.Play(se.clip);
-            // This listener was already added in Start, so OnClick is registered twice.
+            // This listener was already added in Start, so it is removed first to keep a single registration.
+            ScreenPanel.onClick.RemoveListener(OnClick);
             ScreenPanel.onClick.AddListener(OnClick);
         }
 
@@ -147,6 +148,11 @@ namespace Training
         // アニメ再生中に押された時
         public void OnClick()
         {
+            if (afterChara == null)
+            {
+                return;
+            }
+
             // At rank 4, clicks are ignored until OnAnimEnd sets animEnd_.
             if (afterChara.maten == 4 && !animEnd_)
             {
