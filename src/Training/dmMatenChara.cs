@@ -257,9 +257,8 @@ namespace Training
             }
             TotalMasoText.text = dmPlayer.Instance.point.maso.ToString();
 
-            // This reads chara.elem.daemon.maten even when the branch above ran because that
-            // object was null.
-            if (chara.maten + 1 < chara.elem.daemon.maten.matens.Count)
+            // This reads chara.elem.daemon.maten only when that object is present.
+            if (chara.elem.daemon.maten != null && chara.maten + 1 < chara.elem.daemon.maten.matens.Count)
             {
                 dmMatenData.dmMatenRankData matenRank = chara.elem.daemon.maten.matens[chara.maten + 1];
                 // Slots beyond the item list of the next rank are hidden; extra needs beyond the
