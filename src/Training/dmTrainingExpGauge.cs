@@ -32,6 +32,7 @@ namespace Training {
         public void Set( float exp, float get, float time, System.Action<int, float> framecall, System.Action<int> call, System.Action endcall ) {
             if( this.animRoutine != null ) {
                 StopCoroutine( animRoutine );
+                StopGaugeSe();
             }
             animRoutine = StartCoroutine( RunUpdate( exp, get, time, framecall, call, endcall ) );
         }
@@ -41,6 +42,7 @@ namespace Training {
         public void Set( float exp, float get ) {
             if( this.animRoutine != null ) {
                 StopCoroutine( animRoutine );
+                StopGaugeSe();
                 this.animRoutine = null;
             }
             UpdateRatio( exp, get );
@@ -79,7 +81,7 @@ namespace Training {
                 now = Time.time;
                 ratio = getcurve.Evaluate( now );
                 UpdateRatio( expcurve.Evaluate( now ), ratio );
-                if( lv < ratio ) {
+                if( lv < Mathf.FloorToInt( ratio ) ) {
                     lv = Mathf.FloorToInt( ratio );
                     call?.Invoke( lv );
                 }
@@ -100,6 +102,15 @@ namespace Training {
             UpdateRatio( exp, get );
         }
 
+        private void StopGaugeSe() {
+            if( this.gaugeSe.clip != null && this.audioSource != null ) {
+                this.audioSource.Stop();
+                this.audioSource.loop = false;
+                this.audioSource.clip = null;
+                this.audioSource = null;
+            }
+        }
+
         void UpdateRatio( float exp, float get ) {
             this.ExpRatio = exp;
             this.GetRatio = get;
@@ -110,9 +121,10 @@ namespace Training {
             // Once get reaches a full level, only the fractional part is drawn and the current exp
             // bar is hidden, because it no longer refers to the same level; an exact whole number
             // shows full width.
+            float drawRatio = get;
             if( get >= 1f ) {
-                while( GetRatio > 1f ) {
-                    GetRatio -= 1f;
+                while( drawRatio > 1f ) {
+                    drawRatio -= 1f;
                 }
                 if( gaugeExpEnable ) {
                     GaugeExp.gameObject.SetActive( false );
@@ -125,7 +137,7 @@ namespace Training {
                 gaugeExpEnable = true;
                 gaugeExpTransform.sizeDelta = new Vector2( CalcWidth( ExpRatio ), Height );
             }
-            gaugeGetTransform.sizeDelta = new Vector2( CalcWidth( GetRatio ), Height );
+            gaugeGetTransform.sizeDelta = new Vector2( CalcWidth( drawRatio ), Height );
         }
 
         float CalcWidth( float ratio ) {
