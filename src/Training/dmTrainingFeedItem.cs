@@ -38,7 +38,9 @@ namespace Training {
                 // Boost materials always show MAX, whatever their level.
                 isLevelMax = true;
             }
-            this.DivisionImage.sprite = dmDivisionData.GetIconSprite( chara.elem.division );
+            if( chara.elem != null ) {
+                this.DivisionImage.sprite = dmDivisionData.GetIconSprite( chara.elem.division );
+            }
             this.LevelText.text = !isLevelMax ? chara.level.ToString() : "MAX";
             StartCoroutine( LoadCharaIcon() );
             this.initialized_ = true;
