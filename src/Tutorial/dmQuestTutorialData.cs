@@ -165,7 +165,10 @@ namespace Tutorial
 			sb.Append(tab);
 			sb.Append(name);
 			sb.Append("\n");
-			deck.Dump(sb, tab + "  ");
+			if (deck != null)
+			{
+				deck.Dump(sb, tab + "  ");
+			}
 
 			sb.Append(tab);
 			sb.Append("  initMana:");
