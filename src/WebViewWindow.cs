@@ -101,6 +101,8 @@ public class WebViewWindow : MonoBehaviour
 		if (webview != null)
 		{
 			webview.SetVisibility(false);
+			GameObject.Destroy(webview.gameObject);
+			webview = null;
 		}
 		if (call_ != null)
 			call_();

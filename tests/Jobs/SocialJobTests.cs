@@ -122,7 +122,8 @@ namespace Game.Tests
         }
 
         // J37/J38: a banner's site-relative link and the library's help open in the web view on siteURL (spaces
-        // escaped) at 60 fps and the loaded page gets the guid; closing hides the page and gives the frame rate back.
+        // escaped) at 60 fps and the loaded page gets the guid; closing hides and destroys the page and gives the
+        // frame rate back.
         [Fact]
         public void WebPagesOpenOnTheSite()
         {
@@ -139,8 +140,11 @@ namespace Game.Tests
             Assert.StartsWith("document.cookie='guid=" + dmPlayer.Instance.guid + ";", View(window).Script);   // the load callback's cookie
             Assert.Equal(60, Application.targetFrameRate);
             PlayerLoopRunner.Step();   // Start wires the close button
+            WebViewObject view = View(window);
             window.CloseButton.onClick.Invoke();
-            Assert.False(View(window).Visibility);
+            Assert.False(view.Visibility);
+            PlayerLoopRunner.Step();
+            Assert.True(view == null);   // destroyed with the window, not left behind
             Assert.Equal(30, Application.targetFrameRate);
 
             var library = new GameObject("library");
