@@ -410,6 +410,7 @@ public class dmAbilityData : JsonTool.IJsonConvetable , System.ICloneable
 	  			this.attr.Remove(attr);
 			}
 		}
+		knockbackDistance_ = -1;
 		return this;
 	}
 
@@ -419,7 +420,9 @@ public class dmAbilityData : JsonTool.IJsonConvetable , System.ICloneable
 	/// </summary>
 	public dmAbilityData ResetAttackAttr()
 	{
-		attr.Clear();
+		if (attr != null) {
+			attr.Clear();
+		}
 		knockbackDistance_ = -1;
 		return this;
 	}
@@ -938,17 +941,17 @@ public class dmAbilityData : JsonTool.IJsonConvetable , System.ICloneable
 		if (!wide.Equals(o.wide)) { return false; }
 		if (!calc.Equals(o.calc)) { return false; }
 		if (attr != null && o.attr != null) {
-			if (!attr.Equals(o.attr)) { return false; }
+			if (!attr.SetEquals(o.attr)) { return false; }
 		} else if (attr != null || o.attr != null) {
 			return false;
 		}
 		if (tags != null && o.tags != null) {
-			if (!tags.Equals(o.tags)) { return false; }
+			if (!tags.SetEquals(o.tags)) { return false; }
 		} else if (tags != null || o.tags != null) {
 			return false;
 		}
 		if (divtags != null && o.divtags != null) {
-			if (!divtags.Equals(o.divtags)) { return false; }
+			if (!divtags.SetEquals(o.divtags)) { return false; }
 		} else if (divtags != null || o.divtags != null) {
 			return false;
 		}
@@ -961,8 +964,8 @@ public class dmAbilityData : JsonTool.IJsonConvetable , System.ICloneable
 		// Equal when both are null or both hold the same text.
 		if (option1 != null && !option1.Equals(o.option1) || o.option1 != null && !o.option1.Equals(option1)) {  return false; }
 		if (option2 != null && !option2.Equals(o.option2) || o.option2 != null && !o.option2.Equals(option2)) {  return false; }
-		if (addbuffset != null && !addbuffset.Equals(o.addbuffset) || o.addbuffset != null && !o.addbuffset.Equals(addbuffset)) { return false; }
-		if (delbuffset != null && !delbuffset.Equals(o.delbuffset) || o.delbuffset != null && !o.delbuffset.Equals(delbuffset)) { return false; }
+		if (addbuffset != null && (o.addbuffset == null || !addbuffset.SetEquals(o.addbuffset)) || addbuffset == null && o.addbuffset != null) { return false; }
+		if (delbuffset != null && (o.delbuffset == null || !delbuffset.SetEquals(o.delbuffset)) || delbuffset == null && o.delbuffset != null) { return false; }
 		if (!createElementNo.Equals(o.createElementNo)) { return false; }
 		if (!trigger.Equals(o.trigger)) { return false; }
 
@@ -993,17 +996,17 @@ public class dmAbilityData : JsonTool.IJsonConvetable , System.ICloneable
 		if (!wide.Equals(other.wide)) { return false; }
 		if (!calc.Equals(other.calc)) { return false; }
 		if (attr != null && other.attr != null) {
-			if (!attr.Equals(other.attr)) { return false; }
+			if (!attr.SetEquals(other.attr)) { return false; }
 		} else if (attr != null || other.attr != null) {
 			return false;
 		}
 		if (tags != null && other.tags != null) {
-			if (!tags.Equals(other.tags)) { return false; }
+			if (!tags.SetEquals(other.tags)) { return false; }
 		} else if (tags != null || other.tags != null) {
 			return false;
 		}
 		if (divtags != null && other.divtags != null) {
-			if (!divtags.Equals(other.divtags)) { return false; }
+			if (!divtags.SetEquals(other.divtags)) { return false; }
 		} else if (divtags != null || other.divtags != null) {
 			return false;
 		}
@@ -1015,8 +1018,8 @@ public class dmAbilityData : JsonTool.IJsonConvetable , System.ICloneable
 		if (!bonusLifeCounter.Equals(other.bonusLifeCounter)) { return false; }
 		if (option1 != null && !option1.Equals(other.option1) || other.option1 != null && !other.option1.Equals(option1)) {  return false; }
 		if (option2 != null && !option2.Equals(other.option2) || other.option2 != null && !other.option2.Equals(option2)) {  return false; }
-		if (addbuffset != null && !addbuffset.Equals(other.addbuffset) || other.addbuffset != null && !other.addbuffset.Equals(addbuffset)) { return false; }
-		if (delbuffset != null && !delbuffset.Equals(other.delbuffset) || other.delbuffset != null && !other.delbuffset.Equals(delbuffset)) { return false; }
+		if (addbuffset != null && (other.addbuffset == null || !addbuffset.SetEquals(other.addbuffset)) || addbuffset == null && other.addbuffset != null) { return false; }
+		if (delbuffset != null && (other.delbuffset == null || !delbuffset.SetEquals(other.delbuffset)) || delbuffset == null && other.delbuffset != null) { return false; }
 		if (!createElementNo.Equals(other.createElementNo)) { return false; }
 		if (!trigger.Equals(other.trigger)) { return false; }
 
@@ -1756,14 +1759,16 @@ public class dmAbilityData : JsonTool.IJsonConvetable , System.ICloneable
 		}
 
 		// Runs after the switch. option is stored in option1, and an explicit option1 overrides
-		// it. Only strings and numbers are accepted.
+		// it. Only strings and numbers are accepted, besides the forms the cases above read: an
+		// object or array for AddBuff and an array for DelBuff.
 		if (json.HasField("option")) {
 			var f = json["option"];
 			if (f.IsString) {
 				option1 = f.str;
 			} else if (f.IsNumber) {
 				option1 = f.i.ToString();
-			} else {
+			} else if (!(f.IsArray && (type == Type.AddBuff || type == Type.DelBuff))
+				&& !(f.IsObject && type == Type.AddBuff)) {
 				return JsonTool.Log("option", false);
 			}
 		}
@@ -1883,11 +1888,17 @@ public class dmAbilityData : JsonTool.IJsonConvetable , System.ICloneable
 			writer.Write("bonusValue", bonusValue);
 			break;
 		case Type.AddBuff:
+			if (attr != null) {
+				writer.Write("attr", attr);
+			}
 			if (addbuffset != null) {
 				writer.Write("addbuffset", addbuffset);
 			}
 			break;
 		case Type.DelBuff:
+			if (attr != null) {
+				writer.Write("attr", attr);
+			}
 			if (delbuffset != null) {
 				writer.Write("delbuffset", delbuffset);
 			}
@@ -1903,6 +1914,9 @@ public class dmAbilityData : JsonTool.IJsonConvetable , System.ICloneable
 			break;
 		case Type.Knockback:
 			writer.Write("calc", calc);
+			if (attr != null) {
+				writer.Write("attr", attr);
+			}
 			writer.Write("coefValue", coefValue);
 			writer.Write("fixedValue", fixedValue);
 			writer.Write("bonusValue", bonusValue);
