@@ -1,6 +1,7 @@
 using System;
 using System.Text;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 /// <summary>
@@ -226,9 +227,8 @@ public class dmActiveSkillData : JsonTool.IJsonConvetable, System.ICloneable
 		if (!explain.Equals(p.explain) ) return false;
 		if (!string.Equals(bundle, p.bundle) ) return false;
 		if (!string.Equals(prefab, p.prefab) ) return false;
-		// List.Equals is reference equality, so two separately parsed skills compare unequal
-		// unless they share one list.
-		if (!abilities.Equals(p.abilities) ) return false;
+		// Abilities are compared element by element, in order.
+		if (p.abilities == null || !abilities.SequenceEqual(p.abilities) ) return false;
 		if (!ratio.Equals(p.ratio) ) return false;
 		if (!maxSkillGauge.Equals(p.maxSkillGauge) ) return false;
 
@@ -250,7 +250,7 @@ public class dmActiveSkillData : JsonTool.IJsonConvetable, System.ICloneable
 		if (!explain.Equals(other.explain) ) return false;
 		if (!string.Equals(bundle, other.bundle) ) return false;
 		if (!string.Equals(prefab, other.prefab) ) return false;
-		if (!abilities.Equals(other.abilities) ) return false;
+		if (other.abilities == null || !abilities.SequenceEqual(other.abilities) ) return false;
 		if (!ratio.Equals(other.ratio) ) return false;
 		if (!maxSkillGauge.Equals(other.maxSkillGauge) ) return false;
 
