@@ -43,6 +43,9 @@ public class dmBGM : MonoBehaviour
             GameObject obj = Resources.Load<GameObject>("BGM");
             var go = Instantiate(obj, Vector3.zero, Quaternion.identity);
             instance_ = go.GetComponent<dmBGM>();
+            // Filled here too, since callers may use the instance before its Start runs.
+            volume_ = PlayerPrefs.GetFloat("volume/bgm", 0.6f);
+            instance_.audioSources = go.GetComponents<AudioSource>();
         }
 
         return instance_;
