@@ -433,14 +433,14 @@ public class dmBuffData : JsonTool.IJsonConvetable
     if (! span.Equals(other.span)) { return false; }
     if (! dependence.Equals(other.dependence)) { return false; }
     if (! display.Equals(other.display)) { return false;  }
-    if (dmResourceData.Compare (se_, other.se_) == 0) { return false; }
+    if (dmResourceData.Compare (se_, other.se_) != 0) { return false; }
     if (option_ != null && ! option_.Equals(other.option_)) { return false; }
     if (other.option_ != null && ! other.option_.Equals(option_)) { return false; }
     if (option2 != null && ! option2.Equals(other.option2)) { return false; }
     if (option2 == null && other.option2 != null) { return false; }
-    if (tags_ != null  && other.tags_ != null) { return tags_.Equals(other); }
-    if (tags_ != null || other.tags_ != null) { return false; }
-    if (divtags_ != null && other.divtags_ != null) { return divtags_.Equals(other.divtags_); }
+    if (tags_ != null  && other.tags_ != null) { if (! tags_.SetEquals(other.tags_)) { return false; } }
+    else if (tags_ != null || other.tags_ != null) { return false; }
+    if (divtags_ != null && other.divtags_ != null) { return divtags_.SetEquals(other.divtags_); }
     if (divtags_ != null || other.divtags_ != null) { return false; }
     return true;
   }
@@ -1101,6 +1101,9 @@ public class dmBuffData : JsonTool.IJsonConvetable
         writer.Write("id", id);
       }
       writer.Write("name", name);
+      if (explain != null) {
+        writer.Write("explain", explain);
+      }
       writer.Write("icon", icon);
       writer.Write("type", type.ToString());
       writer.Write("calc", calc.ToString());
