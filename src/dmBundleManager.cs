@@ -316,7 +316,7 @@ public class dmBundleManager
     public dmVoice GetVoice(dmCharacter chara)
     {
         dmVoice voice = null;
-        if ( chara.voicedata != null && !voiceset.TryGetValue(chara.voicedata.voiceid, out voice) )
+        if ( chara.voicedata != null && chara.voicedata.voiceid != null && !voiceset.TryGetValue(chara.voicedata.voiceid, out voice) )
         {
             voice = new dmVoice();
             voiceset.Add(chara.voicedata.voiceid, voice);
@@ -676,7 +676,7 @@ public class dmBundleManager
         if ( prefabs.TryGetValue(name, out dic ))
         {
             GameObject obj;
-            if ( dic.TryGetValue(prefab, out obj ) )
+            if ( prefab != null && dic.TryGetValue(prefab, out obj ) )
             {
                 if ( call != null )
                 {
