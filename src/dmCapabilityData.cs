@@ -334,8 +334,6 @@ public class dmCapabilityData : JsonTool.IJsonConvetable {
 		/// コンバート
 		/// </summary>
 		public void Write(JsonTool.Writer writer) {
-			writer.BeginObject();
-
 			if (id != null) {
 				writer.Write("id", id);
 			}
@@ -343,8 +341,6 @@ public class dmCapabilityData : JsonTool.IJsonConvetable {
 			if (policy != null) {
 				writer.Write("policy", policy);
 			}
-
-			writer.EndObject();
 		}
 
 		/// <summary>
