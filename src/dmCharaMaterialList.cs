@@ -31,8 +31,8 @@ public class dmCharaMaterialList : MonoBehaviour {
 
 	public void Setup(dmCharacter chara)
 	{
-		// Before Start, or while inactive, only the last character passed is kept; Start loads it
-		// once.
+		// Before Start, or while inactive, only the last character passed is kept; Start or the
+		// next enable loads it once.
 		if (started && gameObject.activeInHierarchy) 
 			StartCoroutine (Load (chara));
 		else
@@ -63,6 +63,13 @@ public class dmCharaMaterialList : MonoBehaviour {
 		started = true;
 
 		if (loadchara != null) {
+			StartCoroutine (Load (loadchara));
+			loadchara = null;
+		}
+	}
+
+	void OnEnable() {
+		if (started && loadchara != null) {
 			StartCoroutine (Load (loadchara));
 			loadchara = null;
 		}
