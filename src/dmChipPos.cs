@@ -290,11 +290,11 @@ public struct dmChipPos : JsonTool.IJsonConvetable
     }
 
     /// <summary>
-    /// Opposite direction with negated length, which is the same as Step(dir, -length).
+    /// Opposite direction with the given length, which is the same as Step(dir, -length).
     /// </summary>
     public void Backstep( dmChipPos.Dir dir , int length = 1 )
     {
-        Step( Opposite( dir ) , -length );
+        Step( Opposite( dir ) , length );
     }
 
     public void Set( int x , int y , int z )
