@@ -1,6 +1,7 @@
 using System.Text;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 /// <summary>
 /// 条件データ
@@ -607,14 +608,20 @@ public class dmConditionData : JsonTool.IJsonConvetable, System.IEquatable<dmCon
 		DateTime now = DateTime.Today;
 		// Advances day by day until the mask no longer matches. With mask 10 (Friday) checked on a
 		// Friday, the result is Saturday.
-		while(CheckWeekday(now, weekday)) {
+		int days = 0;
+		while(days < 7 && CheckWeekday(now, weekday)) {
 			now = now.AddDays(1);
+			days++;
 		}
 		return now;
 	}
 
 	public bool Equals(dmConditionData other) {
-		if (!((IList<Condition>)conditions).Equals(other.conditions)) {
+		if (conditions_ == null || other.conditions_ == null) {
+			if (conditions_ != other.conditions_) {
+				return false;
+			}
+		} else if (!conditions_.SequenceEqual(other.conditions_)) {
 			return false;
 		}
 		if (limit != other.limit) return false;
@@ -632,7 +639,7 @@ public class dmConditionData : JsonTool.IJsonConvetable, System.IEquatable<dmCon
 	}
 
 	public override int GetHashCode() {
-		return ((IList<Condition>)conditions).GetHashCode();
+		return limit.GetHashCode();
 	}
 
 	/// <summary>
