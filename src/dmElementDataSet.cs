@@ -178,7 +178,7 @@ public class dmElementDataSet : JsonTool.IJsonConvetable
 		//#17944 [dev][仕様調整]リアルタイム進化概要欄で文言確認
 		//#17956 #17944を本番データに実装。
 		// リアルタイム進化の場合はその前段階の元になる仕様も必要。
-		foreach(KeyValuePair<int,dmElementData> kvp in items)
+		foreach(KeyValuePair<int,dmElementData> kvp in new List<KeyValuePair<int,dmElementData>>(items))
 		{
 			// Runs after every item is in, so the base spec referenced by realtimeEvolve.elementNo
 			// can be found whatever its order in the input.
@@ -314,9 +314,9 @@ public class dmElementDataSet : JsonTool.IJsonConvetable
 			// あえて別ファイルにしなくても良いのかもしれないが仕方ないのでガッツリ別ファイルを呼ぶ
 			if(spec.type==dmElementData.ElementType.Daemon)
 			{
-				// Looks up the maten by the realtime-evolve base number, so a daemon spec is
-				// expected to have realtimeEvolveBaseSpec set here.
-				dmMatenData maten = matens.FindAll(spec.realtimeEvolveBaseSpec.no);
+				// Looks up the maten by the realtime-evolve base number, or by the daemon's own
+				// number when it has no realtime-evolve base.
+				dmMatenData maten = matens.FindAll(spec.realtimeEvolveBaseSpec != null ? spec.realtimeEvolveBaseSpec.no : spec.no);
 				if(maten != null)
 					spec.daemon.maten = maten;
 			}
