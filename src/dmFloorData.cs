@@ -454,11 +454,12 @@ public class dmFloorData : JsonTool.IJsonConvetable
         public dmSceneEffect() { }
 
         /// <summary>
-        /// Throws when trigger is null, which Parse leaves it as when the "trigger" key is absent.
+        /// The trigger part is empty when trigger is null, which Parse leaves it as when the
+        /// "trigger" key is absent.
         /// </summary>
         public override string ToString()
         {
-            return resource.ToString() + "/" + trigger.ToString() + (finish == null ? string.Empty :
+            return resource.ToString() + "/" + (trigger == null ? string.Empty : trigger.ToString()) + (finish == null ? string.Empty :
                 ("/" + finish.ToString()));
         }
 
