@@ -368,11 +368,11 @@ public class dmItemData : JsonTool.IJsonConvetable {
             writer.Write("id", id);
         }
         writer.Write("name", name);
-        // This compares bundle with the prefix default, so bundle is written in almost every case.
-        // prefix itself is never written, so a custom prefix is lost on a round trip.
-        if (bundle != "itemicon/") {
-            writer.Write("bundle", bundle);
+        // prefix is written only when it differs from its default. bundle is always written.
+        if (prefix != "itemicon/") {
+            writer.Write("prefix", prefix);
         }
+        writer.Write("bundle", bundle);
 
         writer.Write("icon", icon);
         writer.Write("explain", explain);
@@ -676,10 +676,9 @@ public class dmLevelupExpData : JsonTool.IJsonConvetable {
         if (maso != 0) {
             writer.Write("maso", maso);
         }
-        // The check is on the total, but the per-level exp is what gets written, so a write
-        // followed by a read does not return the same totals.
+        // The running total is written as "exp", matching what Parse reads.
         if (totalexp != 0) {
-            writer.Write("exp", exp);
+            writer.Write("exp", totalexp);
         }
     }
 }
@@ -919,7 +918,7 @@ public class dmLevelupParamData {
                 float temp = 0.0f;
 
                 //その1 CSVから取出し
-                if (float.TryParse(val, out temp)) {
+                if (float.TryParse(val, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out temp)) {
                     levelupParams[j].Set(level, temp);
                     // Parsing stops at the array length, so extra numeric columns in a row are
                     // dropped and never index past the array.
