@@ -157,6 +157,7 @@ public class dmItemDataSet : JsonTool.IJsonConvetable
 			if (items.ContainsKey(item.no))
 			{
 				items[item.no].Parse(li);
+				item = items[item.no];
 			}
 			else
 			{
