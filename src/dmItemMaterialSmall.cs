@@ -30,6 +30,8 @@ public class dmItemMaterialSmall : MonoBehaviour {
 
 	private bool visible_ = true;
 
+	private Coroutine loadCoroutine_ = null;
+
 	public dmRewardData reward { get { return reward_; } }
 	public bool unknown { get { return unknown_; } }
 	public bool alreadyAcquire { get { return alreadyAcquire_; } }
@@ -58,6 +60,11 @@ public class dmItemMaterialSmall : MonoBehaviour {
 
 	void Initialize() {
 
+		if (loadCoroutine_ != null) {
+			StopCoroutine(loadCoroutine_);
+			loadCoroutine_ = null;
+		}
+
 		ItemImage.gameObject.SetActive(false);
 		FrameImage.gameObject.SetActive(visible);
 		BgImage.gameObject.SetActive(visible);
@@ -75,7 +82,7 @@ public class dmItemMaterialSmall : MonoBehaviour {
 				NumberText.text = string.Empty;
 			}
 
-			StartCoroutine(LoadImage());
+			loadCoroutine_ = StartCoroutine(LoadImage());
 
 		} else {
 			FrameImage.sprite = frameResource_.UnknownSmallImage;
