@@ -53,9 +53,9 @@ public class dmLoadSpec
 		UnityWebRequest www = GetRequest(name);
 		yield return www.SendWebRequest();
 
-		// On a network error data is set to empty, not left null, so callers can check
+		// On a network or HTTP error data is set to empty, not left null, so callers can check
 		// data.Length.
-		if( www.isNetworkError ) {
+		if( www.isNetworkError || www.isHttpError ) {
 			Debug.LogFormat("LoadSpec.Load {0} FAILED BY NET WORK ERROR => name:{1}, error:{2}", www.url, name, string.IsNullOrEmpty(www.error) ? "null" : www.error);
 			dmSendErrorLog.Instance.SendSync(path + "load error => url:" + www.url + ", err:" + www.error);
 			dmDebug.Pop(path + " load error:" + www.error);
