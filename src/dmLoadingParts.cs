@@ -5,6 +5,7 @@ public class dmLoadingParts : MonoBehaviour
 {
 	public void Open()
 	{
+		CancelInvoke("Hidden");
 		gameObject.SetActive(true);
 		transform.SetAsLastSibling();
 	}

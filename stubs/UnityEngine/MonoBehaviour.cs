@@ -158,6 +158,7 @@ namespace UnityEngine
 
         // ---- Invoke ----
         public void Invoke(string methodName, float time) { PlayerLoopRunner.AddInvoke(this, methodName, time, -1f); }
+        public void CancelInvoke(string methodName) { PlayerLoopRunner.CancelInvoke(this, methodName); }
     }
 
     public class YieldInstruction

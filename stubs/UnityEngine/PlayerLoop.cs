@@ -52,6 +52,10 @@ namespace UnityEngine
         {
             s_Invokes.Add(new InvokeEntry { owner = owner, method = method, time = Time.time + delay, repeat = repeat });
         }
+        internal static void CancelInvoke(MonoBehaviour owner, string method)
+        {
+            s_Invokes.RemoveAll(i => i.owner == (object)owner && i.method == method);
+        }
         // Work that the engine does at the start of the next frame (scene loads).
         internal static void AtNextFrame(Action a) { s_FrameActions.Add(a); }
 
