@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using static JsonTool;
 
 /// <summary>
@@ -377,7 +378,7 @@ public class dmMissionData : IJsonConvetable, IEquatable<dmMissionData>, ICompar
         if (display != other.display) {
             return false;
         }
-        if (!this.rewards.Equals(other.rewards)) {
+        if (!this.rewards.SequenceEqual(other.rewards)) {
             return false;
         }
         if (this.condition == null && other.condition != null) {
