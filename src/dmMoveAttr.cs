@@ -129,9 +129,8 @@ public class dmMoveAttr : JsonTool.IJsonConvetable, ICloneable
 
         if ((tags != null) && (target.tags != null))
         {
-            // HashSet.Equals compares references, so two separate tag sets never compare equal,
-            // even with the same contents.
-            return tags.Equals(target.tags);
+            // Tag sets are compared by their contents.
+            return tags.SetEquals(target.tags);
         }
         if ((tags == null) && (target.tags == null))
         {
@@ -156,7 +155,7 @@ public class dmMoveAttr : JsonTool.IJsonConvetable, ICloneable
 
         if ((tags != null) && (other.tags != null))
         {
-            return tags.Equals(other.tags);
+            return tags.SetEquals(other.tags);
         }
         if ((tags == null) && (other.tags == null))
         {
