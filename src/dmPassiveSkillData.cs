@@ -1,5 +1,6 @@
 using System.Text;
 using System.Collections.Generic;
+using System.Linq;
 
 /// <summary>
 /// Passive skill master record. It is parsed from JSON, written back, cloned for per-monster use,
@@ -67,7 +68,7 @@ public class dmPassiveSkillData : JsonTool.IJsonConvetable, dmPassiveSkillDescri
         if (!this.name.Equals(obj2.name)) { return false; }
         if (!this.ruby.Equals(obj2.ruby)) { return false; }
         if (!this.explain.Equals(obj2.explain)) { return false; }
-        if (!this.abilities.Equals(obj2.abilities)) { return false; }
+        if (!AbilitiesEqual(this.abilities, obj2.abilities)) { return false; }
         if (!this.ratio.Equals(obj2.ratio)) { return false; }
         if (!this.display.Equals(obj2.display)) { return false; }
 
@@ -88,13 +89,19 @@ public class dmPassiveSkillData : JsonTool.IJsonConvetable, dmPassiveSkillDescri
         if (!this.name.Equals(other.name)) { return false; }
         if (!this.ruby.Equals(other.ruby)) { return false; }
         if (!this.explain.Equals(other.explain)) { return false; }
-        if (!this.abilities.Equals(other.abilities)) { return false; }
+        if (!AbilitiesEqual(this.abilities, other.abilities)) { return false; }
         if (!this.display.Equals(other.display)) { return false; }
         if (!this.ratio.Equals(other.ratio)) { return false; }
 
         return true;
     }
 
+
+    private static bool AbilitiesEqual(List<dmAbilityData> a, List<dmAbilityData> b)
+    {
+        if (a == null || b == null) { return a == b; }
+        return a.SequenceEqual(b);
+    }
 
     public override int GetHashCode()
     {
