@@ -1,6 +1,7 @@
 using System;
 using System.Text;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 /** クエスト情報のタブ描画グループ単位 */
@@ -195,8 +196,7 @@ public class dmQuestTab : JsonTool.IJsonConvetable {
         dmQuestTab other = obj as dmQuestTab;
         if (other == null) return false;
 
-        // List and HashSet Equals compare references, so two tabs with equal contents but separate
-        // collections are unequal; a null id throws here.
+        // Collections are compared by their contents; a null id throws here.
         if (!this.id.Equals(other.id)) return false;
         if (!this.genre.Equals(other.genre)) return false;
         if (this.title != other.title) return false;
@@ -204,13 +204,13 @@ public class dmQuestTab : JsonTool.IJsonConvetable {
         if (this.bg != other.bg) return false;
         if (this.bundle != other.bundle) return false;
         if (this.sortorder != other.sortorder) return false;
-        if (this.autoloader != null && !this.autoloader.Equals(other.autoloader)) return false;
+        if (this.autoloader != null && (other.autoloader == null || !this.autoloader.SequenceEqual(other.autoloader))) return false;
         if (this.autoloader == null && other.autoloader != null) return false;
 
-        if (this.children != null && !this.children.Equals(other.children)) return false;
+        if (this.children != null && (other.children == null || !this.children.SequenceEqual(other.children))) return false;
         if (this.children == null && other.children != null) return false;
 
-        if (this.quests != null && !this.quests.Equals(other.quests)) return false;
+        if (this.quests != null && (other.quests == null || !this.quests.SetEquals(other.quests))) return false;
         if (this.quests == null && other.quests != null) return false;
 
         return true;
@@ -225,13 +225,13 @@ public class dmQuestTab : JsonTool.IJsonConvetable {
         if (this.bg != other.bg) return false;
         if (this.bundle != other.bundle) return false;
         if (this.sortorder != other.sortorder) return false;
-        if (this.autoloader != null && !this.autoloader.Equals(other.autoloader)) return false;
+        if (this.autoloader != null && (other.autoloader == null || !this.autoloader.SequenceEqual(other.autoloader))) return false;
         if (this.autoloader == null && other.autoloader != null) return false;
 
-        if (this.children != null && !this.children.Equals(other.children)) return false;
+        if (this.children != null && (other.children == null || !this.children.SequenceEqual(other.children))) return false;
         if (this.children == null && other.children != null) return false;
 
-        if (this.quests != null && !this.quests.Equals(other.quests)) return false;
+        if (this.quests != null && (other.quests == null || !this.quests.SetEquals(other.quests))) return false;
         if (this.quests == null && other.quests != null) return false;
 
         return true;
