@@ -58,12 +58,12 @@ public class dmRealtimeEvolveData : JsonTool.IJsonConvetable
 	}
 
 	/// <summary>
-	/// Equality compares elementNo and trigger, but the hash is per instance, so equal entries can
-	/// land in different hash buckets.
+	/// Equality compares elementNo and trigger; the hash uses elementNo, so equal entries share a
+	/// hash bucket.
 	/// </summary>
 	public override int GetHashCode()
 	{
-		return base.GetHashCode();
+		return elementNo_.GetHashCode();
 	}
 
 	public override bool Equals(System.Object obj)
