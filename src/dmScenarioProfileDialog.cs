@@ -29,6 +29,7 @@ public class dmScenarioProfileDialog : MonoBehaviour
 		{
 			if(char.IsSurrogate(ch) == false)
 			{
+				text = text.Insert(pos, ch.ToString());
 				pos++;
 				return ch;
 			}
