@@ -157,10 +157,11 @@ public class dmSpecialItemlizeController : MonoBehaviour
 
     IEnumerator LoadImages()
     {
-        // Without itemlizeOption this returns before Loading.Close, so the overlay is never closed
-        // on this path.
+        // Without itemlizeOption there is nothing to load, so the overlay is closed here and the
+        // coroutine returns.
         if (eventspec.itemlizeOption == null)
         {
+            Loading.Close();
             yield break;
         }
 
