@@ -56,7 +56,7 @@ public class dmSpecialOpenData : JsonTool.IJsonConvetable
 	{
 		get
 		{
-			return DateTime.Now <= endAt;
+			return startAt <= DateTime.Now && DateTime.Now <= endAt;
 		}
 	}
 
