@@ -40,10 +40,10 @@ public class dmStamina : JsonTool.IJsonConvetable
 		current -= value;
 		if (current < max)
 		{
-			// recover is the next one-point refill. recoverAll is 300 s per point just spent, e.g.
-			// spending 3 gives 15 minutes.
+			// recover is the next one-point refill. recoverAll is 300 s per point below max, e.g.
+			// 3 below max gives 15 minutes.
 			recover		= DateTime.Now + TimeSpan.FromSeconds(300);
-			recoverAll	= DateTime.Now + TimeSpan.FromSeconds(300 * value);
+			recoverAll	= DateTime.Now + TimeSpan.FromSeconds(300 * (max - current));
 		}
 		return true;
 	}

@@ -44,7 +44,7 @@ namespace Game.Tests
             Assert.True(s.Use(2));
             Assert.Equal(0, s.current);
             Assert.InRange((s.recover.Value - before).TotalSeconds, 299, 301);
-            Assert.InRange((s.recoverAll.Value - before).TotalSeconds, 599, 601);
+            Assert.InRange((s.recoverAll.Value - before).TotalSeconds, 2999, 3001);   // all 10 points below max
         }
 
         [Fact]
