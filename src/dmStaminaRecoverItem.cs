@@ -169,8 +169,6 @@ public class dmStaminaRecoverItem : MonoBehaviour {
     {
         ItemImage.sprite = resources_.TwitterLogoSprite;
         FrameImage.sprite = resources_.TwitterFrameSprite;
-        // The frame sprite assigned on the line above is overwritten with null here.
-        FrameImage.sprite = null;
         BgImage.sprite = resources_.TwitterBgSprite;
         NameText.text = "Twitterに投稿(1日1回限定)";
         NumText.text = string.Empty;
