@@ -83,7 +83,7 @@ public class dmTipsDataSet
     public bool MoveNext()
     {
       if( done ) return false;
-      ++current;
+      if( ++current>maxno ) current = 0;
       SetCurrent(1);
       return !done;
     }
@@ -91,7 +91,7 @@ public class dmTipsDataSet
     public bool MovePrev()
     {
       if( done ) return false;
-      --current;
+      if( --current<0 ) current = maxno;
       SetCurrent(-1);
       return !done;
     }
