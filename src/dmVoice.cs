@@ -99,10 +99,10 @@ public class dmVoice
 		if (audio_[ivoicetype] == null)
 		{
 			audio_[ivoicetype] = new List<AudioClip>();
-			for (int i = 0; i < vspec.count; ++i)
-			{
-				audio_[ivoicetype].Add((AudioClip)null);
-			}
+		}
+		for (int i = audio_[ivoicetype].Count; i < vspec.count; ++i)
+		{
+			audio_[ivoicetype].Add((AudioClip)null);
 		}
 		yield return vspec[voiceindex].resource.Load<AudioClip>((audio, r, m)=>{
 			if (audio_[ivoicetype] == null)
