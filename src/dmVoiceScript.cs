@@ -64,6 +64,7 @@ public class dmVoiceScript : MonoBehaviour
 		if(playingRoutine_ != null)
 		{
 			StopCoroutine(playingRoutine_);
+			if(LoadingParts != null) LoadingParts.SetActive(false);
 		}
 		
 		dmVoiceData.dmVoicePath voice = chara.elem.voices.Random(situation, chara.elem.type, chara.maten);
@@ -83,6 +84,7 @@ public class dmVoiceScript : MonoBehaviour
 		if(playingRoutine_ != null)
 		{
 			StopCoroutine(playingRoutine_);
+			if(LoadingParts != null) LoadingParts.SetActive(false);
 		}
 
 		dmVoiceData vd = new dmVoiceData(voiceid);
@@ -105,6 +107,7 @@ public class dmVoiceScript : MonoBehaviour
 		if (playingRoutine_ != null)
 		{
 			StopCoroutine(playingRoutine_);
+			if (LoadingParts != null) LoadingParts.SetActive(false);
 		}
 
 		playingRoutine_ = StartCoroutine(voicescript.Play(GetDrawTextureFunction(), audioSource_, LoadingParts, OnFinish));
