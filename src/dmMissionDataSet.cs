@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text;
 using System.Threading;
 using UnityEngine;
@@ -389,8 +390,7 @@ public class dmMissionGenreData : JsonTool.IJsonConvetable, IEquatable<dmMission
         {
             return false;
         }
-        // List.Equals compares references, so two separately loaded genres are never equal here.
-        if (!groups.Equals(other.groups))
+        if (!groups.SequenceEqual(other.groups))
         {
             return false;
         }
@@ -553,9 +553,7 @@ public class dmMissionGroupData : IEquatable<dmMissionGroupData>, IEnumerable<dm
         {
             return false;
         }
-        // List.Equals compares references, so groups equal only when they share the same missions
-        // list.
-        if (!missions.Equals(other.missions))
+        if (!missions.SequenceEqual(other.missions))
         {
             return false;
         }
