@@ -1,6 +1,7 @@
 using System;
 using System.Text;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 /// <summary>
@@ -184,7 +185,7 @@ public class dmAttackData : JsonTool.IJsonConvetable, System.ICloneable
     }
 
     /// <summary>
-    /// Compares only abilities by reference, plus period, speed and ratio. Resources and derived
+    /// Compares abilities by their contents, plus period, speed and ratio. Resources and derived
     /// fields are ignored.
     /// </summary>
     public override bool Equals(object obj)
@@ -196,7 +197,7 @@ public class dmAttackData : JsonTool.IJsonConvetable, System.ICloneable
         }
 
         dmAttackData p = (dmAttackData)obj;
-        if (!abilities.Equals(p.abilities)) return false;
+        if (!abilities.SequenceEqual(p.abilities)) return false;
         if (!period.Equals(p.period)) return false;
         if (!speed.Equals(p.speed)) return false;
         if (!ratio.Equals(p.ratio)) return false;
@@ -212,7 +213,7 @@ public class dmAttackData : JsonTool.IJsonConvetable, System.ICloneable
             return false;
         }
 
-        if (!abilities.Equals(other.abilities)) return false;
+        if (!abilities.SequenceEqual(other.abilities)) return false;
         if (!period.Equals(other.period)) return false;
         if (!speed.Equals(other.speed)) return false;
         if (!ratio.Equals(other.ratio)) return false;
@@ -222,7 +223,7 @@ public class dmAttackData : JsonTool.IJsonConvetable, System.ICloneable
 
     public override int GetHashCode()
     {
-        return abilities.GetHashCode();
+        return abilities.Count;
     }
 
     public string Dump()
