@@ -1,6 +1,7 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text;
 
 public class dmTriggerData : JsonTool.IJsonConvetable, ICloneable
@@ -369,9 +370,7 @@ public class dmTriggerData : JsonTool.IJsonConvetable, ICloneable
   {
     if( obj == null || GetType() != obj.GetType() ) return false;
     dmTriggerData c = (dmTriggerData)obj;
-    // Compares the list references, not the conditions, so two separately built triggers with
-    // identical conditions are unequal.
-    if( !conds.Equals( c.conds ) ) return false;
+    if( !conds.SequenceEqual( c.conds ) ) return false;
     if( !op.Equals( c.op ) ) return false;
     return true;
   }
@@ -379,14 +378,14 @@ public class dmTriggerData : JsonTool.IJsonConvetable, ICloneable
   public bool Equals( dmTriggerData other )
   {
     if( (object)other == null ) return false;
-    if( !conds.Equals( other.conds ) ) return false;
+    if( !conds.SequenceEqual( other.conds ) ) return false;
     if( !op.Equals( other.op ) ) return false;
     return true;
   }
 
   public override int GetHashCode()
   {
-    return conds.GetHashCode();
+    return conds.Count;
   }
   /////////////////////////////////////////////////////////////
 
