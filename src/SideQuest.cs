@@ -25,14 +25,14 @@ public class SideQuest : MonoBehaviour {
 
     public void QuestSide()
     {
-        // Both branches close Event, Side and Special; they differ in the Story triggers and in
-        // the value stored here.
+        // The opening branch opens Side, closes the other three and stores 0 here; the closing
+        // branch closes all four and stores 1.
         if (click_num == 1)
         {
-            Story.SetTrigger("Open");
-            Story.ResetTrigger("Close");
+            Side.SetTrigger("Open");
+            Side.ResetTrigger("Close");
             Event.SetTrigger("Close");
-            Side.SetTrigger("Close");
+            Story.SetTrigger("Close");
             Special.SetTrigger("Close");
             click_num = 0;
             // Marks the other three panels as closed, so each one takes its opening branch on its
@@ -45,10 +45,10 @@ public class SideQuest : MonoBehaviour {
         }
         else
         {
-            Story.SetTrigger("Close");
-            Story.ResetTrigger("Open");
-            Event.SetTrigger("Close");
             Side.SetTrigger("Close");
+            Side.ResetTrigger("Open");
+            Event.SetTrigger("Close");
+            Story.SetTrigger("Close");
             Special.SetTrigger("Close");
             click_num = 1;
             StoryQuest.click_num = 1;
