@@ -5405,7 +5405,7 @@ namespace Quest
 			//フロアの奥行きの終端
 			int width = floor.spec.size.x-1;
 			//ゲートがこのフロアなら
-			if( map.spec.gate.pos.y == currFloor ){
+			if( map.spec.gate!=null && map.spec.gate.pos.y == currFloor ){
 				--width;
 			}
 
