@@ -245,6 +245,8 @@ namespace CharaDialog
 			// Number of card pages, used by SetupArrow to decide whether to show the arrows.
 			pagesize = graphiclist.Count;
 			CharaImageScrollView.OnSlideStart.AddListener(OnSlideStart);
+			// A drag past the first or last card snaps back, as the arrows are hidden there.
+			CharaImageScrollView.onDragPermit = (scroll, page, previous) => page >= 0 && page < pagesize;
 			SetupArrow(0);
 
 			// Set before the first yield, so Update does not start a second Initialize while the
