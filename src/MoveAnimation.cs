@@ -34,12 +34,14 @@ public class MoveAnimation : MonoBehaviour
             // Linear curve from (0,0) to (sec,len): halfway through sec the object is len/2 along
             // vec.
             this.animCurve = AnimationCurve.Linear(0, 0, sec, len );
+            StopAllCoroutines();
             StartCoroutine(move());
         }
     }
 
     /// <summary>
-    /// Setup runs again here, restarting the move with current field values.
+    /// Setup runs again here, replacing a move begun by a Setup call before Start with one using
+    /// the current field values.
     /// </summary>
     private void Start()
     {
