@@ -316,9 +316,12 @@ public class dmSpecialItemlizeController : MonoBehaviour
             new Api.Special.Itemlize(specialId, data, number),
             (api, status) =>
             {
-                // On failure Loading stays open and no result dialog is shown.
+                // On failure Loading is closed and no result dialog is shown.
                 if (status != Api.Status.Success)
+                {
+                    Loading.Close();
                     return;
+                }
 
                 var dialog = Instantiate(ItemlizeResultDialogPrefab, GameObject.Find("Canvas").GetComponent<RectTransform>());
                 dialog.Setup(data.product, number, () => 
