@@ -158,13 +158,13 @@ namespace Api.Alchemy {
 					return false;
 				}
 
-				// An empty list is reported as null, the same as a missing field. Dictionary.Add
-				// throws if a returned characterNo is already held.
+				// An empty list is reported as null, the same as a missing field. A returned
+				// characterNo that is already held replaces the old entry.
 				if (characters_.Count == 0) {
 					characters_ = null;
 				} else {
 					foreach (var chr in characters_) {
-						player.characters.Add(chr.characterNo, chr);
+						player.characters[chr.characterNo] = chr;
 					}
 				}
 			} else {
