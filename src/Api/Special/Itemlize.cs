@@ -145,8 +145,8 @@ namespace Api.Special
 					characters_ = null;
 				} else {
 					foreach (var character in characters_) {
-						// Dictionary.Add throws if the player already holds this characterNo.
-						player.characters.Add (character.characterNo, character);
+						// A characterNo the player already holds replaces the old entry.
+						player.characters [character.characterNo] = character;
 					}
 				}
 			} else {
