@@ -345,7 +345,7 @@ public class dmBundleManager
     public void ClearVoice(dmVoiceData voicedata)
     {
         dmVoice voice = null;
-        if (voicedata == null)
+        if (voicedata == null || voicedata.voiceid == null)
             return;
         if ( voiceset.TryGetValue(voicedata.voiceid, out voice) )
         {
