@@ -111,7 +111,7 @@ public class dmLoadSpec
 		UnityWebRequest www = UnityWebRequest.Get(Config.Get().networkConfig.specURL + path + now);
 		yield return www.SendWebRequest();
 
-		if( www.isNetworkError ) {
+		if( www.isNetworkError || www.isHttpError ) {
 			dmDebug.Pop( "elemset load error:" + www.error );
 			dmPlayer.Instance.error = dmPlayer.Error.Network;
 			dmPlayer.Instance.errorMessage = www.error ?? "(unknown)";
