@@ -227,7 +227,7 @@ public class dmElementDataSet : JsonTool.IJsonConvetable
 		// 取得
 		UnityEngine.Networking.UnityWebRequest www = GetWebRequest();
 		yield return www.SendWebRequest();
-		if(www.isNetworkError)
+		if(www.isNetworkError || www.isHttpError)
 		{
 			dmPlayer.Instance.error = dmPlayer.Error.Network;
 			yield break;
