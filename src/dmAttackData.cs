@@ -88,7 +88,7 @@ public class dmAttackData : JsonTool.IJsonConvetable, System.ICloneable
             var attrs = new HashSet<dmAbilityData.AttackAttr>();
             foreach (var ability in abilities)
             {
-                attrs.UnionWith(ability.attr);
+                if (ability.attr != null) attrs.UnionWith(ability.attr);
             }
             return attrs;
         }
