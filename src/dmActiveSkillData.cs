@@ -306,7 +306,7 @@ public class dmActiveSkillData : JsonTool.IJsonConvetable, System.ICloneable
             var attrs = new HashSet<dmAbilityData.AttackAttr>();
             foreach (var ability in abilities)
             {
-                attrs.UnionWith(ability.attr);
+                if (ability.attr != null) attrs.UnionWith(ability.attr);
             }
             return attrs;
         }
