@@ -175,8 +175,6 @@ public class dmElementDataSet : JsonTool.IJsonConvetable
 				items.Add (item.no, item);
 		}
 		
-		//#17944 [dev][仕様調整]リアルタイム進化概要欄で文言確認
-		//#17956 #17944を本番データに実装。
 		// リアルタイム進化の場合はその前段階の元になる仕様も必要。
 		foreach(KeyValuePair<int,dmElementData> kvp in new List<KeyValuePair<int,dmElementData>>(items))
 		{
@@ -379,7 +377,7 @@ public class dmElementDataSet : JsonTool.IJsonConvetable
 		string from = string.Empty;
 		if(dmLoadSpec.HasSpecCache(SpecName))
 			from = "&from=" + TimeFormatter.QueryDateTime(dmLoadSpec.GetSpecCache(SpecName).AddHours(-1.0));
-		//	#17939 [Dev][大型仕様調整]ダウンロードTSVなどに対するキャッシュベースの差分配信の実装　
+		//	ダウンロードTSVなどに対するキャッシュベースの差分配信の実装　
 		string tick = "?tick="+System.DateTime.Now.Ticks.ToString();
 		UnityEngine.Networking.UnityWebRequest www
 			= UnityEngine.Networking.UnityWebRequest.Get(Config.Get().networkConfig.specURL+SpecPath+tick+from);

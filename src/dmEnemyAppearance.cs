@@ -56,7 +56,7 @@ public class dmEnemyAppearance : JsonTool.IJsonConvetable
 			return JsonTool.Log("must be object", false);
 
 
-        // dev環境でappearNo:xxが記述されているAPIサーバがある。　DeployGateでは動作確認環境を戻して暫定対応　#19239
+        // dev環境でappearNo:xxが記述されているAPIサーバがある。　DeployGateでは動作確認環境を戻して暫定対応
         if( !json.GetField(ref appearno_, EnemyAppearNoParam) && !json.GetField(ref appearno_, "appearNo")  )
 			return JsonTool.Log("appearno", false);
 

@@ -97,7 +97,7 @@ public class dmExtendDaemonData : JsonTool.IJsonConvetable, IEquatable<dmExtendD
 		// デーモン召喚上限値　追加
 		this.summonLimit = (float)json["summonLimit"].f;
 		
-		// matenはここでは読み込まずにmatenspec内から取得させる　#20160
+		// matenはここでは読み込まずにmatenspec内から取得させる
 		this.maten = null;
 		
 		return true;
