@@ -940,7 +940,7 @@ public class dmBuffData : JsonTool.IJsonConvetable
       else { return JsonTool.Log("option"); }
       // optnum1_ is 0 whenever option is not a float literal. For example, "1.5" gives 1.5 and
       // "Fire" gives 0.
-      if (! float.TryParse(option_, out optnum1_)) { optnum1_ = 0; }
+      if (! float.TryParse(option_, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out optnum1_)) { optnum1_ = 0; }
       // For attribute types, option is parsed as a list of enum names. A name that does not exist
       // in the enum fails the whole Parse.
       switch (type) {
@@ -968,7 +968,7 @@ public class dmBuffData : JsonTool.IJsonConvetable
       else { return JsonTool.Log("option2 MUST BE LITERAL:" + opt.ToString()); }
       // optnum2_ is only touched when option2 is present, so without it the value from any earlier
       // parse remains.
-      if (! float.TryParse(option2_, out optnum2_)) { optnum2_ = 0; }
+      if (! float.TryParse(option2_, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out optnum2_)) { optnum2_ = 0; }
     }
 
     if (json.HasField("display")) {
