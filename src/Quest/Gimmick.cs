@@ -219,11 +219,11 @@ namespace Quest
 					// バフを追加
 					float	coef;
 					float	limit;
-					if(!float.TryParse(gimmick.attackData.abilities[0].option1, out coef))
+					if(!float.TryParse(gimmick.attackData.abilities[0].option1, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out coef))
 					{
 						coef = 0.10f;
 					}
-					if(!float.TryParse(gimmick.attackData.abilities[0].option2, out limit))
+					if(!float.TryParse(gimmick.attackData.abilities[0].option2, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out limit))
 					{
 						limit = 1.00f;
 					}
