@@ -28,5 +28,27 @@ namespace Game.Tests
             GameWorld.Server.ClearReplies();
             GameWorld.Run(dmParams.LoadParams(null));   // the table cached again for the other tests
         }
+
+        // A spec server answering the tables with an HTTP error (404) fails the parameter load; a table's cached
+        // copy stays as it was, not taken as the table's data.
+        [Fact]
+        public void HttpErrorForATableFailsTheLoadAndKeepsTheCache()
+        {
+            GameWorld.Ensure();
+            Assert.True(dmCrypt.LoadFromFile("/spec/levelup-daemon", out string cached));
+            // A server stand-in with an empty data folder answers 404 to every table.
+            string prefix = GameWorld.FreePrefix();
+            using (new GameServer(prefix, System.IO.Directory.CreateTempSubdirectory().FullName))
+            {
+                Config.Get().networkConfig.specURL = prefix + "spec";
+                bool loaded = true;
+                GameWorld.Run(dmParams.LoadParams(r => loaded = r));
+                Assert.False(loaded);
+            }
+            Assert.True(dmCrypt.LoadFromFile("/spec/levelup-daemon", out string after));
+            Assert.Equal(cached, after);
+            dmPlayer.Instance.error = dmPlayer.Error.None;
+            GameWorld.Ensure();   // the spec server back for the other tests
+        }
     }
 }
