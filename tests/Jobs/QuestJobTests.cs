@@ -63,6 +63,25 @@ namespace Game.Tests
             }
         }
 
+        // The deck name dialog as the party screen opens it (SetDeckName, then its first frame) takes a typed
+        // character: the validator puts it into the name at the caret and moves the caret past it.
+        [Fact]
+        public void DeckNameDialogTakesATypedCharacter()
+        {
+            JobKit.Engine();
+            var dialog = JobKit.Add<Party.dmEditDeckNameDialog>("deck name");
+            dialog.InputField = JobKit.Add<TMPro.TMP_InputField>("name");
+            dialog.OkButton = JobKit.NewButton("ok");
+            dialog.CancelButton = JobKit.NewButton("cancel");
+            dialog.SetDeckName("Deck");
+            UnityEngine.PlayerLoopRunner.Step();
+            string text = dialog.InputField.text;
+            int pos = 2;
+            Assert.Equal('x', dialog.InputField.inputValidator.Validate(ref text, ref pos, 'x'));
+            Assert.Equal("Dexck", text);
+            Assert.Equal(3, pos);
+        }
+
         // J25: the start sends the helper and matches the enemies to the degree's spec; go deducts the quest's
         // stamina when the reply has none; continue sets the points and items.
         [Fact]
