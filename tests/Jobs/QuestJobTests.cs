@@ -82,6 +82,22 @@ namespace Game.Tests
             Assert.Equal(3, pos);
         }
 
+        // On a map of three floors with transporters 0->1 and 1->2, an enemy on floor 0 heading for floor 2 is
+        // sent to the transporter on its own floor, the route's first hop.
+        [Fact]
+        public void TransporterRouteStartsOnTheStartingFloor()
+        {
+            var degree = new dmQuestData.dmDegreeData();
+            for (int i = 0; i < 3; i++) degree.floors.Add(new dmFloorData());
+            var second = new dmQuestData.dmTransporterData { from = new dmChipPos(2, 1, 2), dest = new dmChipPos(2, 2, 2) };
+            var first = new dmQuestData.dmTransporterData { from = new dmChipPos(1, 0, 1), dest = new dmChipPos(1, 1, 1) };
+            degree.transporters.Add(second);
+            degree.transporters.Add(first);
+            var map = new Quest.dmMap();
+            map.LoadMapData(null, degree).MoveNext();   // the quest's map load up to its first bundle load: the routes are set
+            Assert.Same(first, map.CalcTransporter(0, 2));
+        }
+
         // J25: the start sends the helper and matches the enemies to the degree's spec; go deducts the quest's
         // stamina when the reply has none; continue sets the points and items.
         [Fact]
