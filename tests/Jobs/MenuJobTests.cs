@@ -104,6 +104,23 @@ namespace Game.Tests
             Assert.DoesNotContain("/api/my/point", Paths());   // no stones: no point refresh
         }
 
+        // A gift that gives a character the player already holds goes through, and the held one becomes the
+        // replied one.
+        [Fact]
+        public void GiftOfAHeldCharacterReplacesIt()
+        {
+            GameWorld.Ensure();
+            Func<int, string> reply = level => "{\"result\":\"Success\",\"gifts\":[{\"genre\":\"Item\",\"no\":60,\"number\":1}],\"characters\":[{\"characterNo\":11001,"
+                + "\"elementNo\":2001,\"exp\":0,\"level\":" + level + ",\"maxLevel\":30,\"maten\":0,\"hpCoef\":0,\"atkCoef\":0,\"activeSkill\":1,"
+                + "\"passiveSkill\":[],\"lock\":false,\"fav\":false,\"new\":false,\"welcomeDate\":\"2018-11-01T00:00:00Z\"}]}";
+            GameWorld.Server.SetReply("GET", "/api/mainmenu/gift", reply(1));
+            Assert.Equal(Api.Status.Success, GameWorld.Call(new Api.MainMenu.Gift()));   // now held
+
+            GameWorld.Server.SetReply("GET", "/api/mainmenu/gift", reply(4));
+            Assert.Equal(Api.Status.Success, GameWorld.Call(new Api.MainMenu.Gift()));
+            Assert.Equal(4, dmPlayer.Instance.characters[11001].level);
+        }
+
         // J11: the stand-in's gift, a power-up bonus, is received and the gift window opens with the favourite's
         // graphic and the bonus's icon.
         [Fact]
