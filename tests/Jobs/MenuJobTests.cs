@@ -194,6 +194,22 @@ namespace Game.Tests
             Until(() => UnityEngine.Object.FindObjectsOfType<Menu.dmPresentObtainDialog>().Length > 1, "no obtain dialog");
         }
 
+        // The present history whose call is refused (401) takes its connecting overlay down and can be closed.
+        [Fact]
+        public void RefusedPresentHistoryCanBeClosed()
+        {
+            GameWorld.Ensure();
+            Engine();
+            GameWorld.Server.SetReply("GET", "/api/present/history", "{\"status\":401,\"histories\":[]}");
+            var history = Add<Menu.dmPresentHistoryDialog>("history");
+            history.ItemPrefab = Add<Menu.dmPresentHistoryItem>("row");
+            history.CloseButton = NewButton("close");
+            history.ConnectingPrefab = new GameObject("connecting");
+            Until(() => Request("/api/present/history") != null, "the history was not asked for");
+            Until(() => history.CloseButton.interactable, "closing stayed disabled");
+            Assert.Equal(0, GameObject.Find("Canvas").transform.childCount);   // no connecting overlay
+        }
+
         // J13: the mission list writes the states into the cached missions, and claiming one sends its id and
         // number and adds the reward.
         [Fact]
