@@ -135,6 +135,25 @@ namespace Game.Tests
             Assert.Equal(700, itemlize.items.Single().no);
         }
 
+        // The atelier's exchange that the server refuses (401) closes the loading overlay it opened.
+        [Fact]
+        public void RefusedItemlizeClosesTheLoading()
+        {
+            JobRequests.Ensure();
+            JobKit.Engine();
+            GameWorld.Server.SetReply("POST", "/api/alchemy/itemlize", "{\"status\":401,\"result\":301}");
+            var alchemy = JobKit.Add<Atelier.dmAlchemyController>("alchemy");
+            alchemy.enabled = false;   // the commit handler only, not the screen's Start
+            var loading = JobKit.Add<dmLoadingParts>("loading");
+            loading.gameObject.SetActive(false);
+            RuleData.Set(alchemy, "Loading", loading);
+            var data = RuleData.Parsed<dmItemlizeData>("{'id':'IZ001','material':610,'materialNumber':2,'product':{'genre':'Item','no':700,'number':1}}");
+            RuleData.Call(alchemy, "OnItemlizeCommit", JobKit.Add<Atelier.dmItemlizeButton>("button"), data, 1);
+            Assert.True(loading.gameObject.activeSelf);
+            JobKit.Until(() => JobKit.Request("/api/alchemy/itemlize") != null, "the exchange was not sent");
+            JobKit.Until(() => !loading.gameObject.activeSelf, "the loading overlay stayed open");
+        }
+
         // J33: the open events reach the player with their event spec; the event's exchange list carries the
         // counts and puts the exchanges that reached their limit last.
         [Fact]
