@@ -8,7 +8,7 @@ namespace Game.Tests
     [Collection("Engine")]
     public class BootTests
     {
-        // J01: a first start only writes the encrypted version file; the next start, with the same version, asks
+        // A first start only writes the encrypted version file; the next start, with the same version, asks
         // for the title scene.
         [Fact]
         public void SplashWritesTheVersionThenOpensTheTitle()

@@ -35,7 +35,7 @@ namespace Game.Tests
 
         string[] Paths() { return JobRequests.PathsOf(server); }
 
-        // J03/J39: sign-in follows with the shop's item list (which creates dmStoreManager), then PutGuid when
+        // Sign-in follows with the shop's item list (which creates dmStoreManager), then PutGuid when
         // the config asks for it.
         [Fact]
         public void SigninLoadsTheShopAndPutsTheGuid()
@@ -53,7 +53,7 @@ namespace Game.Tests
             Assert.NotNull(dmStoreManager.Instance);
         }
 
-        // J12: the present list loads the storage limits first.
+        // The present list loads the storage limits first.
         [Fact]
         public void PresentListLoadsTheLimitsFirst()
         {
@@ -65,7 +65,7 @@ namespace Game.Tests
             Assert.Equal(50, api.expand.monster);
         }
 
-        // J22: the quest list follows with the open events.
+        // The quest list follows with the open events.
         [Fact]
         public void QuestListLoadsTheOpenEvents()
         {
@@ -76,7 +76,7 @@ namespace Game.Tests
             Assert.Equal(1, dmPlayer.Instance.openEventCount);
         }
 
-        // J11: a gift of stones refreshes the points.
+        // A gift of stones refreshes the points.
         [Fact]
         public void GiftOfStonesRefreshesThePoints()
         {
@@ -87,7 +87,7 @@ namespace Game.Tests
             Assert.Equal(77, dmPlayer.Instance.point.stone);
         }
 
-        // J33: the event exchange sends its specialId and, when a point item changed, refreshes the points.
+        // The event exchange sends its specialId and, when a point item changed, refreshes the points.
         [Fact]
         public void SpecialItemlizeRefreshesThePoints()
         {
@@ -100,7 +100,7 @@ namespace Game.Tests
             Assert.Contains("\"specialId\":\"ev1\"", server.requests[0]);
         }
 
-        // J27: a cached win that was sent successfully is deleted (Done), so the menu does not resend it.
+        // A cached win that was sent successfully is deleted (Done), so the menu does not resend it.
         [Fact]
         public void SentWinCacheIsDeleted()
         {

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // Summon, training, atelier, event exchange and shop (J30-J34) against the server stand-in, on characters
+    // Summon, training, atelier, event exchange and shop against the server stand-in, on characters
     // of each test's own numbers.
     public class EconomyJobTests
     {
@@ -28,7 +28,7 @@ namespace Game.Tests
 
         const string Point = "\"point\":{\"maso\":700,\"stone\":33,\"pay\":3,\"free\":30,\"friend\":9}";
 
-        // J30: the summon list offers the summons (the tutorial one only during the tutorial) with the storage
+        // The summon list offers the summons (the tutorial one only during the tutorial) with the storage
         // limits; a summon adds the drawn characters, marks the first ones and sets the points and items.
         [Fact]
         public void SummonAddsCharactersAndSpendsPoints()
@@ -52,7 +52,7 @@ namespace Game.Tests
             Assert.Equal(33, dmPlayer.Instance.items[10].number);
         }
 
-        // J31: powerup, limit break, maten and skill up each post their target and put the reply's character in
+        // Powerup, limit break, maten and skill up each post their target and put the reply's character in
         // its place, with the points and the materials used.
         [Fact]
         public void TrainingUpdatesTheTarget()
@@ -95,7 +95,7 @@ namespace Game.Tests
             Assert.Equal(2, dmPlayer.Instance.items[800].number);
         }
 
-        // J32: selling and corelizing remove the characters and set the items (and, for a sale, the points); the
+        // Selling and corelizing remove the characters and set the items (and, for a sale, the points); the
         // item list carries the exchange counts; an exchange whose reply leaves out the material takes its cost
         // locally.
         [Fact]
@@ -154,7 +154,7 @@ namespace Game.Tests
             JobKit.Until(() => !loading.gameObject.activeSelf, "the loading overlay stayed open");
         }
 
-        // J33: the open events reach the player with their event spec; the event's exchange list carries the
+        // The open events reach the player with their event spec; the event's exchange list carries the
         // counts and puts the exchanges that reached their limit last.
         [Fact]
         public void SpecialOpenListAndItemList()
@@ -177,7 +177,7 @@ namespace Game.Tests
             Assert.True(items.itemlizeList[2].isLimit);
         }
 
-        // J34: the shop's stone list registers the products with the store; a purchase the store does not pay
+        // The shop's stone list registers the products with the store; a purchase the store does not pay
         // for is reported as declined, the server is told to cancel and the stones stay as they were.
         [Fact]
         public void StonePurchaseFailsUnpaid()
@@ -204,7 +204,7 @@ namespace Game.Tests
             Assert.Equal(stones, dmPlayer.Instance.point.stone);
         }
 
-        // J34: storage expansion sets the new limit and the points; a refusal keeps the limits and gives the
+        // Storage expansion sets the new limit and the points; a refusal keeps the limits and gives the
         // server's message.
         [Fact]
         public void ExpandUpdateSetsTheLimits()

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // What the job tests of J02-J20 share: the prefabs that the project's Resources would hold, a way to follow a
+    // What the job tests share: the prefabs that the project's Resources would hold, a way to follow a
     // call to its error callback (CallApi then waits on a dialog nobody closes), and the requests the server saw.
     static class JobKit
     {

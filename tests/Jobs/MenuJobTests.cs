@@ -9,8 +9,8 @@ using static Game.Tests.JobKit;
 
 namespace Game.Tests
 {
-    // The main menu and the library screens: menu data, gift, present box, missions, album and encyclopedia
-    // (J10-J15), each through its requests against the server stand-in.
+    // The main menu and the library screens: menu data, gift, present box, missions, album and encyclopedia,
+    // each through its requests against the server stand-in.
     public class MenuJobTests
     {
         static int Count(int itemNo)
@@ -19,7 +19,7 @@ namespace Game.Tests
             return dmPlayer.Instance.items.TryGetValue(itemNo, out set) ? set.number : 0;
         }
 
-        // J10: the menu's first load (mainmenu/all) replaces the player's state and then loads the deck.
+        // The menu's first load (mainmenu/all) replaces the player's state and then loads the deck.
         [Fact]
         public void MainMenuAllReplacesThePlayerAndLoadsTheDeck()
         {
@@ -43,7 +43,7 @@ namespace Game.Tests
             Assert.True(player.loadspec);
         }
 
-        // J10: the menu's pickup banners: once mainmenu/all has come, each banner row is set up with a banner of
+        // The menu's pickup banners: once mainmenu/all has come, each banner row is set up with a banner of
         // the reply, whichever of the scene's objects starts first (here the banner scroll).
         [Fact]
         public void MainMenuBannerRowsShowTheRepliedBanners()
@@ -82,7 +82,7 @@ namespace Game.Tests
                 rows.Take(2).Select(r => ((Api.MainMenu.dmPickupBannerData)RuleData.Get(r, "data_")).banner));
         }
 
-        // J11: a gift merges its items into the player, tells whether more remain and when the next one is
+        // A gift merges its items into the player, tells whether more remain and when the next one is
         // due.
         [Fact]
         public void GiftMergesItemsAndGivesTheNextTime()
@@ -121,7 +121,7 @@ namespace Game.Tests
             Assert.Equal(4, dmPlayer.Instance.characters[11001].level);
         }
 
-        // J11: the stand-in's gift, a power-up bonus, is received and the gift window opens with the favourite's
+        // The stand-in's gift, a power-up bonus, is received and the gift window opens with the favourite's
         // graphic and the bonus's icon.
         [Fact]
         public void GiftWindowShowsAPowerupBonus()
@@ -141,7 +141,7 @@ namespace Game.Tests
             Assert.Contains(dmPlayer.Instance.powerupbonus, b => b.no == 1);
         }
 
-        // J12: the present box lists the presents, and claiming them all adds the rewards to the player.
+        // The present box lists the presents, and claiming them all adds the rewards to the player.
         [Fact]
         public void PresentsListedThenObtainedAddTheRewards()
         {
@@ -159,7 +159,7 @@ namespace Game.Tests
             Assert.Equal(700, obtain.rewards.Single().no);
         }
 
-        // J12: in the present box, a tapped expired row goes away; take-all then claims the rows still shown.
+        // In the present box, a tapped expired row goes away; take-all then claims the rows still shown.
         [Fact]
         public void PresentBoxTakesAllAfterAnExpiredRowWentAway()
         {
@@ -210,7 +210,7 @@ namespace Game.Tests
             Assert.Equal(0, GameObject.Find("Canvas").transform.childCount);   // no connecting overlay
         }
 
-        // J13: the mission list writes the states into the cached missions, and claiming one sends its id and
+        // The mission list writes the states into the cached missions, and claiming one sends its id and
         // number and adds the reward.
         [Fact]
         public void MissionStatesAreCachedAndAClearedOneIsClaimed()
@@ -231,7 +231,7 @@ namespace Game.Tests
             Assert.Equal(5, obtain.rewards.Single().number);
         }
 
-        // J14: the album shows only the stories the achievement list unlocks, with their scenes to replay.
+        // The album shows only the stories the achievement list unlocks, with their scenes to replay.
         [Fact]
         public void AlbumShowsTheUnlockedStories()
         {
@@ -243,7 +243,7 @@ namespace Game.Tests
             Assert.Null(MyRoom.dmAlbumData.CreateMainStory(new HashSet<int>()).Find(201));
         }
 
-        // J10: the favourite's voice tap (the library's voice button, as the menu's portrait) plays its flavour line to its end.
+        // The favourite's voice tap (the library's voice button, as the menu's portrait) plays its flavour line to its end.
         [Fact]
         public void LibraryVoicePlaysTheFavouritesLine()
         {
@@ -261,7 +261,7 @@ namespace Game.Tests
             Assert.Equal("Flavor1", played);
         }
 
-        // J14: the album's confirm is answered by its own dialog only: cancelled, a later confirm dialog (the friend
+        // The album's confirm is answered by its own dialog only: cancelled, a later confirm dialog (the friend
         // search's) closes without starting the replay.
         [Fact]
         public void AlbumReplayIsNotStartedByALaterConfirm()
@@ -284,7 +284,7 @@ namespace Game.Tests
             Assert.Single(UnityEngine.Object.FindObjectsOfType<dmSceneChanger>());   // the prefab: no scene change
         }
 
-        // J15: the encyclopedia lists what the server reports and adds the other listed elements as unknown.
+        // The encyclopedia lists what the server reports and adds the other listed elements as unknown.
         [Fact]
         public void EncyclopediaAddsUnreportedElementsAsUnknown()
         {

@@ -9,7 +9,7 @@ using static Game.Tests.JobKit;
 namespace Game.Tests
 {
     // The player's own settings and stamina: profile and name, favourite, options, stamina sync and
-    // recovery (J16-J20).
+    // recovery.
     public class PlayerJobTests
     {
 
@@ -43,7 +43,7 @@ namespace Game.Tests
             return dialog;
         }
 
-        // J16: the profile dialog shows the profile counts; a new name is posted and the reply updates the player.
+        // The profile dialog shows the profile counts; a new name is posted and the reply updates the player.
         [Fact]
         public void ProfileShowsCountsAndChangesTheName()
         {
@@ -63,7 +63,7 @@ namespace Game.Tests
             dmPlayer.Instance.name = "魔王";
         }
 
-        // J17: choosing a favourite posts it with the name, gender and friend-support character unchanged, and
+        // Choosing a favourite posts it with the name, gender and friend-support character unchanged, and
         // the reply makes it the player's favourite.
         [Fact]
         public void FavouriteIsPostedWithTheRestUnchanged()
@@ -78,7 +78,7 @@ namespace Game.Tests
             p.favorite = 1;
         }
 
-        // J18: the option dialog starts its sliders from the saved volumes, and moving a slider sets the
+        // The option dialog starts its sliders from the saved volumes, and moving a slider sets the
         // player's volume, saves it and shows its digits.
         [Fact]
         public void OptionSlidersSetAndSaveTheVolumes()
@@ -120,7 +120,7 @@ namespace Game.Tests
             Assert.Equal(0.2f, dmVoice.volume, 3);
         }
 
-        // J19: when the app comes back the stamina window syncs the stamina with the server and shows it; when
+        // When the app comes back the stamina window syncs the stamina with the server and shows it; when
         // it goes to the background a notice is scheduled for the full recovery.
         [Fact]
         public void StaminaSyncsOnResumeAndSchedulesTheFullRecoveryNotice()
@@ -160,7 +160,7 @@ namespace Game.Tests
             }
         }
 
-        // J20: the recovery options come sorted with the player's counts, and using one posts its number and
+        // The recovery options come sorted with the player's counts, and using one posts its number and
         // applies the new stamina and items, keeping the stamina before for the result dialog.
         [Fact]
         public void StaminaRecoveryListsOptionsAndRecovers()

@@ -4,11 +4,11 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // The quest jobs (J22-J28) through the request classes against the server stand-in, as the quest screens
+    // The quest jobs through the request classes against the server stand-in, as the quest screens
     // join them.
     public class QuestJobTests
     {
-        // J22: the quest list sets each quest's status by number or id; a quest left out falls back to hidden.
+        // The quest list sets each quest's status by number or id; a quest left out falls back to hidden.
         [Fact]
         public void QuestListUpdatesTheStatuses()
         {
@@ -21,7 +21,7 @@ namespace Game.Tests
             Assert.Equal(dmQuestData.Status.Hidden, set.Find(9001).status);
         }
 
-        // J23: the helpers for a quest come with their kind, and each kind maps to the id the start sends.
+        // The helpers for a quest come with their kind, and each kind maps to the id the start sends.
         [Fact]
         public void QuestFriendGivesTheHelpers()
         {
@@ -33,7 +33,7 @@ namespace Game.Tests
             Assert.Equal(1001, api.friends[1].chara.elem.no);
         }
 
-        // J24: saving a deck posts {name, index, daemon, monster, gimmick, masterskill}; a reply carrying decks
+        // Saving a deck posts {name, index, daemon, monster, gimmick, masterskill}; a reply carrying decks
         // replaces the player's list.
         [Fact]
         public void DeckUpdateWritesTheDeck()
@@ -98,7 +98,7 @@ namespace Game.Tests
             Assert.Same(first, map.CalcTransporter(0, 2));
         }
 
-        // J25: the start sends the helper and matches the enemies to the degree's spec; go deducts the quest's
+        // The start sends the helper and matches the enemies to the degree's spec; go deducts the quest's
         // stamina when the reply has none; continue sets the points and items.
         [Fact]
         public void QuestStartGoAndContinue()
@@ -126,7 +126,7 @@ namespace Game.Tests
             Assert.Equal(40, dmPlayer.Instance.items[10].number);
         }
 
-        // J26: the win reply applies the player's level and exp, the drops' item counts, the points and the master
+        // The win reply applies the player's level and exp, the drops' item counts, the points and the master
         // skills' exp, and keeps the state from before for the result screens.
         [Fact]
         public void QuestWinAppliesExpAndDrops()
@@ -147,7 +147,7 @@ namespace Game.Tests
             Assert.Equal("game-0001", win.gameId);
         }
 
-        // J27: results left unsent are resent in the menu's order: the cached win as it was, then the cached
+        // Results left unsent are resent in the menu's order: the cached win as it was, then the cached
         // stat with the id the win reply gave.
         [Fact]
         public void UnsentResultsAreResent()
@@ -173,7 +173,7 @@ namespace Game.Tests
             Assert.False(Api.Quest.Stat.CacheExists);
         }
 
-        // J28: ending a tutorial stage posts it, sets the player's stage from the reply and hands the next
+        // Ending a tutorial stage posts it, sets the player's stage from the reply and hands the next
         // stage's scene (the tutorial summon after quest 1), then refreshes the player's holdings.
         [Fact]
         public void TutorialEndMovesToTheNextStage()

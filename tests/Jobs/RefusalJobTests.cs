@@ -8,11 +8,11 @@ using static Game.Tests.JobKit;
 
 namespace Game.Tests
 {
-    // The refusals of J02, J04, J06, J16 and J20, one per branch (CallApi's own error branches are in
+    // The refusals of remote config, transfer, refund, name and recovery, one per branch (CallApi's own error branches are in
     // ErrorPathJobTests).
     public class RefusalJobTests
     {
-        // J02: a network config document without one of its four URLs is refused and changes no URL.
+        // A network config document without one of its four URLs is refused and changes no URL.
         [Fact]
         public void NetworkDocumentMissingAUrlChangesNothing()
         {
@@ -23,7 +23,7 @@ namespace Game.Tests
             Assert.False(configs.debugDisplay);
         }
 
-        // J04: a refused transfer (status other than 0) keeps the device's GUID.
+        // A refused transfer (status other than 0) keeps the device's GUID.
         [Fact]
         public void RefusedTransferKeepsTheGuid()
         {
@@ -46,7 +46,7 @@ namespace Game.Tests
             }
         }
 
-        // J06: the refund dialog checks the two addresses before anything is sent.
+        // The refund dialog checks the two addresses before anything is sent.
         [Theory]
         [InlineData("a@b.jp", "a@c.jp", "異なるメールアドレスが入力されています。")]
         [InlineData("maou@", "maou@", "無効なメールアドレスが入力されています。")]
@@ -71,7 +71,7 @@ namespace Game.Tests
             Assert.DoesNotContain("/api/refund", Paths());
         }
 
-        // J16: a name the server rejects (result 403) shows the warning and leaves the dialog open.
+        // A name the server rejects (result 403) shows the warning and leaves the dialog open.
         [Fact]
         public void RejectedNameShowsTheWarningAndKeepsTheDialog()
         {
@@ -87,7 +87,7 @@ namespace Game.Tests
             Assert.True(dialog.ApplyButton.interactable);
         }
 
-        // J20: a recovery the server no longer grants (401) is an answer, not a failure; nothing changes.
+        // A recovery the server no longer grants (401) is an answer, not a failure; nothing changes.
         [Fact]
         public void StaminaRecoveryWithoutRightsChangesNothing()
         {
@@ -102,7 +102,7 @@ namespace Game.Tests
             Assert.Equal(stamina, dmPlayer.Instance.stamina.current);
         }
 
-        // J20: in the recovery dialog, tapping an option the server refuses (401) shows the refusal's own message.
+        // In the recovery dialog, tapping an option the server refuses (401) shows the refusal's own message.
         [Fact]
         public void RefusedRecoveryShowsItsOwnMessage()
         {

@@ -6,11 +6,11 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // Twitter link, friends, the character dialog's lock, the library and web view pages, and the error log
-    // (J21, J35-J39): the parts these screens call, through the request classes against the server stand-in.
+    // Twitter link, friends, the character dialog's lock, the library and web view pages, and the error
+    // log: the parts these screens call, through the request classes against the server stand-in.
     public class SocialJobTests
     {
-        // J21: a Twitter link kept in PlayerPrefs is restored at start into Twity's OAuth settings; without a
+        // A Twitter link kept in PlayerPrefs is restored at start into Twity's OAuth settings; without a
         // request token a PIN is refused at once and no link is stored.
         [Fact]
         public void TwitterLinkIsRestoredFromThePrefs()
@@ -42,7 +42,7 @@ namespace Game.Tests
             }
         }
 
-        // J35: the friend list and requests, a search that finds (0) or does not find (404), an invite answered
+        // The friend list and requests, a search that finds (0) or does not find (404), an invite answered
         // with one of its own statuses, and permit/release posting the friend's id.
         [Fact]
         public void FriendCallsReadTheirStatuses()
@@ -81,7 +81,7 @@ namespace Game.Tests
             Assert.Contains("\"friend_id\":\"200000001\"", JobRequests.Body("POST /api/friend/release"));
         }
 
-        // J36: the lock toggle posts the character's flags; the reply updates the player's character and the
+        // The lock toggle posts the character's flags; the reply updates the player's character and the
         // dialog's own copy.
         [Fact]
         public void CharacterLockIsSavedAndApplied()
@@ -121,7 +121,7 @@ namespace Game.Tests
             return (WebViewObject)typeof(WebViewWindow).GetField("webview", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(window);
         }
 
-        // J37/J38: a banner's site-relative link and the library's help open in the web view on siteURL (spaces
+        // A banner's site-relative link and the library's help open in the web view on siteURL (spaces
         // escaped) at 60 fps and the loaded page gets the guid; closing hides and destroys the page and gives the
         // frame rate back.
         [Fact]
@@ -155,7 +155,7 @@ namespace Game.Tests
             Assert.Contains(Object.FindObjectsOfType<WebViewObject>(), v => v.Visibility && v.Url == site + "/app/help/");
         }
 
-        // J39: a logged parse error is sent to the server as /putlog with the player's guid at error level.
+        // A logged parse error is sent to the server as /putlog with the player's guid at error level.
         [Fact]
         public void LoggedErrorIsPutToTheServer()
         {

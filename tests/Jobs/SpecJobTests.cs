@@ -4,7 +4,7 @@ namespace Game.Tests
 {
     public class SpecJobTests
     {
-        // J03/J09: sign-up and sign-in against the server stand-in, then every spec table loads.
+        // Sign-up and sign-in against the server stand-in, then every spec table loads.
         [Fact]
         public void SigninAndSpecTablesLoad()
         {
@@ -13,7 +13,7 @@ namespace Game.Tests
             Assert.NotEmpty(dmPlayer.Instance.characters);
         }
 
-        // J08/J09: a parameter table served empty with nothing cached (a first start) fails the parameter load,
+        // A parameter table served empty with nothing cached (a first start) fails the parameter load,
         // which the download screen and the dummy load turn into their fatal error.
         [Fact]
         public void EmptyParameterTableFailsTheLoad()

@@ -10,15 +10,15 @@ using static Game.Tests.JobKit;
 namespace Game.Tests
 {
     // The jobs of the title screen: remote config, account transfer, terms, refund, cache clear and the
-    // asset download (J02, J04-J08).
+    // asset download.
     public class TitleJobTests
     {
-        // J02: remote config (fetched from this machine's settings file) fills the application configs the
+        // Remote config (fetched from this machine's settings file) fills the application configs the
         // title reads: URLs, flags, notices, bundles to load first, Twitter keys and the service-close texts.
         [Fact]
         public void RemoteConfigFillsTheApplicationConfigs()
         {
-            string file = Path.Combine(TestEnvironment.DataPath, "remote_config_j02.json");
+            string file = Path.Combine(TestEnvironment.DataPath, "remote_config_test.json");
             File.WriteAllText(file, "{\"home_android\":\"http://127.0.0.1:1/site\",\"api_android\":\"http://127.0.0.1:1/api\","
                 + "\"spec_android\":\"\",\"assets_android\":\"http://127.0.0.1:1/assets\",\"debug_android\":true,"
                 + "\"versionup_android\":\"更新してください\",\"maintenance_android\":\"\",\"requireAssets\":[\"scene/scene_common\"],"
@@ -54,12 +54,12 @@ namespace Game.Tests
             }
         }
 
-        // J04: the title's transfer button refuses an empty field without sending; a good code writes the new
+        // The title's transfer button refuses an empty field without sending; a good code writes the new
         // GUID and opens the done dialog, whose start button goes on to the download as the tap does; a wrong
         // code shows the server's message.
         [Theory]
-        [InlineData("{\"status\":0,\"session\":\"s-j04\"}", null)]
-        [InlineData("{\"status\":404,\"session\":\"s-j04\",\"message\":\"コードが違います\"}", "コードが違います")]
+        [InlineData("{\"status\":0,\"session\":\"s-transfer\"}", null)]
+        [InlineData("{\"status\":404,\"session\":\"s-transfer\",\"message\":\"コードが違います\"}", "コードが違います")]
         public void TitleTransfersTheAccountWithACode(string reply, string refusal)
         {
             GameWorld.Ensure();
@@ -106,12 +106,12 @@ namespace Game.Tests
             }
         }
 
-        // J05: the terms dialog shows the terms text from Resources, the privacy tab its own text (the
+        // The terms dialog shows the terms text from Resources, the privacy tab its own text (the
         // placeholder when the project has none), and Apply runs the caller's callback.
         [Fact]
         public void TermsDialogShowsBothTextsAndApplies()
         {
-            string root = Path.Combine(TestEnvironment.DataPath, "resources_j05");
+            string root = Path.Combine(TestEnvironment.DataPath, "resources_terms");
             Directory.CreateDirectory(Path.Combine(root, "txt"));
             File.WriteAllText(Path.Combine(root, "txt", "termofservice.txt"), "第1条 利用規約");
             Environment.SetEnvironmentVariable("GAME_RESOURCES_PATH", root);
@@ -141,7 +141,7 @@ namespace Game.Tests
             }
         }
 
-        // J06: the refund dialog sends the GUID and address and answers each status with its own dialog;
+        // The refund dialog sends the GUID and address and answers each status with its own dialog;
         // a mail failure keeps it open, any other code counts as a failure.
         [Theory]
         [InlineData(0, "返金処理に関するメールを送信しました。", true)]
@@ -164,7 +164,7 @@ namespace Game.Tests
             Assert.False(dialog.ConnectingParts.activeSelf);
         }
 
-        // J06: a refund request that fails (a reply that is not JSON) says so once CallApi's two error dialogs
+        // A refund request that fails (a reply that is not JSON) says so once CallApi's two error dialogs
         // on the title are closed.
         [Fact]
         public void FailedRefundSaysSo()
@@ -202,7 +202,7 @@ namespace Game.Tests
             return dialog;
         }
 
-        // J07: the title's cache-clear confirmation deletes the caches but keeps the player's GUID, and the
+        // The title's cache-clear confirmation deletes the caches but keeps the player's GUID, and the
         // download screen fetches the spec tables again.
         [Fact]
         public void CacheClearKeepsTheGuidAndReloadsTheSpecs()
@@ -245,7 +245,7 @@ namespace Game.Tests
             Assert.Equal("31/31", download.SpecDownloadProgressText.text);   // every table counted, the bonuses too
         }
 
-        // J08: the download lists the manifest, keeps the bundles the configs require, downloads them into
+        // The download lists the manifest, keeps the bundles the configs require, downloads them into
         // the cache, and the bundle manager then loads a scene bundle.
         [Fact]
         public void DownloadFillsTheCacheAndABundleLoads()

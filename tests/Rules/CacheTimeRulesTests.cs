@@ -8,7 +8,7 @@ using static Game.Tests.RuleData;
 
 namespace Game.Tests
 {
-    // The encrypted save files (dmCrypt), the battle-result bodies cached for resending (J25/J27) and the
+    // The encrypted save files (dmCrypt), the battle-result bodies cached for resending and the
     // server time strings (TimeFormatter).
     [Collection("Engine")]
     public class CacheTimeRulesTests
@@ -105,7 +105,7 @@ namespace Game.Tests
             Assert.Equal(new DateTime(2018, 11, 2, 15, 49, 3, DateTimeKind.Utc).ToLocalTime(), t.AddTicks(-(t.Ticks % TimeSpan.TicksPerSecond)));
         }
 
-        // J31: the campaign list is cached with its reply's Write and read back with Parse: the expiry date survives.
+        // The campaign list is cached with its reply's Write and read back with Parse: the expiry date survives.
         [Fact]
         public void CachedCampaignKeepsItsExpiryDate()
         {

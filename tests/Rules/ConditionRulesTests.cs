@@ -5,7 +5,7 @@ using static Game.Tests.RuleData;
 
 namespace Game.Tests
 {
-    // dmConditionData: when missions, summons, banners and events are open (J13, J14, J30, J33).
+    // dmConditionData: when missions, summons, banners and events are open.
     [Collection("Engine")]
     public class ConditionRulesTests
     {

@@ -7,8 +7,8 @@ using static Game.Tests.RuleData;
 
 namespace Game.Tests
 {
-    // The scene history every "back" uses (J01 and all screens), the friend-code check (J35) and the present
-    // box's storage-limit and expiry rules (J12).
+    // The scene history every "back" uses (all screens), the friend-code check and the present
+    // box's storage-limit and expiry rules.
     [Collection("Engine")]
     public class SceneDialogRulesTests
     {

@@ -11,7 +11,7 @@ using Target = Api.My.ExpandUpdate.Target;
 
 namespace Game.Tests
 {
-    // J34 storage expansion (10 stones buy 5 slots, 200 at most) and J30 CanSummon and the lobby's pick icons,
+    // Storage expansion (10 stones buy 5 slots, 200 at most) and CanSummon and the lobby's pick icons,
     // with the summon specs and run counts taken from a /summon/list reply.
     [Collection("Engine")]
     public class ShopSummonRulesTests

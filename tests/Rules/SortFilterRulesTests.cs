@@ -11,7 +11,7 @@ using Order = Party.dmCharaListSort.Order;
 
 namespace Game.Tests
 {
-    // J23/J24/J32 character lists: dmCharaListSort over list items, the item sort, and the saved filter.
+    // Character lists: dmCharaListSort over list items, the item sort, and the saved filter.
     [Collection("Engine")]
     public class SortFilterRulesTests
     {

@@ -6,7 +6,7 @@ using RecoverItem = Api.My.StaminaRecover.Item;
 
 namespace Game.Tests
 {
-    // J19/J20 stamina (one point per 300 s, the accepted reply shapes, recovery options) and the point
+    // Stamina (one point per 300 s, the accepted reply shapes, recovery options) and the point
     // block (dmGamePoint) every paying job reads.
     [Collection("Engine")]
     public class StaminaPointRulesTests

@@ -5,7 +5,7 @@ using Type = dmElementData.ElementType;
 
 namespace Game.Tests
 {
-    // J31 training and J32 sell: the per-rarity tables behind the exp, maso and sell figures, and the
+    // Training and sell: the per-rarity tables behind the exp, maso and sell figures, and the
     // limit-break border.
     [Collection("Engine")]
     public class TrainingRulesTests
@@ -57,7 +57,7 @@ namespace Game.Tests
             Assert.False(new dmSellCharaTable().Parse(J("'100'")));
         }
 
-        // J32: each selected character adds its price and one mana stone of its rarity (5 and up share the
+        // Each selected character adds its price and one mana stone of its rarity (5 and up share the
         // last slot); boost materials give no stone. Deselecting takes them back.
         [Fact]
         public void SellTotalsPriceAndManaStonesPerRarity()
