@@ -67,9 +67,9 @@ namespace Atelier {
 
             // previous_scene stays null unless the scene was opened with a dmSellSetting. It is
             // passed back unchanged when this scene is left.
-            var settting = dmSceneController.Instance.sceneSettting as dmSellSetting;
-            if (settting != null) {
-                this.previous_scene = settting.previous_scene;
+            var setting = dmSceneController.Instance.sceneSettting as dmSellSetting;
+            if (setting != null) {
+                this.previous_scene = setting.previous_scene;
             }
         }
 

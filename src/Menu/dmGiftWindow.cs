@@ -98,10 +98,10 @@ namespace Menu
                 yield return api.gifts[0].resource.Load();
             }
 
-            dmVoiceScriptData voicesccript = dmVoiceScriptDataSet.Instance.Find(charaid, api.result == Api.MainMenu.Gift.Result.GreatSuccess ? "GreatGift1" : "Gift1");
-            if (voicesccript != null)
+            dmVoiceScriptData voicescript = dmVoiceScriptDataSet.Instance.Find(charaid, api.result == Api.MainMenu.Gift.Result.GreatSuccess ? "GreatGift1" : "Gift1");
+            if (voicescript != null)
             {
-                yield return voicesccript.Load();
+                yield return voicescript.Load();
             }
 
             Texture2D charatexture = dmBundleManager.Get().GetAsset<Texture2D>(chararesource);
@@ -119,7 +119,7 @@ namespace Menu
                 // The window is parented under the object named "Canvas", which must exist in the
                 // scene.
                 var window = Instantiate(prefab, root.GetComponent<RectTransform>());
-                window.Setup(api.gifts[0], charatexture, rewardtexture, voicesccript, api.gifts[0].rarity, api.gifts[0].number, () =>
+                window.Setup(api.gifts[0], charatexture, rewardtexture, voicescript, api.gifts[0].rarity, api.gifts[0].number, () =>
                 {
                     if (onclose != null)
                     {

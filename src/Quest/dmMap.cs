@@ -20,7 +20,7 @@ namespace Quest {
 
 		private static readonly dmChipPos CommonTargetByFriend = new dmChipPos(0, 0, 4);
 
-		const int TRANSPROTER_ROUTE_WALK_VALUE = -1;
+		const int TRANSPORTER_ROUTE_WALK_VALUE = -1;
 		const int TRANSPORTER_ROUTE_NOINVASION_VALUE = -2;
 		const int TRANSPORTER_ROUTE_ENDPOINT_VALUE = 999999;
 		private int[,] transporterMap_;
@@ -303,7 +303,7 @@ namespace Quest {
 					transporterMap_[i, j] = TRANSPORTER_ROUTE_NOINVASION_VALUE;
 				}
 				//Walk可能であることを示す
-				transporterMap_[i, i] = TRANSPROTER_ROUTE_WALK_VALUE;
+				transporterMap_[i, i] = TRANSPORTER_ROUTE_WALK_VALUE;
 			}
 			//幅優先で行き先を探索する
 			Queue<TransporterWeightItem> transporterWeight = new Queue<TransporterWeightItem>();
@@ -365,7 +365,7 @@ namespace Quest {
 			int restIndex = transporterMap_[from, dest];
 			// A diagonal entry means walk on the same floor, and the other negative value means no
 			// transporter chain reaches dest; both return null.
-			if (restIndex == TRANSPROTER_ROUTE_WALK_VALUE || restIndex == TRANSPORTER_ROUTE_NOINVASION_VALUE) {
+			if (restIndex == TRANSPORTER_ROUTE_WALK_VALUE || restIndex == TRANSPORTER_ROUTE_NOINVASION_VALUE) {
 				return null;
 			}
 			//転送先がしていされたフロアの

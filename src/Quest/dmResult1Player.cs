@@ -45,7 +45,7 @@ namespace Quest
         const float RoopTime = 1.0f;
 
         private static FunctionCallBackPlayEnd aio;
-        private List<GameObject> autolcoselist = new List<GameObject>();
+        private List<GameObject> autocloselist = new List<GameObject>();
         private List<GameObject> sselist = new List<GameObject>();
 
         // 各種アクセサ
@@ -127,15 +127,15 @@ namespace Quest
 
         void Update()
         {
-            for (int i = autolcoselist.Count - 1; i >= 0; i--)
+            for (int i = autocloselist.Count - 1; i >= 0; i--)
             {
-                var icon = autolcoselist[i].GetComponentInChildren<Script_SpriteStudio_Root>();
+                var icon = autocloselist[i].GetComponentInChildren<Script_SpriteStudio_Root>();
                 if (icon != null)
                 {
                     icon.FunctionPlayEnd = (ScriptRoot, ControlObject) => {
                         return false;
                     };
-                    autolcoselist.RemoveAt(i);
+                    autocloselist.RemoveAt(i);
                 }
             }
         }
@@ -324,7 +324,7 @@ namespace Quest
             obj.SetActive(true);
             if (autoclose == true)
             {
-                autolcoselist.Add(obj);
+                autocloselist.Add(obj);
             }
             else
             {

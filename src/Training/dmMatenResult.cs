@@ -188,10 +188,10 @@ namespace Training
             }
             
             // load voice
-            dmVoiceScriptData voicesccript = this.afterChara.voicescript(dmVoiceData.Type.Maten, this.afterChara.maten);
-            if (voicesccript != null)
+            dmVoiceScriptData voicescript = this.afterChara.voicescript(dmVoiceData.Type.Maten, this.afterChara.maten);
+            if (voicescript != null)
             {
-                yield return voicesccript.Load();
+                yield return voicescript.Load();
             }
             yield return dmSe.Achievement.Load();
 
@@ -219,11 +219,11 @@ namespace Training
             CommitButton.onClick.AddListener(OnClick);
 
             // play voice
-            if (voicesccript != null)
+            if (voicescript != null)
             {
                 // The voice playback feeds frames through DrawTexture, which replaces both
                 // after-portraits.
-                yield return voicesccript.Play(DrawTexture, this.audioSource);
+                yield return voicescript.Play(DrawTexture, this.audioSource);
             }
             // animation end ---------------------------------
         }
