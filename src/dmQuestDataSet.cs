@@ -59,7 +59,7 @@ public class dmQuestDataSet : JsonTool.IJsonConvetable {
 		public dmQuestGroupData top;
 		public int minNo;
 	}
-	public List<SpecialEventSet> CreateEventListForAlubm() {
+	public List<SpecialEventSet> CreateEventListForAlbum() {
 		// A HashSet keeps one album entry per special model even when many quests share it.
 		var set = new HashSet<string>();
 		foreach( var value in items ) {
@@ -80,12 +80,12 @@ public class dmQuestDataSet : JsonTool.IJsonConvetable {
 
 			var event_set = new SpecialEventSet();
 			event_set.special = special;
-			this.CreateEventDataForAlubm(special, out event_set.tab, out event_set.top, out event_set.minNo);
+			this.CreateEventDataForAlbum(special, out event_set.tab, out event_set.top, out event_set.minNo);
 			list.Add(event_set);
 		}
 		return list;
 	}
-	private void CreateEventDataForAlubm(dmSpecialEventData special, out dmQuestTab tab, out dmQuestGroupData top, out int minNo)
+	private void CreateEventDataForAlbum(dmSpecialEventData special, out dmQuestTab tab, out dmQuestGroupData top, out int minNo)
 	{
 		tab = null;
 		top = null;

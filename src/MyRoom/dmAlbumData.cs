@@ -137,7 +137,7 @@ namespace MyRoom {
             data.tab_ = null;
 
             dmAlbumData temp = null;
-            var list = dmQuestDataSet.Instance.CreateEventListForAlubm();
+            var list = dmQuestDataSet.Instance.CreateEventListForAlbum();
             foreach (var item in list) {
                 temp = Create(data, item.tab, item.top, permitList);
                 if (temp != null) {
