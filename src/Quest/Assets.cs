@@ -215,11 +215,11 @@ namespace Quest
 			bool isglobal;
 			string leftbracket;
 			string rightbracket;
-			float demp = 1f;
-			bool oshikaESet;
+			float scale = 1f;
+			bool isFlag;
 			bool extraFlag;
 
-			text = dmTriggerHelper.TranslateJapanease(trigger, out isglobal, out oshikaESet, out leftbracket, out rightbracket, out demp, out extraFlag);
+			text = dmTriggerHelper.TranslateJapanease(trigger, out isglobal, out isFlag, out leftbracket, out rightbracket, out scale, out extraFlag);
 			// For these triggers the personality name is prefixed to the label.
 			if (trigger == dmTrigger.SummonOnlyPersonality || trigger == dmTrigger.SummonNoPersonality)
 			{
