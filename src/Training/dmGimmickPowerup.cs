@@ -240,7 +240,7 @@ namespace Training
             float now = 1.0f;
             // Both gauge values default to 1, a full bar, when the matching level is already at
             // the max.
-            float todo = 1.0f;
+            float predicted = 1.0f;
 
             // Exp Rate
             if (this.target.level < this.target.maxLevel)
@@ -254,11 +254,11 @@ namespace Training
             {
                 // The same ratio for the level reached after feeding, which the gauge shows as the
                 // predicted fill.
-                todo = (todexp - exptable.level(lv).totalexp) * 1.0f / exptable.level(lv + 1).exp;
+                predicted = (todexp - exptable.level(lv).totalexp) * 1.0f / exptable.level(lv + 1).exp;
             }
 
             // *** 経験値ゲージ周り ***
-            this.ExpGauge.Set(now, todo);
+            this.ExpGauge.Set(now, predicted);
 
             // HP周りはある時だけ
             if (this.target.maxHp > 0)

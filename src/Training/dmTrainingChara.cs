@@ -130,13 +130,14 @@ namespace Training {
                 this.incAtk = this.afterAtk - chara.atk;
 
                 if( chara.level < chara.maxLevel ) {
-                    // e1_ is experience past the start of the resulting level; at the cap, e2_
-                    // equals e1_ so the fraction becomes 1 and the gauge shows full.
-                    float e1_ = (float)( nextExp - afterlevelup.totalexp );
-                    float e2_ = (float)( ( afterLevel >= chara.maxLevel ) ? e1_ : expTable.level( afterLevel + 1 ).exp );
+                    // expIntoLevel is experience past the start of the resulting level; at the cap,
+                    // nextLevelExp equals expIntoLevel so the fraction becomes 1 and the gauge
+                    // shows full.
+                    float expIntoLevel = (float)( nextExp - afterlevelup.totalexp );
+                    float nextLevelExp = (float)( ( afterLevel >= chara.maxLevel ) ? expIntoLevel : expTable.level( afterLevel + 1 ).exp );
                     // Whole part is levels gained, fraction is progress into the next one; e.g. 2
                     // levels gained plus 30 of 120 toward the next gives 2.25.
-                    getgauge = this.levelup + ( e1_ / e2_ );
+                    getgauge = this.levelup + ( expIntoLevel / nextLevelExp );
                     // Measured from the resulting level's base, so with a level-up this is usually
                     // negative; the gauge hides the exp bar once get reaches 1.
                     expgauge = (float)( chara.exp - afterlevelup.totalexp ) / (float)expTable.level( chara.level + 1 ).exp;
