@@ -158,7 +158,7 @@ public class TimeFormatter
         // 日
         if (second >= SecondsOfDay)
         {
-            int day = (int)(second / SecondsOfDay);
+            int day = second / SecondsOfDay;
             second -= day * SecondsOfDay;
             result += day.ToString() + "日";
 
@@ -169,7 +169,7 @@ public class TimeFormatter
         // 時
         if (second >= SecondsOfHour)
         {
-            int hour = (int)(second / SecondsOfHour);
+            int hour = second / SecondsOfHour;
             second -= hour * SecondsOfHour;
             result += hour.ToString() + "時間";
             isHour = true;
@@ -178,7 +178,7 @@ public class TimeFormatter
         // 分
         if (second >= SecondsOfMinute)
         {
-            int minute = (int)(second / SecondsOfMinute);
+            int minute = second / SecondsOfMinute;
             second -= minute * SecondsOfMinute;
             // Minutes are padded to two digits, but a zero minute after an hour is written as
             // "0分", not "00分".

@@ -61,7 +61,7 @@ public class dmExtendCircleData : JsonTool.IJsonConvetable
 		
 		// Reads creatureNo through .i and popPeriod through .f, converting to int and float.
 		creatureNo=(int)json["creatureNo"].i;
-		popPeriod=(float)json["popPeriod"].f;
+		popPeriod=json["popPeriod"].f;
 
 		return true;
 	}

@@ -95,7 +95,7 @@ public class dmExtendDaemonData : JsonTool.IJsonConvetable, IEquatable<dmExtendD
 			return false;
 		
 		// デーモン召喚上限値　追加
-		this.summonLimit = (float)json["summonLimit"].f;
+		this.summonLimit = json["summonLimit"].f;
 		
 		// matenはここでは読み込まずにmatenspec内から取得させる
 		this.maten = null;

@@ -76,12 +76,12 @@ namespace Quest
 
             // 現在値、最大値、レベルアップにかかるexp算出
             //
-            beforeExp_    = (int)beforeTotal_ - (int)playerTable.level(beforeLevel_).totalexp;
-            afterExp_     = this.afterLevel_ >= 100 ? (int)playerTable.level(100).exp : (int)this.afterTotal_ - (int)playerTable.level(this.afterLevel_).totalexp;
-            getExp_       = (int)afterTotal_ - (int)beforeTotal_;
-            beforeMaxExp_ = this.beforeLevel_ >= 100 ? getExp_ : (int)playerTable.level(beforeLevel_ + 1).exp;
-            afterMaxExp_  = this.afterLevel_ >= 100 ? getExp_ : (int)playerTable.level(afterLevel_ + 1).exp;
-            remainExp_ = this.afterLevel_ >= 100 ? 0 : (int)playerTable.level(this.afterLevel_ + 1).totalexp - this.afterTotal_;
+            beforeExp_    = beforeTotal_ - playerTable.level(beforeLevel_).totalexp;
+            afterExp_     = this.afterLevel_ >= 100 ? playerTable.level(100).exp : this.afterTotal_ - playerTable.level(this.afterLevel_).totalexp;
+            getExp_       = afterTotal_ - beforeTotal_;
+            beforeMaxExp_ = this.beforeLevel_ >= 100 ? getExp_ : playerTable.level(beforeLevel_ + 1).exp;
+            afterMaxExp_  = this.afterLevel_ >= 100 ? getExp_ : playerTable.level(afterLevel_ + 1).exp;
+            remainExp_ = this.afterLevel_ >= 100 ? 0 : playerTable.level(this.afterLevel_ + 1).totalexp - this.afterTotal_;
 
 #if OUTPUT_DEBUGLOG
             dmDebug.Log("BEFORE => level:" + beforeLevel_ + ", exp:" + beforeExp_ + "/" + beforeMaxExp_);

@@ -78,7 +78,7 @@ namespace Training
         {
             dmSe.Get();
 
-            this.audioSource = this.GetComponent<AudioSource>() as AudioSource;
+            this.audioSource = this.GetComponent<AudioSource>();
             audioSource.volume = dmVoice.volume;
 
             this.MatenAnim.SetActive(false);

@@ -96,7 +96,7 @@ namespace Api.Summon
 					}
 					// Collected after the player update is built, so isFirstCharacter answers from
 					// this reply and not from what the player held before.
-					firstCharacters_.Add((long)t.i);
+					firstCharacters_.Add(t.i);
 				}
 			}
 
