@@ -379,9 +379,7 @@ public class dmElementDataSet : JsonTool.IJsonConvetable
 			from = "&from=" + TimeFormatter.QueryDateTime(dmLoadSpec.GetSpecCache(SpecName).AddHours(-1.0));
 		//	ダウンロードTSVなどに対するキャッシュベースの差分配信の実装　
 		string tick = "?tick="+System.DateTime.Now.Ticks.ToString();
-		UnityEngine.Networking.UnityWebRequest www
-			= UnityEngine.Networking.UnityWebRequest.Get(Config.Get().networkConfig.specURL+SpecPath+tick+from);
-		return www;
+		return UnityEngine.Networking.UnityWebRequest.Get(Config.Get().networkConfig.specURL+SpecPath+tick+from);
 	}
 
 	/// <summary>

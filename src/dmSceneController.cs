@@ -195,8 +195,7 @@ public class dmSceneController
         }
 
         // When there is no history, the title scene is returned without changing anything.
-        HistoryItem item = new HistoryItem(new dmTitleSetting(Api.Status.Success));
-        return item;
+        return new HistoryItem(new dmTitleSetting(Api.Status.Success));
     }
 
     HistoryItem PopScene()
@@ -208,8 +207,7 @@ public class dmSceneController
             return node.Value;
         }
 
-        HistoryItem item = new HistoryItem(new dmTitleSetting(Api.Status.Success));
-        return item;
+        return new HistoryItem(new dmTitleSetting(Api.Status.Success));
     }
     
     [Conditional("OUTPUT_DEBUGLOG")]

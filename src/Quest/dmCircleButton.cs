@@ -56,8 +56,7 @@ namespace Quest
             Debug.Log("CircleCreate:" + monster.ToString());
 			// This does not record lastSummonObjectNo. Commit in the base class records it from
 			// the return value.
-			var c = quest.CreateObject(chara_, pos_, 0, monster);
-            return c;
+			return quest.CreateObject(chara_, pos_, 0, monster);
         }
 		public override void SetMeasureTrigger(dmQuest quest)
 		{

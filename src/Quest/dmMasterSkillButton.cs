@@ -350,8 +350,7 @@ namespace Quest {
 		}
 
 		private GameObject MakePlate(dmQuest quest, Vector3 pos) {
-			GameObject plate = GameObject.Instantiate(quest.summonOkPlanePrefab, pos, Quaternion.identity);
-			return plate;
+			return GameObject.Instantiate(quest.summonOkPlanePrefab, pos, Quaternion.identity);
 		}
 
 		/// <summary>

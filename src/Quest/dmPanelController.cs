@@ -31,8 +31,7 @@ namespace Quest
         /// This always returns zero; the panels contribute nothing to the load progress total.
         /// </summary>
         public int LoadPanelCount { get {
-                int count = 0;
-                return count;
+                return 0;
         }}
         /// <summary>
         /// Total of non-null deck entries across all four summon types, e.g. 3 daemons, 2 monsters,
