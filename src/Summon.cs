@@ -190,10 +190,10 @@ public class dmSummonData : JsonTool.IJsonConvetable
         public bool isSpecialItemSummon { get {
                 if (item == null) return false;
                 switch(item.no) {
-                case 10:
-                case 50:
-                case 60:
-                case 380:
+                case dmItemDataSet.JEWEL:
+                case dmItemDataSet.SUMMON_CARD:
+                case dmItemDataSet.FRIEND_POINT:
+                case dmItemDataSet.MASO:
                     return false;
                 }
                 return true;
@@ -201,7 +201,7 @@ public class dmSummonData : JsonTool.IJsonConvetable
 
         public bool isSummonCard { get {
                 if (item == null) { return false; }
-                return (item.no == 50);
+                return (item.no == dmItemDataSet.SUMMON_CARD);
             } }
 
         /// <summary>

@@ -29,12 +29,12 @@ namespace Summon
 		/// </summary>
 		IEnumerator LoadConsumeIconImage(dmSummonData.ButtonData btnspec)
 		{
-			if (btnspec.item.no == 10) {
+			if (btnspec.item.no == dmItemDataSet.JEWEL) {
 				// 召喚石
 				ConsumeIconImage.sprite = ConsumeDefaultIconSprite;
 				ConsumeIconImage.gameObject.SetActive(true);
 			}
-			else if (btnspec.item.no == 60) {
+			else if (btnspec.item.no == dmItemDataSet.FRIEND_POINT) {
 				ConsumeIconImage.sprite = ConsumeDefaultIconSprite;
 				ConsumeIconImage.gameObject.SetActive(true);
 			}

@@ -34,7 +34,7 @@ namespace Summon
 			public void Setup(dmSummonData spec, dmSummonData.ButtonData button, dmItemData item, int hasnum, int stone, int pay, int free, string prefix)
 			{
                 
-                if (item == null || item.no == 10)
+                if (item == null || item.no == dmItemDataSet.JEWEL)
 				{
 					// アイコン部分の表示・非表示
 					JuwelObject.SetActive(true);
@@ -207,7 +207,7 @@ namespace Summon
 				PinNotePayJuwel.text = "※有償魔封石のみ使用可能です";
 				PinNotePayJuwel.gameObject.SetActive(true);
 			}
-			else if (itemno == 10)
+			else if (itemno == dmItemDataSet.JEWEL)
 			{
 				PinNotePayJuwel.text = "※魔封石は無償分から先に消費されます";
 				PinNotePayJuwel.gameObject.SetActive(true);
@@ -235,7 +235,7 @@ namespace Summon
 				// 有償魔封石の消費
 				pa -= require;
 			}
-			else if (itemno == 10)
+			else if (itemno == dmItemDataSet.JEWEL)
 			{
 				// 魔封石の消費
 				fr -= require;

@@ -465,11 +465,11 @@ public class dmSummonResultController : MonoBehaviour , dmSummonController {
         {
             return (summon.genre != dmSummonData.Genre.Friend) ? costSprite.stoneOneSprite : costSprite.friendOneSprite;
 		}
-        if (button.item.no == 10)
+        if (button.item.no == dmItemDataSet.JEWEL)
         {
             return (button.number != 1) ? costSprite.stoneTenSprite : costSprite.stoneOneSprite;
         }
-		if(button.item.no == 60)
+		if(button.item.no == dmItemDataSet.FRIEND_POINT)
         {
             return (button.number != 1) ? costSprite.friendTenSprite : costSprite.friendOneSprite;
         }
@@ -539,7 +539,7 @@ public class dmSummonResultController : MonoBehaviour , dmSummonController {
 		// The second pass runs only when no affordable button was found, so anything it returns
 		// may be unaffordable and is shown disabled. Premium draws prefer item 10, other genres
 		// item 60.
-		int pmItemNo = (summon.genre != dmSummonData.Genre.Premium) ? 60 : 10;
+		int pmItemNo = (summon.genre != dmSummonData.Genre.Premium) ? dmItemDataSet.FRIEND_POINT : dmItemDataSet.JEWEL;
 		//2. SummonCardがあるボタン				数量制限の無い
 		//3. PointItemがあるボタン				数量限定を除外する
 		//4. 無料召喚プレミアム召喚ボタン		数量限定を除外する
@@ -800,7 +800,7 @@ public class dmSummonResultController : MonoBehaviour , dmSummonController {
 			if(dmPlayer.Instance.items.TryGetValue(button.item.no,out set) == false)
 			{
 				//見つからない
-				failureReason = (button.item.no == 10) ? SummonFailure.StoneShortage : SummonFailure.ItemShortage;
+				failureReason = (button.item.no == dmItemDataSet.JEWEL) ? SummonFailure.StoneShortage : SummonFailure.ItemShortage;
 				return false;
 			}
 			//登録されている所持数をチェック
@@ -811,7 +811,7 @@ public class dmSummonResultController : MonoBehaviour , dmSummonController {
 			}
 			else
 			{
-				failureReason = (button.item.no == 10) ? SummonFailure.StoneShortage : SummonFailure.ItemShortage;
+				failureReason = (button.item.no == dmItemDataSet.JEWEL) ? SummonFailure.StoneShortage : SummonFailure.ItemShortage;
 				return false;
 			}
 		}
