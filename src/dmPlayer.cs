@@ -519,13 +519,13 @@ public class dmPlayer : IJsonConvetable
         }
 
         // アイテムにも登録する
-        if (this.items.TryGetValue(380, out item))
+        if (this.items.TryGetValue(dmItemDataSet.MASO, out item))
         {
             item.number = point.maso;
         }
         else
         {
-            this.items.Add(380, new dmItemSet(380, point.maso));
+            this.items.Add(dmItemDataSet.MASO, new dmItemSet(dmItemDataSet.MASO, point.maso));
         }
     }
 

@@ -99,7 +99,7 @@ namespace Quest
             }
 
             // 消費アイテムをつかって、続ける
-            var stone = dmItemDataSet.Get().Find(10);
+            var stone = dmItemDataSet.Get().Find(dmItemDataSet.JEWEL);
             // Default stone cost per continue, used when item 10 has no QuestContinue capability.
             // If several exist, the last one wins.
             var contNum = 10;

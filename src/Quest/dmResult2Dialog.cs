@@ -78,7 +78,7 @@ namespace Quest
             {
                 // Item number 380 is counted as extra maso, so its drop amount is added to the
                 // degree's base maso.
-                if (drop.genre == RewardGenre.Item && drop.no == 380)
+                if (drop.genre == RewardGenre.Item && drop.no == dmItemDataSet.MASO)
                 {
                     sumMaso += drop.number;
                 }
@@ -99,7 +99,7 @@ namespace Quest
                 // ドロップアイテムで加算されるやつがあるか確認
                 if (firstClearFlag
                     && quest.degree.firstClearFees.fees[i].genre == RewardGenre.Item
-                    && quest.degree.firstClearFees.fees[i].no == 380)
+                    && quest.degree.firstClearFees.fees[i].no == dmItemDataSet.MASO)
                 {
                     sumMaso += quest.degree.firstClearFees.fees[i].number;
                 }
@@ -128,7 +128,7 @@ namespace Quest
                         foreach (var fee in quest.degree.challenges[i].fees)
                         {
                             if (fee.genre == RewardGenre.Item
-                                && fee.no == 380)
+                                && fee.no == dmItemDataSet.MASO)
                             {
                                 sumMaso += fee.number;
                             }

@@ -237,9 +237,9 @@ namespace Api.Alchemy {
 		 */
 		private bool isPointItem( int no ) {
 			// Any item not listed here skips the Api.My.Point follow-up.
-			if( no == 380 ||
-				no == 10 ||
-			    no == 60 	) {
+			if( no == dmItemDataSet.MASO ||
+				no == dmItemDataSet.JEWEL ||
+			    no == dmItemDataSet.FRIEND_POINT 	) {
 				return true;
 			}
 

@@ -209,7 +209,7 @@ namespace Api.Special
 		// ポイントアイテムかどうか
 		private bool isPointItem(int no) {
 			// Items counted as point items; any change to them makes afterApi refresh points.
-			if (no == 380 || no == 10 || no == 60) {
+			if (no == dmItemDataSet.MASO || no == dmItemDataSet.JEWEL || no == dmItemDataSet.FRIEND_POINT) {
 				return true;
 			}
 			return false;
