@@ -73,7 +73,7 @@ public class ManifestUtility
             yield break;
         }
 
-        if ( www.responseCode == 304 )
+        if ( www.responseCode == dmLoadSpec.HttpNotModified )
         {
             www.Dispose();
             --runner;
@@ -234,7 +234,7 @@ public class ManifestUtility
             yield break;
         }
 
-        if (www.responseCode == 304)
+        if (www.responseCode == dmLoadSpec.HttpNotModified)
         {
             www.Dispose();
             --runner;
