@@ -191,7 +191,7 @@ namespace Shop
 			get
 			{
 				// Each category caps at 200 slots; 180 expanded leaves 20.
-				return 200 - beforeExpandCount;
+				return dmParams.MaxExpandSize - beforeExpandCount;
 			}
 		}
 
@@ -204,7 +204,7 @@ namespace Shop
 			{
 				// Needs at least one exchange's worth of stones (10) and room for 5 more slots.
 				if (dmPlayer.Instance.point.stone < 10) return false;
-				if (beforeExpandCount + 5 > 200) return false;
+				if (beforeExpandCount + 5 > dmParams.MaxExpandSize) return false;
 				return true;
 			}
 		}
