@@ -74,7 +74,7 @@ public class dmPlayerLevelWindow : MonoBehaviour
 		var player = dmPlayer.Instance;
 
 		// Level 100 shows a full gauge without reading the next level's entry.
-		if(player.level == 100) return 1.0f;
+		if(player.level == dmParams.MaxPlayerLevel) return 1.0f;
 
 		var table = dmParams.PlayerTable();
 		var prev = table.level(player.level);

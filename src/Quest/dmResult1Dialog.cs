@@ -64,7 +64,7 @@ namespace Quest
                 // Progress inside the level is the total minus the level's starting total. For
                 // example, a total of 1250 with a level start of 1000 gives 250.
                 beforeExp_ = beforeTotal_ - levelupData.level(beforeLevel_).totalexp;
-				if (beforeLevel_ < 100)
+				if (beforeLevel_ < dmParams.MaxMasterSkillLevel)
 				{
 					afterTotal_ = afterExp;
                     afterLevel_ = levelupData.FindLevel(afterTotal_);
@@ -74,7 +74,7 @@ namespace Quest
                     beforeMaxExp_ = levelupData.level(beforeLevel_ + 1).exp;
                     // When the skill reaches the cap during this stage, afterMaxExp equals
                     // afterExp so the ratio is 1 and not a lookup past level 100.
-                    afterMaxExp_ = afterLevel_ >= 100 ? afterExp_ : levelupData.level(afterLevel_ + 1).exp;
+                    afterMaxExp_ = afterLevel_ >= dmParams.MaxMasterSkillLevel ? afterExp_ : levelupData.level(afterLevel_ + 1).exp;
                     getExp_ = getExp;
 					levelMax_ = false;
 				}

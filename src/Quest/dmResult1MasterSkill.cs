@@ -108,7 +108,7 @@ namespace Quest
 		private void CalcWidth(int level, float ratio)
         {
             // At level 100 the gauge is drawn full, and no table row past the cap is read.
-            if (level == 100)
+            if (level == dmParams.MaxMasterSkillLevel)
             {
                 ExpText.text = "0";
                 ExpGaugeImage.fillAmount = 1;

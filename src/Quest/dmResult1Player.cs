@@ -77,11 +77,11 @@ namespace Quest
             // 現在値、最大値、レベルアップにかかるexp算出
             //
             beforeExp_    = beforeTotal_ - playerTable.level(beforeLevel_).totalexp;
-            afterExp_     = this.afterLevel_ >= 100 ? playerTable.level(100).exp : this.afterTotal_ - playerTable.level(this.afterLevel_).totalexp;
+            afterExp_     = this.afterLevel_ >= dmParams.MaxPlayerLevel ? playerTable.level(dmParams.MaxPlayerLevel).exp : this.afterTotal_ - playerTable.level(this.afterLevel_).totalexp;
             getExp_       = afterTotal_ - beforeTotal_;
-            beforeMaxExp_ = this.beforeLevel_ >= 100 ? getExp_ : playerTable.level(beforeLevel_ + 1).exp;
-            afterMaxExp_  = this.afterLevel_ >= 100 ? getExp_ : playerTable.level(afterLevel_ + 1).exp;
-            remainExp_ = this.afterLevel_ >= 100 ? 0 : playerTable.level(this.afterLevel_ + 1).totalexp - this.afterTotal_;
+            beforeMaxExp_ = this.beforeLevel_ >= dmParams.MaxPlayerLevel ? getExp_ : playerTable.level(beforeLevel_ + 1).exp;
+            afterMaxExp_  = this.afterLevel_ >= dmParams.MaxPlayerLevel ? getExp_ : playerTable.level(afterLevel_ + 1).exp;
+            remainExp_ = this.afterLevel_ >= dmParams.MaxPlayerLevel ? 0 : playerTable.level(this.afterLevel_ + 1).totalexp - this.afterTotal_;
 
 #if OUTPUT_DEBUGLOG
             dmDebug.Log("BEFORE => level:" + beforeLevel_ + ", exp:" + beforeExp_ + "/" + beforeMaxExp_);
@@ -291,7 +291,7 @@ namespace Quest
 
         void CalcWidth(int level, dmLevelupExpDataSet<dmLevelupPlayerData> ptable, float ratio)
         {
-            if (level < 100)
+            if (level < dmParams.MaxPlayerLevel)
             {
                 var stat = ptable.level(level + 1);
                 int rest = (int)((float)stat.exp * (1.0f - ratio));
