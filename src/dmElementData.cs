@@ -1549,7 +1549,7 @@ public class dmElementData : JsonTool.IJsonConvetable
     public bool CanLimitBreak(int level, int maxLevel, int maten)
     {
         // A unit whose cap is already 100 can never limit-break further, whatever its level.
-        if (maxLevel == 100)
+        if (maxLevel == dmParams.MaxLevel)
         {
             return false;
         }

@@ -66,7 +66,7 @@ namespace Party {
 			dmCharacter chara = item.chara;
 			// Example: level 37 of 80 reads "37/80". Level 100 or a boost material reads "MAX",
 			// whatever maxLevel is.
-			bool ismax = (chara.level == 100);
+			bool ismax = (chara.level == dmParams.MaxLevel);
 			if (chara.elem != null && chara.elem.isBoostMaterial) ismax = true;
 			// 100:MAXの時はMAXを表示する
 			return (ismax == false) ? chara.level.ToString() + "/" + chara.maxLevel.ToString() : "MAX";

@@ -90,7 +90,7 @@ namespace Training {
 			if(selected != null && selected.characterNo == item.chara.characterNo){
 				item.SetNotice("外す");
 				item.SetPosition(dmCharaListPosition.First);
-			}else if(item.chara.maxLevel == 100){
+			}else if(item.chara.maxLevel == dmParams.MaxLevel){
 				item.SetGrayout("限界突破\n上限");
 			}else if(item.chara.canLimitBreak){
 				item.SetNotice("限界突破\n可能");

@@ -153,7 +153,7 @@ namespace Training
         {
             // A cap of 100 is the ceiling checked in UpdateButtons, so a character already there
             // is treated as not selected.
-            if ( chara != null && chara.maxLevel == 100 )
+            if ( chara != null && chara.maxLevel == dmParams.MaxLevel )
             {
                 //上限解放を行っている場合は選択状態を解除する
                 chara = null;

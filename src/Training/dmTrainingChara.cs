@@ -64,7 +64,7 @@ namespace Training {
                 this.feeds = ss.feedCharas;
                 // A base already at level 100 is dropped along with its feeds, so the screen opens
                 // empty and the user must pick again.
-                if( chara == null || chara.level == 100 ) {
+                if( chara == null || chara.level == dmParams.MaxLevel ) {
                     chara = null;
                     feeds = null;
                 }
