@@ -1556,7 +1556,7 @@ public class dmElementData : JsonTool.IJsonConvetable
         if (this.type == ElementType.Daemon)
         {
             // A daemon must reach maten rank 4 before limit breaking is allowed.
-            if (maten < 4)
+            if (maten < dmParams.MaxMaten)
                 return false;
         }
         // The border is always taken at rank 4 from the base rarity, for example a base rarity 3

@@ -134,7 +134,7 @@ namespace Api
                 // most 4 and inside the list. E.g. maten 2 with five entries uses
                 // matens[2].elementNo; otherwise the base no is used.
                 if (baseElement != null && baseElement.daemon != null && baseElement.daemon.maten != null && baseElement.daemon.maten.matens != null
-                    && this.maten <= 4 && this.maten < baseElement.daemon.maten.matens.Count)
+                    && this.maten <= dmParams.MaxMaten && this.maten < baseElement.daemon.maten.matens.Count)
                 {
                     realElemno = baseElement.daemon.maten.matens[this.maten].elementNo;
                 }

@@ -25,7 +25,7 @@ namespace Training {
 		public dmCharaListView.dmGrayoutChara GetMatenLimitCharas(){
 			dmCharaListView.dmGrayoutChara res = new dmCharaListView.dmGrayoutChara("最終魔転済");
 			foreach(dmCharacter c in dmPlayer.Instance.characters.Values){
-				if(c.maten == 4){
+				if(c.maten == dmParams.MaxMaten){
 					res.charas.Add(c.characterNo);
 				}
 			}

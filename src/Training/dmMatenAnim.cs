@@ -87,7 +87,7 @@ namespace Training
             }
 
             // 再生する音
-            var se = afterChara.maten != 4 ? maten1 : maten2;
+            var se = afterChara.maten != dmParams.MaxMaten ? maten1 : maten2;
             yield return se.Load();
 
             // アニメ再生の生成と容易
@@ -142,7 +142,7 @@ namespace Training
         /// <summary>フラグを生成する</summary>
         private int GetAnimFlag(dmCharacter afterChara)
         {
-            return (afterChara.maten == 4 ? 0 : 1);
+            return (afterChara.maten == dmParams.MaxMaten ? 0 : 1);
         }
 
         // アニメ再生中に押された時
@@ -154,7 +154,7 @@ namespace Training
             }
 
             // At rank 4, clicks are ignored until OnAnimEnd sets animEnd_.
-            if (afterChara.maten == 4 && !animEnd_)
+            if (afterChara.maten == dmParams.MaxMaten && !animEnd_)
             {
                 return;
             }

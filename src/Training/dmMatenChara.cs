@@ -215,7 +215,7 @@ namespace Training
 
             // Rank 4 is treated as the top rank, and a character with no promotion data also falls
             // to the branch that shows the max state.
-            if (chara.maten < 4 && chara.elem.daemon.maten != null)
+            if (chara.maten < dmParams.MaxMaten && chara.elem.daemon.maten != null)
             {
                 dmElementData baseElement = dmElementDataSet.Get().Find(chara.baseElementNo);
                 // The cost table is chosen by the base element's rarity when it is found,
@@ -350,7 +350,7 @@ namespace Training
         private void OnClickCommit()
         {
             // 最大よだし
-            if (chara.maten == 4)
+            if (chara.maten == dmParams.MaxMaten)
             {
                 return;
             }

@@ -93,7 +93,7 @@ namespace Training
             this.afterChara = setting.afterChara;
 
             // Rank 4 is the last rank and gets its own title sprite.
-            this.NameImage.sprite = (this.afterChara.maten == 4) ? LastMatenNameSprite : NormalMatenNameSprite;
+            this.NameImage.sprite = (this.afterChara.maten == dmParams.MaxMaten) ? LastMatenNameSprite : NormalMatenNameSprite;
             this.NameText.text = this.afterChara.name;
             this.NameText.color = (this.afterChara.name == this.beforeChara.name) ? NormalColor : ChangedColor;
 

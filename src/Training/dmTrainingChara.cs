@@ -204,7 +204,7 @@ namespace Training {
             // At the cap, a character awakened fewer than 4 times is sent to awakening; everything
             // else goes to limit break.
             if( chara.level == chara.maxLevel ) { // 限界突破
-                if( chara.elem.type == dmCharacterElementDataBase.Type.CHARACTER && chara.maten < 4 ) {
+                if( chara.elem.type == dmCharacterElementDataBase.Type.CHARACTER && chara.maten < dmParams.MaxMaten ) {
                     NgMatenBoard.SetActive( true );
                 } else {
                     NgLimitBreakBoard.SetActive( true );
