@@ -90,12 +90,7 @@ namespace Training {
                 yield return null;
             }
 
-            if( this.gaugeSe.clip != null && this.audioSource != null ) {
-                this.audioSource.Stop();
-                this.audioSource.loop = false;
-                this.audioSource.clip = null;
-                this.audioSource = null;
-            }
+            StopGaugeSe();
 
             endcall?.Invoke();
             // Snaps to exact targets after the loop, since the last frame can stop short of them.
