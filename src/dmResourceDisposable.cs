@@ -41,10 +41,10 @@ public abstract class dmResourceDisposable : IDisposable
 		// Guards against freeing twice when Dispose is called more than once.
 		if( disposed_ ) return;
 
-		FreeUnmanagedResource();
 		if( isDisposing ) {
 			FreeManagedResource();
 		}
+		FreeUnmanagedResource();
 		
 		disposed_ = true;
 	}
