@@ -67,11 +67,8 @@ namespace Training {
 						// characterNo would make Add throw.
 						feeds.Add(setting.materials[i].characterNo, i+1);
 					}
+					CalcSpec(setting.materials, setting.materials.Count);
 				}
-
-				// Reads materials.Count even when materials is null, so a setting with null
-				// materials throws here.
-				CalcSpec(setting.materials, setting.materials.Count);
 			}
 			
 			if(dmPlayer.Instance.expand == null){
