@@ -655,7 +655,7 @@ namespace Menu
 				if (GiftTimeText.gameObject.activeInHierarchy){
 					GiftTimeText.gameObject.SetActive(false);
 				}
-      			if (giftSprite){
+      			if (!giftSprite){
 					// 回復予定なしOFF絵に
 				  GiftButton.GetComponent<Image>().sprite = GiftOffSprite;
 				}

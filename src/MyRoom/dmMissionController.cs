@@ -461,8 +461,8 @@ namespace MyRoom
         }
 
         /// <summary>
-        /// Only Clear missions can be claimed. Input stays locked until the reward dialog closes;
-        /// on a failed call this code never unlocks it.
+        /// Only Clear missions can be claimed. Input stays locked until the reward dialog closes,
+        /// or until a refused claim comes back.
         /// </summary>
         void OnClickObtain( dmMissionData mission )
         {
@@ -472,7 +472,7 @@ namespace MyRoom
             CallApi.Call<Mission.Obtain>( this, new Mission.Obtain( mission.id, mission.no )
                 , ( Mission.Obtain api, Status status ) =>
                 {
-                    if( status != Status.Success ) return;
+                    if( status != Status.Success ) { interactable = true; return; }
 
                     GameObject canvas = GameObject.Find( "Canvas" );
                     dmMissionObtainDialog dialog = Instantiate
@@ -588,7 +588,7 @@ namespace MyRoom
             CallApi.Call<Mission.ObtainAll>( this, new Mission.ObtainAll()
                 , ( Mission.ObtainAll api, Status status ) =>
                 {
-                    if( status != Status.Success ) return;
+                    if( status != Status.Success ) { interactable = true; return; }
 
                     var canvas = GameObject.Find( "Canvas" );
                     dmMissionObtainDialog dialog = GameObject.Instantiate

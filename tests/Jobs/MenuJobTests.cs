@@ -104,6 +104,29 @@ namespace Game.Tests
             Assert.DoesNotContain("/api/my/point", Paths());   // no stones: no point refresh
         }
 
+        // The gift button shows its on picture while gifts remain and its off picture once the last one is
+        // taken and no recovery is due.
+        [Fact]
+        public void GiftButtonTurnsOffWhenTheGiftsRunOut()
+        {
+            GameWorld.Ensure();
+            var holder = new GameObject("menu");
+            holder.SetActive(false);   // only the gift button's drawing, not the menu's Start
+            var menu = holder.AddComponent<Menu.dmMainMenu>();
+            menu.GiftButton = NewButton("gift");
+            menu.GiftTimeText = Add<TMPro.TextMeshProUGUI>("time");
+            menu.GiftIndicator = Add<dmNumberIndicator>("badge");
+            menu.GiftIndicator.NumberText = Add<TMPro.TextMeshProUGUI>("number");
+            menu.GiftOnSprite = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
+            menu.GiftOffSprite = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
+            RuleData.Set(menu, "giftEnable_", true);
+            RuleData.Call(menu, "UpdateGift");
+            Assert.Same(menu.GiftOnSprite, menu.GiftButton.GetComponent<Image>().sprite);
+            RuleData.Set(menu, "giftEnable_", false);
+            RuleData.Call(menu, "UpdateGift");
+            Assert.Same(menu.GiftOffSprite, menu.GiftButton.GetComponent<Image>().sprite);
+        }
+
         // A gift that gives a character the player already holds goes through, and the held one becomes the
         // replied one.
         [Fact]
@@ -229,6 +252,24 @@ namespace Game.Tests
             Assert.Contains("\"id\":\"N001\",\"no\":2", Request("/api/mission/obtain"));
             Assert.Equal(friend + 5, Count(60));
             Assert.Equal(5, obtain.rewards.Single().number);
+
+            // On the mission screen a refused claim, of one or of all, gives the input back.
+            var screen = new GameObject("missions").AddComponent<MyRoom.dmMissionController>();
+            screen.enabled = false;   // only the claims, not the screen's Start
+            screen.WeeklyTabButton = NewButton("weekly");
+            screen.NormalTabButton = NewButton("normal");
+            screen.EventTabButton = NewButton("event");
+            screen.FilterButton = NewButton("filter");
+            screen.BackButton = NewButton("back");
+            GameWorld.Server.SetReply("POST", "/api/mission/obtain", "{\"status\":404,\"rewards\":[]}");
+            RuleData.Call(screen, "OnClickObtain", mission);
+            Assert.False(screen.interactable);
+            Until(() => screen.interactable, "a refused claim kept the input locked");
+            ((Dictionary<string, int>)RuleData.Get(screen, "indicatorTable"))["Normal"] = 1;
+            GameWorld.Server.SetReply("POST", "/api/mission/obtainall", "{\"status\":404,\"rewards\":[]}");
+            RuleData.Call(screen, "OnClickAllGet");
+            Assert.False(screen.interactable);
+            Until(() => screen.interactable, "a refused claim of all kept the input locked");
         }
 
         // The album shows only the stories the achievement list unlocks, with their scenes to replay.
