@@ -594,9 +594,9 @@ public class JsonTool
 			else
 			{
 				PreWork();
-				// Numbers are written with ToString, which follows the current culture. A comma
-				// decimal separator would produce invalid JSON.
-				sb.Append( value.ToString() );
+				// Numbers are written in the invariant culture, so a device with a comma decimal
+				// separator still writes valid JSON.
+				sb.Append( Convert.ToString( value, System.Globalization.CultureInfo.InvariantCulture ) );
 				PostWork();
 			}
 

@@ -20,8 +20,8 @@ namespace Quest
 				return;
 
 			var box = FindBox(skilldata.Count);
-			var script = box.GetComponentsInChildren<dmResult1MasterSkillLevelupBox>();
 			box.gameObject.SetActive(true);
+			var script = box.GetComponentsInChildren<dmResult1MasterSkillLevelupBox>();
 			for(int i = 0; i < script.Length; i ++)
 				script[i].Setup(skilldata[i]);
 		}

@@ -549,9 +549,6 @@ namespace Tutorial
 			{
 				actionFlagList=new System.Collections.Generic.List<ActionFlag>();
 			}
-			// Everything from voiceScript to elapsed is read only inside this block. When execList
-			// is absent, those fields keep whatever values the object already had and are not
-			// reset.
 			if(json.GetField("execList"))
 			{
 				// Key is declared outside the loop but set on every successful iteration. Its
@@ -603,104 +600,103 @@ namespace Tutorial
 					}
 					execList.SetValue(key,value);
 				}
+			}
 
-				if(json.HasField("voiceScript"))
+			if(json.HasField("voiceScript"))
+			{
+				if(!json.GetField(ref voiceScript,"voiceScript",null))
 				{
-					if(!json.GetField(ref voiceScript,"voiceScript",null))
-					{
-						return JsonTool.Log("voiceScript");
-					}
-					// Empty strings are folded to null, so Write and a later Parse round-trip to
-					// null, not to "".
-					if(string.IsNullOrEmpty(voiceScript))
-					{
-						voiceScript=null;
-					}
+					return JsonTool.Log("voiceScript");
 				}
-				else
+				// Empty strings are folded to null, so Write and a later Parse round-trip to
+				// null, not to "".
+				if(string.IsNullOrEmpty(voiceScript))
 				{
 					voiceScript=null;
 				}
+			}
+			else
+			{
+				voiceScript=null;
+			}
 
-				if(json.HasField("message"))
+			if(json.HasField("message"))
+			{
+				if(!json.GetField(ref message,"message",null))
 				{
-					if(!json.GetField(ref message,"message",null))
-					{
-						return JsonTool.Log("message");
-					}
-					if(string.IsNullOrEmpty(message))
-					{
-						message=null;
-					}
-					else
-					{
-						// Escaped sequences become real newlines here, and escaped carriage
-						// returns are dropped. For example, "A\\r\\nB" becomes "A", a newline,
-						// then "B". Dump and Write do not re-escape these the same way.
-						message=message.Replace("\\r",string.Empty).Replace("\\n","\n");
-					}
+					return JsonTool.Log("message");
 				}
-				else
+				if(string.IsNullOrEmpty(message))
 				{
 					message=null;
 				}
-                if (json.HasField("sprite"))
-                {
-                    if (!json.GetField(ref sprite, "sprite", null))
-                    {
-                        return JsonTool.Log("sprite");
-                    }
-					if(string.IsNullOrEmpty(sprite))
-					{
-						sprite=null;
-					}
-                }
-                else
-                {
-                    sprite = null;
-                }
-				if(json.HasField("next"))
+				else
 				{
-					JSONObject jnext=json["next"];
-					if(jnext.IsString)
-					{
-						if(!JsonTool.TryParse(jnext,ref next))
-						{
-							return JsonTool.Log("next");
-						}
-					}
-					else
-					if(jnext.IsNumber)
-					{
-						next=(Next)jnext.i;
-					}
-					else
+					// Escaped sequences become real newlines here, and escaped carriage
+					// returns are dropped. For example, "A\\r\\nB" becomes "A", a newline,
+					// then "B". Dump and Write do not re-escape these the same way.
+					message=message.Replace("\\r",string.Empty).Replace("\\n","\n");
+				}
+			}
+			else
+			{
+				message=null;
+			}
+            if (json.HasField("sprite"))
+            {
+                if (!json.GetField(ref sprite, "sprite", null))
+                {
+                    return JsonTool.Log("sprite");
+                }
+				if(string.IsNullOrEmpty(sprite))
+				{
+					sprite=null;
+				}
+            }
+            else
+            {
+                sprite = null;
+            }
+			if(json.HasField("next"))
+			{
+				JSONObject jnext=json["next"];
+				if(jnext.IsString)
+				{
+					if(!JsonTool.TryParse(jnext,ref next))
 					{
 						return JsonTool.Log("next");
 					}
 				}
 				else
+				if(jnext.IsNumber)
 				{
-					next=Next.Elapsed;
-				}
-				if(json.HasField("elapsed"))
-				{
-					if(!json.GetField(ref elapsed,"elapsed",null))
-					{
-						return JsonTool.Log("elapsed");
-					}
+					next=(Next)jnext.i;
 				}
 				else
 				{
-					elapsed=0;
+					return JsonTool.Log("next");
 				}
+			}
+			else
+			{
+				next=Next.Elapsed;
+			}
+			if(json.HasField("elapsed"))
+			{
+				if(!json.GetField(ref elapsed,"elapsed",null))
+				{
+					return JsonTool.Log("elapsed");
+				}
+			}
+			else
+			{
+				elapsed=0;
 			}
 			return true;
 		}
 
 		/// <summary>
-		/// execList is always written, even when empty, so a written step always has its later
-		/// fields read back.
+		/// execList is always written, even when empty.
 		/// </summary>
 		public void Write(JsonTool.Writer writer)
 		{

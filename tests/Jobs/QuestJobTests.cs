@@ -147,6 +147,63 @@ namespace Game.Tests
             Assert.Equal("game-0001", win.gameId);
         }
 
+        // The result's master skill level-up pop-up opens the box for the number of skills and fills its
+        // entries.
+        [Fact]
+        public void MasterSkillLevelupFillsTheOpenedBox()
+        {
+            JobRequests.Ensure();
+            var popup = new UnityEngine.GameObject("levelup").AddComponent<Quest.dmResult1MasterSkillLevelup>();
+            var box = new UnityEngine.GameObject("1");
+            box.transform.SetParent(popup.transform, false);
+            box.SetActive(false);
+            var entry = new UnityEngine.GameObject("entry").AddComponent<Quest.dmResult1MasterSkillLevelupBox>();
+            entry.transform.SetParent(box.transform, false);
+            entry.nameText = entry.gameObject.AddComponent<TMPro.TextMeshProUGUI>();
+            entry.beforeLevelText = new UnityEngine.GameObject("before").AddComponent<TMPro.TextMeshProUGUI>();
+            entry.afterLevelText = new UnityEngine.GameObject("after").AddComponent<TMPro.TextMeshProUGUI>();
+            entry.expText = new UnityEngine.GameObject("exp").AddComponent<TMPro.TextMeshProUGUI>();
+            var slot = new UnityEngine.GameObject("slot").AddComponent<Quest.dmResult1MasterSkill>();
+            var skill = new Quest.dmResult1Dialog.MasterSkillData(slot, dmPlayer.Instance.masterskills[1], dmParams.MasterSkillExpTable(), 0, 10, 10);
+            try
+            {
+                popup.Setup(new System.Collections.Generic.List<Quest.dmResult1Dialog.MasterSkillData> { skill });
+                Assert.Equal(skill.name, entry.nameText.text);
+            }
+            finally
+            {
+                UnityEngine.Object.DestroyImmediate(popup.gameObject);
+                UnityEngine.Object.DestroyImmediate(slot.gameObject);
+            }
+        }
+
+        // A downloaded tutorial script is cached and read back whole: a step's message and next mode come
+        // through when it has no exec list too, and its seconds on a device whose decimal separator is a comma.
+        [Fact]
+        public void TutorialScriptIsCachedWhole()
+        {
+            GameWorld.Ensure();
+            var script = UnityEngine.ScriptableObject.CreateInstance<Tutorial.dmQuestTutorialData>();
+            Assert.True(script.Parse(new JSONObject("{\"tutorialquest1\":{\"steps\":[{\"comment\":\"c\",\"message\":\"Tap here\",\"next\":\"SlotButton\",\"elapsed\":1.5}]}}"), "tutorialquest1"));
+            var culture = System.Globalization.CultureInfo.CurrentCulture;
+            var comma = (System.Globalization.CultureInfo)System.Globalization.CultureInfo.InvariantCulture.Clone();
+            comma.NumberFormat.NumberDecimalSeparator = ",";
+            try
+            {
+                System.Globalization.CultureInfo.CurrentCulture = comma;
+                Assert.True(script.WriteToFile("/tutorialtest"));
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentCulture = culture;
+            }
+            var step = Tutorial.dmQuestTutorialData.LoadFromFile("/tutorialtest").steps[0];
+            System.IO.File.Delete(dmParams.CachePath + "/tutorialtest");
+            Assert.Equal("Tap here", step.message);
+            Assert.Equal(Tutorial.dmQuestTutorialStepData.Next.SlotButton, step.next);
+            Assert.Equal(1.5f, step.elapsed);
+        }
+
         // Results left unsent are resent in the menu's order: the cached win as it was, then the cached
         // stat with the id the win reply gave.
         [Fact]
