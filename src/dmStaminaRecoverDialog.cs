@@ -299,6 +299,8 @@ public class dmStaminaRecoverDialog : MonoBehaviour
 			break;
 		}
 
+		interactive_ = true;
+
 		// 結果ダイアログ
 		dmConfirmDialog.Create(
 			"スタミナ回復に失敗しました。\n" + message,
@@ -348,11 +350,8 @@ public class dmStaminaRecoverDialog : MonoBehaviour
 		else
 		{
 			twitterItem = null;
+			interactive_ = true;
 		}
-
-		// Re-enabled here while the recovery routine runs; that routine sets it false again at its
-		// start.
-		interactive_ = true;
 	}
 
 	private void OnClickClose()

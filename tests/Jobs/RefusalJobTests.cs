@@ -102,9 +102,8 @@ namespace Game.Tests
             Assert.Equal(stamina, dmPlayer.Instance.stamina.current);
         }
 
-        // In the recovery dialog, tapping an option the server refuses (401) shows the refusal's own message.
-        [Fact]
-        public void RefusedRecoveryShowsItsOwnMessage()
+        // The recovery dialog as the menu opens it, its options listed, with the server refusing every recovery (401).
+        static dmStaminaRecoverDialog RefusingRecoveryDialog()
         {
             GameWorld.Ensure();
             Engine();
@@ -116,9 +115,33 @@ namespace Game.Tests
             dialog.ItemPrefab = NewButton("row").gameObject.AddComponent<dmStaminaRecoverItem>();
             Until(() => dialog.ItemContent.childCount == 3, "no recovery options");
             PlayerLoopRunner.Step();   // the rows' Start wires their buttons
+            return dialog;
+        }
+
+        // In the recovery dialog, tapping an option the server refuses shows the refusal's own message, and the
+        // dialog can still be closed.
+        [Fact]
+        public void RefusedRecoveryShowsItsOwnMessage()
+        {
+            var dialog = RefusingRecoveryDialog();
             dialog.ItemContent.GetChild(0).GetComponent<Button>().onClick.Invoke();
             Until(() => ConfirmMessages().Length > 0, "no answer dialog");
             Assert.Equal("スタミナ回復に失敗しました。\n回復権がありませんでした。", ConfirmMessages().Single());
+            dialog.CloseButton.onClick.Invoke();
+            Assert.True(dialog.done);
+        }
+
+        // A posted tweet starts its recovery, and the dialog takes no tap, closing included, until that
+        // recovery has answered.
+        [Fact]
+        public void TweetRecoveryHoldsTheDialogUntilItAnswers()
+        {
+            var dialog = RefusingRecoveryDialog();
+            RuleData.Set(dialog, "twitterItem", dialog.ItemContent.GetChild(2).GetComponent<dmStaminaRecoverItem>());
+            RuleData.Call(dialog, "OnTwitterPostFinish", true, new Twity.DataModels.Core.Tweet { id = 42 });
+            dialog.CloseButton.onClick.Invoke();
+            Assert.False(dialog.done);
+            Until(() => ConfirmMessages().Length > 0, "the recovery did not answer");
         }
     }
 }
